@@ -1,0 +1,26 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+
+namespace DungeonMans
+{
+    public class NPCAcademyCheater : dmTownsmans
+    {
+        public NPCAcademyCheater()
+        {
+            this.bDontSwapWithHero = true;
+        }
+
+        public override bool EncroachedBy(dmActor encroacher, dmGame theGame)
+        {
+            if (encroacher is dmHero)
+            {
+                theGame.bArmoryMode = true;
+                dmArmory.menuState = dmArmory.ArmoryMenuState.main;
+            }
+            return base.EncroachedBy(encroacher, theGame);
+        }
+
+    }
+}

@@ -1,0 +1,6 @@
+namespace DungeonMans
+{
+    public class dmAcademyData : dmDungeonData
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Microsoft.Xna.Framework;
+
+namespace DungeonMans
+{
+    public class dmPants : dmArmor
+    {
+        public dmPants()
+            : base()
+        {
+        }
+    }
+}

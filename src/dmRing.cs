@@ -1,0 +1,10 @@
+namespace DungeonMans
+{
+    public class dmRing : dmTrinket
+    {
+        public override string GetItemDataString()
+        {
+            return "";
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace DungeonMans
+{
+    class dmRoom_SummoningChamber
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace DungeonMans
+{
+    public class dmTowerLayoutInfo : dmCryptAreaInfo
+    {
+        public override void ParseAreaData(char[] data)
+        {
+            areaData = data;
+        }
+    }
+}
