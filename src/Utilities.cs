@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Audio;
 using System.Collections;
 
@@ -182,4 +181,16 @@ namespace DungeonMans
             public DamageTypes typeOfDamage;
             public bool nonElemental;    
       }       
+
+      // Colour codes for text: DrawString reads "^x" and wg2DRenderer.ChangeStringDrawColor maps x to a colour.
+      public static class Utilities
+      {
+            public const string CRED_COLORCODE = "^1";
+            public const string CGREEN_COLORCODE = "^2";
+            public const string CORANGEBROWN_COLORCODE = "^3";
+            public const string CBLUE_COLORCODE = "^5";
+            public const string CWHITE_COLORCODE = "^7";
+            public const string CDEFAULT_COLORCODE = "^7";
+            public const string CORANGE_COLORCODE = "^o";
+      }
 }

@@ -5,7 +5,7 @@ using System.Xml;
 
 namespace DungeonMans
 {
-    public class dmObject
+    public partial class dmObject
     {
         public int m_id;
 

@@ -1,0 +1,69 @@
+// Stand-in for the XNA Framework 4.0 (Microsoft.Xna.Framework.Graphics.SpriteFont): a System.Drawing font read from a .spritefont description.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace Microsoft.Xna.Framework.Graphics
+{
+    public sealed class SpriteFont
+    {
+        internal readonly Font Font;
+        private static readonly System.Drawing.Graphics measurer = System.Drawing.Graphics.FromImage(new Bitmap(1, 1));
+        internal static readonly StringFormat Format = CreateFormat();
+
+        public int LineSpacing { get; set; }
+        public float Spacing { get; set; }
+        public ReadOnlyCollection<char> Characters { get; private set; }
+
+        private static StringFormat CreateFormat()
+        {
+            StringFormat f = (StringFormat)StringFormat.GenericTypographic.Clone();
+            f.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces | StringFormatFlags.NoWrap;
+            return f;
+        }
+
+        // Reads the XNA font description XML: FontName, Size (points), Spacing, Style, CharacterRegions.
+        internal SpriteFont(string descriptionFile)
+        {
+            XElement asset = XDocument.Load(descriptionFile, LoadOptions.PreserveWhitespace).Descendants("Asset").First();
+            Func<string, string> get = n => asset.Element(n) == null ? null : asset.Element(n).Value.Trim();
+            float size = float.Parse(get("Size") ?? "12", CultureInfo.InvariantCulture);
+            Spacing = float.Parse(get("Spacing") ?? "0", CultureInfo.InvariantCulture);
+            FontStyle style = FontStyle.Regular;
+            foreach (string s in (get("Style") ?? "Regular").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                style |= (FontStyle)Enum.Parse(typeof(FontStyle), s, true);
+            float pixels = size * 96f / 72f;
+            try { Font = new Font(get("FontName") ?? "Sans", pixels, style, GraphicsUnit.Pixel); }
+            catch (ArgumentException) { Font = new Font(FontFamily.GenericSansSerif, pixels, style, GraphicsUnit.Pixel); }
+            LineSpacing = (int)Math.Ceiling(Font.GetHeight(96f));
+            List<char> chars = new List<char>();
+            foreach (XElement region in asset.Descendants("CharacterRegion"))
+                for (int c = ((string)region.Element("Start"))[0]; c <= ((string)region.Element("End"))[0]; c++) chars.Add((char)c);
+            if (chars.Count == 0) for (int c = 32; c <= 126; c++) chars.Add((char)c);
+            Characters = new ReadOnlyCollection<char>(chars);
+        }
+
+        public Vector2 MeasureString(string text)
+        {
+            if (string.IsNullOrEmpty(text)) return Vector2.Zero;
+            string[] lines = text.Replace("\r", "").Split('\n');
+            float width = 0f;
+            foreach (string line in lines) width = Math.Max(width, LineWidth(line));
+            return new Vector2(width, lines.Length * LineSpacing);
+        }
+
+        public Vector2 MeasureString(System.Text.StringBuilder text) { return MeasureString(text.ToString()); }
+
+        internal float LineWidth(string line)
+        {
+            if (line.Length == 0) return 0f;
+            lock (measurer) return measurer.MeasureString(line, Font, PointF.Empty, Format).Width + Spacing * (line.Length - 1);
+        }
+
+        internal float CharWidth(char c) { return LineWidth(c.ToString()); }
+    }
+}

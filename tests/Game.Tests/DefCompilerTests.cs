@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using DungeonMans;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class DefCompilerTests
+    {
+        [Fact]
+        public void CompileFolderPacksTextDefsIntoDmfThatDecodesBack()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "defc_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            string alpha = "entityDef \"alpha\"\n{\n\tiValue 1\n}", beta = "entityDef \"beta\"\n{\n\tiValue 2\n}";
+            File.WriteAllText(folder + "a.txt", alpha);
+            File.WriteAllText(folder + "b.txt", beta);
+
+            new dvDefCompiler().CompileFolderIntoDMF(folder);
+
+            Assert.Equal(new[] { folder + "data.dmf" }, Directory.GetFiles(folder));
+            string decoded = new dvDefCompiler().GetDecodedStringFromFile(folder + "data.dmf");
+            Assert.Contains(alpha + "\n\n", decoded);
+            Assert.Contains(beta + "\n\n", decoded);
+            Assert.Equal(alpha.Length + beta.Length + 4, decoded.Length);
+            Directory.Delete(folder, true);
+        }
+    }
+}
