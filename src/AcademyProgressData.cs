@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using System.Diagnostics.Contracts;
-using dvEntityDef;
 
 namespace DungeonMans
 {
@@ -29,7 +28,9 @@ namespace DungeonMans
             MYSTERIOUS_ITEM_03,
             MYSTERIOUS_ITEM_04,
             MYSTERIOUS_ITEM_05,
-            MAX_UNLOCKS     // must be last
+            MAX_UNLOCKS,     // must be last
+            TROLL_MEMORY_PALACE = MYSTERIOUS_ITEM_01, NATURALIST_MUSEUM = MYSTERIOUS_ITEM_05,
+            AUE_IDENTITEM_HP = MYSTERIOUS_ITEM_01, AUE_IDENTITEM_LOOKSURL = MYSTERIOUS_ITEM_05
         }
 
 

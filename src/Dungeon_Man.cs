@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.Xml;
 using System.Runtime.InteropServices;
+using Proc = DungeonMans.dmObject.Proc;
 
 namespace DungeonMans
 {

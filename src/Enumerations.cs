@@ -52,7 +52,10 @@ namespace DungeonMans
         /// Sentinel for the number of stats; keep it last so stat arrays sized by it still cover
         /// every entry.
         /// </summary>
-        MAX_STATS
+        MAX_STATS,
+        STREN = STAT_Stremf, STRENGTH = STAT_Stremf, FBRT = STAT_Skills, SKILL = STAT_Skills,
+        SCI = STAT_Science, SCIENCE = STAT_Science, FOOM = STAT_Foom,
+        MAX = MAX_STATS, NUM_STATS = MAX_STATS, NUM_CHARACTERSTATS = MAX_STATS, CS_MAX = MAX_STATS
     }
 
     public struct ClassStartingMastery
@@ -91,7 +94,8 @@ namespace DungeonMans
         /// Eight directions clockwise from north, so adding 4 modulo CD_MAX gives the opposite,
         /// e.g. CD_NE (1) to CD_SW (5).
         /// </summary>
-        CD_MAX
+        CD_MAX,
+        CD_C = CD_MAX, MAX = CD_MAX, kMaxDirection = CD_MAX
     }
 
     public struct DeadliestMonstersStruct
@@ -158,7 +162,8 @@ namespace DungeonMans
         up,
         down,
         portal,
-        MAX
+        MAX,
+        GD_UP = up
     }
 
     public enum LOSCalculationType
@@ -223,7 +228,8 @@ namespace DungeonMans
         unavenged,
         visited,
         cleared,
-        max
+        max,
+        unknown = undiscovered, unseen = undiscovered
     }
 
     public enum MonsterStatType
@@ -254,7 +260,15 @@ namespace DungeonMans
         RightSide,
         LeftSide,
         Bottom,
-        Center
+        Center,
+        // The box styles share these nine shapes; the texture column picks the style.
+        BoxlightTopLeft = TopLeft, BoxlightTopRight = TopRight, BoxlightBottomLeft = BottomLeft, BoxlightBottomRight = BottomRight,
+        BoxlightTopSide = TopSide, BoxlightRightSide = RightSide, BoxlightLeftSide = LeftSide, BoxlightBottom = Bottom, BoxlightCenter = Center,
+        BoxdarkTopLeft = TopLeft, BoxdarkTopRight = TopRight, BoxdarkBottomLeft = BottomLeft, BoxdarkBottomRight = BottomRight,
+        BoxdarkTopSide = TopSide, BoxdarkRightSide = RightSide, BoxdarkLeftSide = LeftSide, BoxdarkBottom = Bottom, BoxdarkCenter = Center,
+        ParchTopLeft = TopLeft, ParchTopRight = TopRight, ParchBottomLeft = BottomLeft, ParchBottomRight = BottomRight,
+        ParchTopSide = TopSide, ParchRightSide = RightSide, ParchLeftSide = LeftSide, ParchBottom = Bottom, ParchCenter = Center,
+        BanCenterTopL = TopLeft, BanCenterTop = TopSide, BanCenterTopR = TopRight
     }
 
     public enum OverworldEncounterStartCondition
@@ -271,14 +285,16 @@ namespace DungeonMans
         PEC_Lifespan,
         PEC_ReachDestination,
         PEC_NoEnd,
-        PEC_AnimOver
+        PEC_AnimOver,
+        PEC_None = PEC_NoEnd
     }
 
     public enum PowerFriendlyFireType
     {
         only_target_foes, // when it's a spell, like Tremor, you can't target a friendly NPC, when it's an attack, like fighting a foe adjacent to your ally, you can still do a Great Rift attack on your target foe, but the damage to your ally is avoided
         only_target_friendlies, // when it's a buff, like heal, you'll never need to worry about hitting a foe instead
-        target_anyone // it can target anyone, like area of effect spells, melee splash
+        target_anyone, // it can target anyone, like area of effect spells, melee splash
+        target_enemies = only_target_foes
     }
 
     // information about a purchase
@@ -295,7 +311,8 @@ namespace DungeonMans
         pulse,
         shrink_linear,
         shrink_during_fade,
-        max
+        max,
+        noner = normal
     }
 
     public enum QuestGiverState
@@ -311,7 +328,8 @@ namespace DungeonMans
         QT_ITEM,
         QT_TALK_TO_NPC,
         QT_GO_TO_LOCATION,
-        QT_KILL_SPECIFIC_MONSTER
+        QT_KILL_SPECIFIC_MONSTER,
+        QT_KILL_MONSTER = QT_KILL_MONSTERS, QT_KILL_A_NUMBER_OF_MONSTERS = QT_KILL_MONSTERS
     }
 
     public enum ShopType
@@ -329,7 +347,8 @@ namespace DungeonMans
         panel_in,
         panel_out,
         sliding_in,
-        sliding_out
+        sliding_out,
+        closed = panel_in
     }
 
     public enum SpecialMovementType
@@ -339,7 +358,8 @@ namespace DungeonMans
         Dash,
         Knockback,
         Teleport,
-        MAX
+        MAX,
+        Normal = None
     }
 
     public enum SpecialPowerType
@@ -384,7 +404,8 @@ namespace DungeonMans
         /// <summary>
         /// Means no targeting is active.
         /// </summary>
-        TR_None
+        TR_None,
+        TR_NoReason = TR_None, TR_WeaponWield
     }
 
     // OokTownGen
@@ -444,11 +465,6 @@ namespace DungeonMans
         PauseGamePhase, RecoverAP, WaitForHeroAction, MonsterAction, TrapAction, NoGameEditPhase
     }
 
-    public enum GamePhase
-    {
-        GP_MainGame, GP_MainGameLoop
-    }
-
     // Bits of dmCreature.enabledClassFeatures. 512, 8192 and 0x80000 are tested as literals for other
     // features (better treasure, shop prices, champions), so they stay free; 2 spawns deadpulses on kills.
     [System.Flags]
@@ -460,7 +476,7 @@ namespace DungeonMans
         PERK_DEADPULSE_BEING = 1 << 11, PERK_MAGECRAFT_AND_MANY_FORMS = 1 << 12,
         PERK_DUALCASTER_BUT_I_SEE_DEAD_PEOPLE = 1 << 14, PERK_HEAR_MY_IRE = 1 << 15, PERK_SPIDEY_SENSE = 1 << 16,
         PERK_KNOW_THY_DUNGEON = 1 << 17, PERK_DEADPULSE_TOO_DODGY = 1 << 18, PERK_ROAR_LIONNEL_OF_DARYL = 1 << 20,
-        CF_OverwhelmingRage = 1 << 21
+        CF_OverwhelmingRage = 1 << 21, CF_Snarky = 1 << 22, FEAT_ARMOR_THORNS = 1 << 23
     }
 
     public enum SongAndDanceType
@@ -535,11 +551,6 @@ namespace DungeonMans
         load_game, new_academy, options, credits, quit
     }
 
-    public enum ItemTemplateTypes
-    {
-        OBJECT_DUNGEONMAN_MASTERY, OBJECT_DUNGEONMAN_CURRENCY
-    }
-
     // TargetingFlags, EPowerTileTargetFlags and PowerTargetingRequirements all name bits of
     // dmSpecialPower.tileTargetFlags; the last one parses the "targettile" key of power defs.
     [System.Flags]
@@ -559,11 +570,6 @@ namespace DungeonMans
     {
         TF_RequireLOS = (int)TargetingFlags.TF_RequireLOS, TF_Empty = (int)TargetingFlags.TF_Empty,
         PTT_NON_EMPTY_TILE = (int)EPowerTileTargetFlags.PTT_NON_EMPTY_TILE
-    }
-
-    public enum outdoorEncounterStartCondition
-    {
-        START_CAMPING
     }
 
     // Index into the per-area terrain arrays (39 entries) and saved as a byte per tile. Fixed by the
@@ -587,21 +593,6 @@ namespace DungeonMans
     public enum TownBuildingTypes
     {
         TBT_HOUSE, TBT_ITEMSHOP, TBT_WEAPONSHOP, TBT_INN, TBT_MAX
-    }
-
-    public enum wallTerrainTypes
-    {
-        WT_NONE
-    }
-
-    public enum bottomWallStyles
-    {
-        WS_NONE
-    }
-
-    public enum hangingWallEdgeStyles
-    {
-        HWES_NONE
     }
 
     // Index into dmCreature.equippedItems. Fixed by literal indexes in the code: 0 head, 3 chest,
@@ -693,7 +684,7 @@ namespace DungeonMans
     // Sizes the paper-doll position array.
     public enum ArtLayer
     {
-        AL_MAX = (int)ESlot.ES_MAX_POSITIONS
+        AL_MAX = (int)ESlot.NUM_ESLOTS
     }
 
     //////////////////////////////

@@ -54,12 +54,12 @@ namespace DungeonMans
         public bool bMirrorFloorTile;
         public int basicFloorStyle, iFancyFloorSealIDX, ookAcademyLawnValue;
 
-        List<dmObject> containedObjects;
+        List<dmActor> containedObjects;
         bool bLOSForced, bForcedLOSValue;
 
         public WorldTile()
         {
-            containedObjects = new List<dmObject>();
+            containedObjects = new List<dmActor>();
             iOwningRoom = -1;
             pathTerrain = TerrainType.TT_PLAINS;
             tintColor = Color.White;
@@ -69,7 +69,7 @@ namespace DungeonMans
         public WorldTile(WorldTile archetype)
         {
             CopyTile(archetype);
-            containedObjects = new List<dmObject>();
+            containedObjects = new List<dmActor>();
         }
 
         /// <summary>Copies every field of the other tile; the contained list is shared, not cloned.</summary>
@@ -102,7 +102,7 @@ namespace DungeonMans
             iDepthFromCenter = o.iDepthFromCenter; iTimesUsedAsDungeonDoorway = o.iTimesUsedAsDungeonDoorway;
         }
 
-        public List<dmObject> ContainedObjects()
+        public List<dmActor> ContainedObjects()
         {
             return containedObjects;
         }
@@ -114,13 +114,13 @@ namespace DungeonMans
 
         public void AddObjectToContainedList(dmObject obj)
         {
-            if (!containedObjects.Contains(obj))
-                containedObjects.Add(obj);
+            if (!containedObjects.Contains(obj as dmActor))
+                containedObjects.Add((dmActor)obj);
         }
 
         public void RemoveObjectFromContainedList(dmObject obj)
         {
-            containedObjects.Remove(obj);
+            containedObjects.Remove(obj as dmActor);
         }
 
         public void ClearContainedObjectsList()
@@ -130,7 +130,7 @@ namespace DungeonMans
 
         public bool ContainsObject(dmObject obj)
         {
-            return containedObjects.Contains(obj);
+            return containedObjects.Contains(obj as dmActor);
         }
 
         public bool IsEmpty()

@@ -240,7 +240,7 @@ namespace DungeonMans
                         dmStatusEffect s = crit.AddNewStatusEffect(strStatusEffect_Enemy, bannerOwner);
                         s.AssignBanner(this);
                     }
-                    if (useOnTargets != null && useOnTargets.friendlyFireType != PowerFriendlyFireType.target_enemies)
+                    if (useOnTargets != null && useOnTargets.friendlyFireType != PowerFriendlyFireType.only_target_friendlies)
                     {
                         useOnTargets.UsePowerOnTarget(bannerOwner, crit, null);
                         bUsedPower = true;

@@ -22,26 +22,26 @@ namespace DungeonMans
             {
                 for(int y = topLeftCorner.Y; y < (topLeftCorner.Y + iRoomSize); y++)
                 {
-                    ChangeTileToArchetype(x, y, dmTown.TerrainType.TT_FLOOR, false);
+                    ChangeTileToArchetype(x, y, TerrainType.TT_FLOOR, false);
                 }
             }
             // build basic walls (top and bottom)
             for(int x = topLeftCorner.X; x <= (topLeftCorner.X + iRoomSize - 1); x++)
             {
-                ChangeTileToArchetype(x, topLeftCorner.Y - 1, dmTown.TerrainType.TT_WALL_INTERIOR, false);
-                ChangeTileToArchetype(x, topLeftCorner.Y + iRoomSize, dmTown.TerrainType.TT_WALL, false);
+                ChangeTileToArchetype(x, topLeftCorner.Y - 1, TerrainType.TT_WALL_INTERIOR, false);
+                ChangeTileToArchetype(x, topLeftCorner.Y + iRoomSize, TerrainType.TT_WALL, false);
             }
             // build basic walls (left and right)
             for (int y = topLeftCorner.Y; y <= (topLeftCorner.Y + iRoomSize - 1); y++)
             {
-                ChangeTileToArchetype(topLeftCorner.X - 1, y, dmTown.TerrainType.TT_WALL, false);
-                ChangeTileToArchetype(topLeftCorner.X + iRoomSize, y, dmTown.TerrainType.TT_WALL, false);
+                ChangeTileToArchetype(topLeftCorner.X - 1, y, TerrainType.TT_WALL, false);
+                ChangeTileToArchetype(topLeftCorner.X + iRoomSize, y, TerrainType.TT_WALL, false);
             }
             // base four corners
-            ChangeTileToArchetype(topLeftCorner.X, topLeftCorner.Y, dmTown.TerrainType.TT_WALL_INTERIOR, false);
-            ChangeTileToArchetype(topLeftCorner.X + iRoomSize - 1, topLeftCorner.Y, dmTown.TerrainType.TT_WALL_INTERIOR, false);
-            ChangeTileToArchetype(topLeftCorner.X, topLeftCorner.Y + iRoomSize - 1, dmTown.TerrainType.TT_WALL, false);
-            ChangeTileToArchetype(topLeftCorner.X + iRoomSize - 1, topLeftCorner.Y + iRoomSize - 1, dmTown.TerrainType.TT_WALL, false);
+            ChangeTileToArchetype(topLeftCorner.X, topLeftCorner.Y, TerrainType.TT_WALL_INTERIOR, false);
+            ChangeTileToArchetype(topLeftCorner.X + iRoomSize - 1, topLeftCorner.Y, TerrainType.TT_WALL_INTERIOR, false);
+            ChangeTileToArchetype(topLeftCorner.X, topLeftCorner.Y + iRoomSize - 1, TerrainType.TT_WALL, false);
+            ChangeTileToArchetype(topLeftCorner.X + iRoomSize - 1, topLeftCorner.Y + iRoomSize - 1, TerrainType.TT_WALL, false);
        
             // build door
             CreateDoorAtLocation(GetTile(center.X, topLeftCorner.Y + iRoomSize), theGame);
@@ -57,16 +57,16 @@ namespace DungeonMans
         {
             for(int x = topLeftCorner.X; x < topLeftCorner.X + 9; x++)
             {
-                ChangeTileToArchetype(x, topLeftCorner.Y, dmTown.TerrainType.TT_WALL3, false);
-                ChangeTileToArchetype(x, topLeftCorner.Y + 9, dmTown.TerrainType.TT_WALL3, false);
+                ChangeTileToArchetype(x, topLeftCorner.Y, TerrainType.TT_WALL3, false);
+                ChangeTileToArchetype(x, topLeftCorner.Y + 9, TerrainType.TT_WALL3, false);
             }
             for(int y = topLeftCorner.Y; y < topLeftCorner.Y + 10; y++)
             {
-                ChangeTileToArchetype(topLeftCorner.X, y, dmTown.TerrainType.TT_WALL3, false);
-                ChangeTileToArchetype(topLeftCorner.X + 9, y, dmTown.TerrainType.TT_WALL3, false);
+                ChangeTileToArchetype(topLeftCorner.X, y, TerrainType.TT_WALL3, false);
+                ChangeTileToArchetype(topLeftCorner.X + 9, y, TerrainType.TT_WALL3, false);
             }
             // add an entrance
-            ChangeTileToArchetype(topLeftCorner.X, topLeftCorner.Y + 5, dmTown.TerrainType.TT_PLAINS, false);
+            ChangeTileToArchetype(topLeftCorner.X, topLeftCorner.Y + 5, TerrainType.TT_PLAINS, false);
 
             // fill with wurms
             for (int i = 0; i < 8; i++)

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using LandaNix;
 using System.Xml;
 
 namespace DungeonMans

@@ -112,6 +112,12 @@ namespace DungeonMans
 
         public CreatureGender gender;
 
+        // The possessive pronoun for the creature's gender, as in "for his guests".
+        public string himHerString
+        {
+            get { return gender == CreatureGender.male ? "his" : gender == CreatureGender.female ? "her" : gender == CreatureGender.creature ? "its" : "their"; }
+        }
+
         protected CachedBattleData battleDataCache;
 
         /// <summary>
@@ -1012,7 +1018,7 @@ namespace DungeonMans
             }
         }
 
-        public virtual bool AddPointToMastery(string strMastery, bool bPointProvidedByEffect)
+        public virtual bool AddPointToMastery(string strMastery, bool bPointProvidedByEffect = false)
         {
             dmMastery curArch = null;
             foreach (dmMastery mast in masteries)
@@ -2587,7 +2593,7 @@ namespace DungeonMans
             }
 
             //natural weapon, can always equip
-            if ((e.itemInfoFlags & ItemInformation.FORBIDDEN_NONE) != 0 || (e.itemInfoFlags & ItemInformation.GEAR_WEAPON_NONE) != 0)
+            if ((e.itemInfoFlags & (ulong)ItemInformation.FORBIDDEN_NONE) != 0 || (e.itemInfoFlags & (ulong)ItemInformation.GEAR_WEAPON_NONE) != 0)
             {
                 return true;
             }
@@ -2605,7 +2611,7 @@ namespace DungeonMans
             }
 
             //only shields can go in off hand as a forbidden
-            if (!(e is dmShield) && slot == ESlot.ES_LeftHand && (proficientEquippableTypes & ItemInformation.FORBIDDEN_SHIELD) == 0)
+            if (!(e is dmShield) && slot == ESlot.ES_LeftHand && (proficientEquippableTypes & (ulong)ItemInformation.FORBIDDEN_SHIELD) == 0)
             {
                 return false;
             }
@@ -2635,6 +2641,7 @@ namespace DungeonMans
         {
             dmGame game = dmUtilities.theGame;
             dmItem removedItem = null;
+            swappedOutItem = null;
 
             if (equipMe == null)
             {
@@ -4249,7 +4256,7 @@ namespace DungeonMans
                 return false;
             }
 
-            if ( ((chamberedSpecialPower.tileTargetFlags & EPowerTileTargetFlags.PTT_NON_EMPTY_TILE) != 0 &&
+            if ( ((chamberedSpecialPower.tileTargetFlags & (int)EPowerTileTargetFlags.PTT_NON_EMPTY_TILE) != 0 &&
                 targetActor == null) )
             {
                 bool bBreakQ = false;
@@ -5007,7 +5014,7 @@ namespace DungeonMans
             if (equippedItems[(int)ESlot.ES_RightHand] != null && equippedItems[(int)ESlot.ES_RightHand] is dmWeapon &&
                 equippedItems[(int)ESlot.ES_LeftHand] != null && equippedItems[(int)ESlot.ES_LeftHand] is dmWeapon)
             {
-                currentEquipped |= ItemInformation.PERK_REQUIRED_DUAL_WIELD;
+                currentEquipped |= (ulong)ItemInformation.PERK_REQUIRED_DUAL_WIELD;
             }
 
             CalculateSetBonuses();
@@ -5261,7 +5268,7 @@ namespace DungeonMans
         /// <param name="itemID"></param>
         /// <param name="bAndDestroy"></param>
         /// <returns></returns>
-        public dmItem RemoveItemFromInventory(dmItem targetItem, bool bAndDestroy)
+        public dmItem RemoveItemFromInventory(dmItem targetItem, bool bAndDestroy = false)
         {
             if (this is dmHero) { dmArmory.DirtyHeroVaultCache(); }
             // and the inventory 

@@ -997,7 +997,7 @@ namespace DungeonMans
             GenerateRenderTiles();
         }
 
-        public virtual dmCreature SpawnCreature(LocValue location, string arch, int anchorRange)
+        public virtual dmCreature SpawnCreature(LocValue location, string arch, int anchorRange = -1)
         {
             dmCreature create = (dmCreature)theGame.SpawnActorFromArchetype(arch);
             GetTile(location).AddObjectToContainedList((dmActor)create);

@@ -30,7 +30,7 @@ namespace DungeonMans
             dmUtilities.SeedWorldGenerator(WorldGenSeed);
 
             theGame = _theGame;
-            genData = theGame.GetGenerationDataArchetype(strGenData);
+            genData = (dmAreaData)theGame.GetGenerationDataArchetype(strGenData);
             dunData = genData as dmDungeonData;
             theGame = _theGame;
 

@@ -25,7 +25,7 @@ namespace DungeonMans
         {                       
             dmUtilities.SeedWorldGenerator(WorldGenSeed);
 
-            genData = theGame.GetGenerationDataArchetype(strGenData);
+            genData = (dmAreaData)theGame.GetGenerationDataArchetype(strGenData);
             dunData = genData as dmDungeonData;
 
             floorNum = _floorNum;
@@ -374,7 +374,7 @@ namespace DungeonMans
         public bool GenerateHallwayFromRoomToRoom(dmDungeonRoom startRoom, dmDungeonRoom endRoom, dmGame theGame, int iBaseRoomDoorToUse, int iEndRoomDoorToUse)
         {
             // With door indices of -1, room centers are used as the endpoints.
-            dmCreature hallwayFinder = new dmDungeonHallwayBuilder();
+            dmCreature hallwayFinder = new dmHallwayCrawler();
 
             WorldTile empireStateBuilding = iBaseRoomDoorToUse > -1 ? GetTile(iBaseRoomDoorToUse) : GetTile(startRoom.roomCenter);
             WorldTile hockeyArena = iEndRoomDoorToUse > -1 ? GetTile(iEndRoomDoorToUse) : GetTile(endRoom.roomCenter);

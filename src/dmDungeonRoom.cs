@@ -109,7 +109,7 @@ namespace DungeonMans
             // Saves made before world version 4 do not hold this flag, so for them it stays at its
             // default of false. The check must stay in step with the version that started writing
             // it.
-            if (dmUtilities.theGame.Global_WorldVersionInSaveFile >= 4)
+            if ((int)dmUtilities.theGame.Global_WorldVersionInSaveFile >= 4)
                 bForbidStairs = r.ReadBoolean();
         }
 

@@ -506,9 +506,9 @@ namespace DungeonMans
             base.RemoveMeFromGame(theGame);
         }
 
-        public void SetAnchorActor(dmActor anchor)
+        public void SetAnchorActor(dmObject anchor)
         {
-            SetAnchorActor(anchor, false);
+            SetAnchorActor((dmActor)anchor, false);
             
         }
         public void SetAnchorActor(dmActor anchor, bool bAnchorParticlesToo)

@@ -500,8 +500,8 @@ namespace DungeonMans
 		public override bool BossIsSlain( dmMonster boss )
 		{
 			dmAudio.StopMusic();
-			dmAudio.PlayTrack( TrackListing.dungeon_victory_01 );
-			dmAudio.QueueTrack( TrackListing.academy );
+			dmAudio.PlayTrack( TrackListing.DUNGEON_VICTORY );
+			dmAudio.QueueTrack( TrackListing.ACADEMY );
 
 			dmDialogBox victoryDialog = new dmDialogBox();
 			victoryDialog.strDialogText = "With the leader of the Conquering Warlords defeated, the Duke's army assaults the fortress! Before long, lordship over " + dunData.strName + " shifts back to the side of the Wise Selvri.";

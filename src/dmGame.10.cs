@@ -736,7 +736,7 @@ namespace DungeonMans
 
                 case "itemnewnesstest":
                     {
-                        List<dmItem> invList = dungeonMans.GetInventoryList();
+                        IList<dmItem> invList = dungeonMans.GetInventoryList();
                         foreach (dmItem it in invList)
                         {
                             if (dmUtilities.RandomInt() % kMaxInventoryTabs < 2)
@@ -1069,7 +1069,7 @@ namespace DungeonMans
                         //this spawns a town with no town archetype.  It'll be basically a dungeon with Town City Data.
                         //Should auto register the new entrance with the Gazetteer
                         int generatedDungeonEntry4 = dmGazetteer.AddTownInfo("towm", "town_generation_data", dungeonMans.Location, theCurrentLevel.DetermineThreatFromLocation(dungeonMans.Location)); ;
-                        GazetteerDungeonEntry testGDE4 = dmGazetteer.GetGTEForTown("towm", ref generatedDungeonEntry4);
+                        GazetteerTownEntry testGDE4 = dmGazetteer.GetGTEForTown("towm", ref generatedDungeonEntry4);
 
                         dmGateway test = theCurrentLevel.PlaceAreaEntranceForDataType(dungeonMans.Location, "town_generation_data");
                         test.iDestinationFloor = 1;

@@ -316,7 +316,7 @@ namespace DungeonMans
 			if (fSongAndDanceTimer > 7.0f)
 			{
 				dmAudio.StopMusic();
-				dmAudio.PlayTrack(TrackListing.dungeon_victory_01);
+				dmAudio.PlayTrack(TrackListing.DUNGEON_VICTORY);
 				dmAudio.QueueTrack(thisLevel.dunData.trackBGM);
 
 				bSongAndDanceMode = false;

@@ -511,7 +511,7 @@ namespace DungeonMans {
             dmGazetteer.ClearGazetteer(this);
             bWaitingForPlayerToPressEnterOrSpace = false;
             for (int index = 0; index < logMessages.Length && logMessages[index] != null; ++index)
-                logMessages[index] = (dmLogMessage)null;
+                logMessages[index] = (logMessageInfo)null;
             if (!LoadGazetteerData())
             {
                 mainMenu.strErrorText = "[dmerror_cant_find_gazetteer_file]";
@@ -535,7 +535,7 @@ namespace DungeonMans {
                 StartFadeUpFromBlack(5f, true);
                 gamePhase = GameTurnPhase.PauseGamePhase;
                 eventOnFade = FadeEvents.start_new_game;
-                dmAudio.PlayTrack(TrackListing.academy);
+                dmAudio.PlayTrack(TrackListing.ACADEMY);
             }
             else
             {
@@ -582,7 +582,7 @@ namespace DungeonMans {
                     SpawnDebugDungeonmans();
                 allActors.Add((dmActor)dungeonMans);
                 allUpdateActors.Add((dmUpdateActor)dungeonMans);
-                dungeonMans.Location = theCurrentLevel.GetStartLocation((dmActor)null);
+                dungeonMans.Location = theCurrentLevel.GetStartLocation((dmGateway)null);
                 AddStringToLog("{Adventurer|name=" + strPlayerName + "|class=" + dungeonMans.strFriendlyClassName + "} [log_is_ready]");
             }
             else

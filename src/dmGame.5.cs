@@ -567,7 +567,7 @@ namespace DungeonMans
                             newMap = new dmAcademy();
                             newMap.GenerateWorld(rand.Next(), this, currentActivatedGateway.levelName, 0, currentActivatedGateway.areaGenerationData, myAreaThreat); // create a new level of the given level
                             this.theCurrentLevel = newMap;
-                            dmAudio.EnterArea(TrackListing.academy, 0.0f);
+                            dmAudio.EnterArea(TrackListing.ACADEMY, 0.0f);
 
 
                             break;
@@ -887,7 +887,7 @@ namespace DungeonMans
         }
 
 
-        public bool EquipHeroItemBasedOnSelectionInEquipmentManager(bool bAltSlot)
+        public bool EquipHeroItemBasedOnSelectionInEquipmentManager(bool bAltSlot = false)
         {
             if (this.iOokInvItemIdx < 0 || iOokInvItemIdx >= this.displayInventoryList.Count)
             {

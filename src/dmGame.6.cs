@@ -341,7 +341,7 @@ namespace DungeonMans
 				}
 			}
 
-			if (gamePhase != GamePhase.GP_MainGame || !dungeonMans.DoneSmoothMoving())
+			if (gamePhase != GameTurnPhase.WaitForHeroAction || !dungeonMans.DoneSmoothMoving())
 				return;
 
 

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
-using Alarm = dmAlarmClock.dmAlarmClockEvent;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 
 namespace DungeonMans

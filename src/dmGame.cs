@@ -150,7 +150,7 @@ namespace DungeonMans
 		public bool bShouldShowEquippedItemsInInventoryList;
 		public bool bOnlyShowUnidItemsInInventoryList;
 		public dmSpecialPower powerToUseOnSelectedItem = null;
-		public dmSprite spriteOfPowerToUseOnSelectedItem = null;
+		public dmSprite spriteOfPowerToUseOnSelectedItem;
 		public string strNameOfItemToUseOnSelectedItem;
 
 		// Which column on the paper doll is the cursor on?

@@ -618,11 +618,6 @@ namespace DungeonMans
                         if (selectedConsumable != null)
                         {
                             dungeonMans.UseConsumable(selectedConsumable, this);
-                            selectedConsumable.iUsesRemaining--;
-                            if (selectedConsumable.iUsesRemaining <= 0)
-                            {
-                                selectedConsumable.RemoveMeFromGame(this);
-                            }
                         }
                     }
                 }

@@ -517,7 +517,7 @@ namespace DungeonMans
                 theGame.dungeonMans.AddPointToMastery("mastery_grimdark_darkmans", true);
 
                 dmAudio.StopMusic();
-                dmAudio.PlayTrack(TrackListing.dungeon_victory_01);
+                dmAudio.PlayTrack(TrackListing.DUNGEON_VICTORY);
                 dmAudio.QueueTrack(theGame.theCurrentLevel.genData.trackBGM);
                 return true;
             }
@@ -1070,7 +1070,7 @@ namespace DungeonMans
 
         }
 
-        public static GazetteerDungeonEntry GenerateRumoredDungeonBasedOnLocation(LocValue centralLocation, string strForcedDungeonArc)
+        public static GazetteerDungeonEntry GenerateRumoredDungeonBasedOnLocation(LocValue centralLocation, string strForcedDungeonArc = null)
         {
             int iTries = 0;
             int iMinRange = 10;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LandaNix;
 using Microsoft.Xna.Framework;
 
 namespace DungeonMans

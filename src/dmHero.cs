@@ -260,7 +260,7 @@ namespace DungeonMans
                 return;
             }
 
-            if (theGame.bDelayingUpdate || (theGame.gamePhase != GamePhase.GP_MainGameLoop))
+            if (theGame.bDelayingUpdate || (theGame.gamePhase != GameTurnPhase.WaitForHeroAction))
                 return;
 
             theGame.currentActivatedGateway = null;
@@ -1143,7 +1143,7 @@ namespace DungeonMans
             return iMyRawGadgetValue;
         }
 
-        public virtual bool AwardXP(int awardAmount, bool bPostMessage)
+        public virtual bool AwardXP(int awardAmount, bool bPostMessage = true)
         {
             dmGame theGame = dmUtilities.theGame;
 

@@ -7,9 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 
-using DungeonMans.World;
 
-using DungeonMans.GazetteerData;
 
 namespace DungeonMans
 {
@@ -208,14 +206,14 @@ namespace DungeonMans
             if (!bMainMusicStarted)
             {
                 bMainMusicStarted = true;
-                dmAudio.PlayTrack(TrackListing.title);
+                dmAudio.PlayTrack(TrackListing.TITLE);
             }
             if (bAboutToLaunchSavedGame)
             {
                 Dialog_LaunchSavedGame();
                 if (bGameLoadedReadyToGo)
                 {
-                    fReadyToGoTimer -= theGame.frameDeltaTime;
+                    fReadyToGoTimer -= (float)theGame.frameDeltaTime;
                     if (fReadyToGoTimer < 0)
                     {
                         bGameLoadedReadyToGo = false;
@@ -408,7 +406,7 @@ namespace DungeonMans
                 {
                     loadableWorldData selectedLWD = loadableHeroes[theGame.iSaveSlot];
 
-                    fReadyToGoTimer -= theGame.frameDeltaTime;
+                    fReadyToGoTimer -= (float)theGame.frameDeltaTime;
                     theGame.theRenderer.DrawMainMenu_FadedScreen(fReadyToGoTimer, 3.0f);
                     if (fReadyToGoTimer <= 0.0f)
                     {
@@ -991,7 +989,7 @@ namespace DungeonMans
 
             if (bGameLoadedReadyToGo)
             {
-                fReadyToGoTimer -= theGame.frameDeltaTime;
+                fReadyToGoTimer -= (float)theGame.frameDeltaTime;
                 theGame.theRenderer.DrawMainMenu_FadedScreen(fReadyToGoTimer, 3.0f);
                 if (fReadyToGoTimer <= 0.0f)
                 {
@@ -1196,7 +1194,7 @@ namespace DungeonMans
             }
             if (bGameLoadedReadyToGo)
             {
-                fReadyToGoTimer -= theGame.frameDeltaTime;
+                fReadyToGoTimer -= (float)theGame.frameDeltaTime;
                 theGame.theRenderer.DrawMainMenu_FadedScreen(fReadyToGoTimer, 3.0f);
                 if (fReadyToGoTimer <= 0.0f)
                 {
@@ -1554,7 +1552,7 @@ namespace DungeonMans
             vCurPos.Y += 64;
             r.DrawWordWrappedString(" ⍦䚷䴂嫜ߖ⍷寺ݢ⸵⸏ʨᨏᗆ䨇Ď䙜呙΅大繃旙ᢒпլ⛳◲ů  觯ࠏɕũॵ栨좪ԉ½Ͼ㤡倱௱㆜ݿᔳﭤḭᐫǗ̜ٗ⽨ۍâᨤᏆ儧ֆ秿⪟┯㫲౨㐐̨凾氿఺夯᏷伟䋾㞉昣ಱൿܿᐫбℍ┄塼ⅆᬰ洄乒━朕৑橍橣ܿᐫڗΏ嫘塳㻳ṓ┿ഊ⡫㩠┯㫲৑橍橣ᜯᆗ⾎⪗㰷ҨػসՏͮ剪⮩♿å涿貏⋏½⒫㱉π䉉ᤨޏ๏ڮ卟啞᯾", vCurPos, 1150);
 
-            fPreviewTimer += theGame.frameDeltaTime;
+            fPreviewTimer += (float)theGame.frameDeltaTime;
             if (fPreviewTimer > 5)
             {
                 r.SetActiveFont(r.fontNyala48);

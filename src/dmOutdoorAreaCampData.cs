@@ -1,5 +1,4 @@
 using System;
-using LandaNix;
 
 namespace DungeonMans
 {

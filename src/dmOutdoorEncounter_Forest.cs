@@ -65,9 +65,9 @@ namespace DungeonMans
             gatewayOutOfArea.Location.Y = 0;
             AddObjectToTile(gatewayOutOfArea, 0, 0);                
 
-            if (theGame.oe_startCondition == outdoorEncounterStartCondition.START_CAMPING)
+            if (theGame.oe_startCondition == OverworldEncounterStartCondition.normal)
             {
-                // A camping start sits near the west edge; any other start condition puts the hero
+                // A normal start sits near the west edge; any other start condition puts the hero
                 // at x 30.
                 startLocation = new LocValue(5, (iWorldSizeY / 2));
             }

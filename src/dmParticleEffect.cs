@@ -199,7 +199,7 @@ namespace DungeonMans
             bSuspendGameWhileExists = true;
             dmUtilities.theGame.StopGameLogicUpdatingThisTick();
         }
-        public void AddEmitterOnEnd(string strEmitterName, dmActor optionalActorTarget, int iOptionalSlotNumber)
+        public void AddEmitterOnEnd(string strEmitterName, dmActor optionalActorTarget, int iOptionalSlotNumber = 0)
         {
             if (iOptionalSlotNumber == 0)
             {

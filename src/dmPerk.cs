@@ -18,7 +18,7 @@ namespace DungeonMans
 		public float fGadgetModifier = 0.00f;
 		public float fMoneyDropModifier = 0.00f;
 
-		public BonusTreasureRolls extraTreasureTable = null;
+		public BonusTreasureRolls extraTreasureTable;
 		public int iMagicFind = 0;
 
 		// can you choose this perk for a new game?

@@ -57,7 +57,6 @@ namespace DungeonMans
 					// This is the 'damage' of the weapon
 					case "rangeddamage":
 						rangedDamageString = val.ToLowerInvariant();
-						spriteName = val;
 						break;
 
 					// How many points to add to player's ranged hit chance if using this weapon

@@ -46,7 +46,7 @@ namespace DungeonMans
 
             // we start by placing the walls
             WorldTile tile;
-            dmTerrainTileType floorTile = owningLevel.dunData.terrainTileTypes[(int)TerrainType.TT_DUNGEON_BASE];
+            string floorTile = owningLevel.dunData.terrainTileTypes[(int)TerrainType.TT_DUNGEON_BASE];
             // we're doing a special huge room egress
             for (int xxx = iLeftEdge; xxx <= iRightEdge; ++xxx)
             {
@@ -236,7 +236,7 @@ namespace DungeonMans
                 }
             }
             dmAudio.StopEverything();
-            dmAudio.PlayTrack(TrackListing.dungeon_danger_01);
+            dmAudio.PlayTrack(TrackListing.DUNGEON_DANGER);
 
             // Bosses can use specific banters - it is the AI tag with _boss_banter_table appended
             int iNumBanterResponses = dmUtilities.GetNumberOfTableEntries(bossCreature.strBanterTag + "_boss_banter_table");

@@ -191,7 +191,7 @@ namespace DungeonMans
             owningLevel.AddObjectToTile( exitGateway, hero.Location.X, hero.Location.Y );
 
             dmAudio.StopMusic();
-            dmAudio.PlayTrack( TrackListing.dungeon_victory_01 );
+            dmAudio.PlayTrack( TrackListing.DUNGEON_VICTORY );
 
             dmDialogBox victoryBox = new dmDialogBox();
 

@@ -1,7 +1,6 @@
 using System.Diagnostics.Contracts;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using dvEntityDef;
 using System.Xml;
 
 namespace DungeonMans

@@ -497,7 +497,7 @@ namespace DungeonMans
                                  ""
                             };
             string intro = "";
-            if ((hero.enabledClassFeatures & (uint)dmHero.ClassFeature.CF_Snarky) != 0)
+            if ((hero.enabledClassFeatures & (uint)ClassFeatures.CF_Snarky) != 0)
             {
                 intro = "";
             }

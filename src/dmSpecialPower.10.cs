@@ -38,7 +38,7 @@ namespace DungeonMans
             dmUtilities.theGame.bOnlyShowUnidItemsInInventoryList = false;
             if (invoker is dmCreature)
             {
-                ((invoker as dmCreature).chamberedSpecialPower = null);
+                (invoker as dmCreature).chamberedSpecialPower = null;
             }
         }
 
@@ -59,7 +59,7 @@ namespace DungeonMans
 
             if (invoker is dmCreature)
             {
-                ((invoker as dmCreature).chamberedSpecialPower = null);
+                (invoker as dmCreature).chamberedSpecialPower = null;
             }
         }
 

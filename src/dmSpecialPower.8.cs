@@ -17,7 +17,7 @@ namespace DungeonMans
             foreach ( dmObject obj in theGame.theCurrentLevel.GetTile( startLocation ).ContainedObjects() ) 
             {
                 dmCreature creature = obj as dmCreature;
-                if ( creature != null && !targets.Contains( creature ) && PowerCanTargetThisObject( attacker, creature ) && creature.smoothMovement.vDestinationPosition == startLocation )
+                if ( creature != null && !targets.Contains( creature ) && PowerCanTargetThisObject( attacker, creature ) && (LocValue)creature.smoothMovement.vDestinationPosition == startLocation )
                 {
                     targets.Add( (dmCreature) obj );
                 }

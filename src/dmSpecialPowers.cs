@@ -162,7 +162,7 @@ namespace DungeonMans
                 defender.GiveStamina(manaToReturn);
             }
 
-            if ((defender.enabledClassFeatures & dmCreature.dmClassFeatures.FEAT_ARMOR_THORNS) != 0)
+            if ((defender.enabledClassFeatures & (int)ClassFeatures.FEAT_ARMOR_THORNS) != 0)
             {
                 dmUtilities.FireArmorThornsAttack(defender, meterFill);
             }
@@ -183,7 +183,7 @@ namespace DungeonMans
                 
             }
 
-            if ((defender.enabledClassFeatures & dmCreature.dmClassFeatures.FEAT_ARMOR_THORNS) != 0)
+            if ((defender.enabledClassFeatures & (int)ClassFeatures.FEAT_ARMOR_THORNS) != 0)
             {
                 dmUtilities.FireArmorThornsAttack(defender, meterFill);
             }

@@ -42,6 +42,11 @@ namespace DungeonMans
         public int xAnimLoc;
         public int yAnimLoc;
 
+        public Rectangle toRectangle()
+        {
+            return new Rectangle(xLoc, yLoc, Width, Height);
+        }
+
         public void PlayAnim(string strAnim, wg2DRenderer theRenderer)
         {
             // An unknown animation name leaves the current animation playing.

@@ -996,7 +996,7 @@ namespace DungeonMans
                                 else if (IsExteriorFloorTile(checkTile))
                                 {
                                     //if it's a snow shadow tile then change it to snow
-                                    if (checkTile.floorShadowStyle != TerrainType.TT_NULL)//for snow
+                                    if (checkTile.floorShadowStyle != WorldTile.ookTileShadow.none)//for snow
                                     {
                                         ConvertTileFloorTextureDataToExteriorFloor(checkTile);
                                     }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.Contracts;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using dvEntityDef;
 
 namespace DungeonMans
 {

@@ -15,12 +15,27 @@ namespace DungeonMans
         /// </summary>
         public static bool MeleeAttack(dmActor attacker, dmActor defender, dmGame game, dmSpecialPower power = null, dmWeapon weapon = null)
         {
-            return ResolveAttack(DamageTypes.DMG_MELEE, attacker, defender, game, power, weapon, attacker.Location);
+            bool bHit = ResolveAttack(DamageTypes.DMG_MELEE, attacker, defender, game, power, weapon, attacker.Location);
+            dmCreature c = attacker as dmCreature;
+            // Perk-granted secondary attacks follow the first swing, once per round.
+            while (c != null && c.iSecondaryMeleeAttacks > 0 && !defender.bRemove && !defender.bKilledAndNeedToHandleDeadEvent)
+            {
+                c.iSecondaryMeleeAttacks--;
+                bHit |= ResolveAttack(DamageTypes.DMG_MELEE, attacker, defender, game, power, weapon, attacker.Location);
+            }
+            return bHit;
         }
 
         public static bool RangedAttack(dmActor attacker, dmActor defender, dmGame game, dmSpecialPower power = null, dmWeapon weapon = null)
         {
-            return ResolveAttack(DamageTypes.DMG_RANGED, attacker, defender, game, power, weapon, attacker.Location);
+            bool bHit = ResolveAttack(DamageTypes.DMG_RANGED, attacker, defender, game, power, weapon, attacker.Location);
+            dmCreature c = attacker as dmCreature;
+            while (c != null && c.iSecondaryRangedAttacks > 0 && !defender.bRemove && !defender.bKilledAndNeedToHandleDeadEvent)
+            {
+                c.iSecondaryRangedAttacks--;
+                bHit |= ResolveAttack(DamageTypes.DMG_RANGED, attacker, defender, game, power, weapon, attacker.Location);
+            }
+            return bHit;
         }
 
         /// <summary>

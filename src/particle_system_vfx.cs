@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using WhiteGarden2D;
 
 namespace DungeonMans
 {

@@ -54,7 +54,7 @@ namespace DungeonMans
             
             if (theInput.bShiftIsDown && containedItem != null && containedItem.CanBeIdentifiedViaClick())
             {
-                List<dmItem> inventoryItems = dmUtilities.theGame.dungeonMans.GetInventoryList();
+                IList<dmItem> inventoryItems = dmUtilities.theGame.dungeonMans.GetInventoryList();
                 foreach(dmItem il in inventoryItems) {
                     if(il.ArchetypeName == "scroll_identify"){
                         return MouseActionState.identify;
@@ -111,11 +111,11 @@ namespace DungeonMans
                     bool bEquipSuccess = false;
                     if (hero.IsSlotValidForItem(itemToEquip, currentSlot))
                     {
-                        bEquipSuccess = hero.EquipItemInSlot(itemToEquip, currentSlot, out itemDecoup);
+                        bEquipSuccess = hero.EquipItemInSlot(itemToEquip, currentSlot, ref itemDecoup);
                     }
                     else
                     {
-                        bEquipSuccess = hero.Equip((dmEquippable)itemToEquip, false, out itemDecoup);
+                        bEquipSuccess = hero.Equip((dmEquippable)itemToEquip, false, ref itemDecoup);
                     }
 
                     if (bEquipSuccess == false && itemDecoup == null)
@@ -384,7 +384,7 @@ namespace DungeonMans
                     else
                     {
                         theGame.AddStringToLog("");
-                        theGame.dungeonMans.Equip((dmEquippable)containedItem, false, out containedItem);
+                        theGame.dungeonMans.Equip((dmEquippable)containedItem, false, ref containedItem);
                     }
                 }
             }

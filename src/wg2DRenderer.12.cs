@@ -114,7 +114,7 @@ namespace DungeonMans
             return 0;
         }
 
-        public int DrawItemWithInfo(int xScreenPos, int yScreenPos, dmItem currentItem, bool bDrawForVendor, dmItem compareAgainstItem)
+        public int DrawItemWithInfo(int xScreenPos, int yScreenPos, dmItem currentItem, bool bDrawForVendor = false, dmItem compareAgainstItem = null)
         {
             return ook_ui_DrawItemWithInfo(xScreenPos, yScreenPos, currentItem, bDrawForVendor, compareAgainstItem);
         }

@@ -359,7 +359,7 @@ namespace DungeonMans
             }
         }
 
-        public void DrawSelectSword(Vector2 tip, bool bHiltToTheLeft)
+        public void DrawSelectSword(Vector2 tip, bool bHiltToTheLeft = true)
         {
             float fTimer = theGame.dungeonMans.glowEffectTimer;
             if (bHiltToTheLeft)

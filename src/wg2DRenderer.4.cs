@@ -82,7 +82,7 @@ namespace DungeonMans
             DrawString(((char)EvlatroCharacter.KEY_CIRC_FORWARD_SLASH).ToString() + ((char)EvlatroCharacter.KEY_CIRC_5).ToString() + " " + ((char)EvlatroCharacter.KEY_CIRC_F).ToString(), new Vector2(316 + 134, 356 + 4), EvlatroColor.Cyan);
             DrawString(((char)EvlatroCharacter.STAT_STAMINAICON).ToString() + " " + ((char)EvlatroCharacter.KEY_CIRC_S).ToString(), new Vector2(316 + 184, 356 + 4), EvlatroColor.Yellow);
             if ((theHero.enabledClassFeatures & 2) != 0) DrawString("Pulses", new Vector2(316 + 74, 356 + 4), Color.LightGreen);
-            if (theHero.maxIre > 0) DrawString(EvlatroCharacter.STAT_HEALTHICON.ToString() + " " + EvlatroCharacter.KEY_CIRC_K.ToString(), new Vector2(316 + 14, 356 + 4), EvlatroColor.Orange);
+            if (theHero.maxIre > 0) DrawString(((char)EvlatroCharacter.STAT_HEALTHICON).ToString() + " " + ((char)EvlatroCharacter.KEY_CIRC_K).ToString(), new Vector2(316 + 14, 356 + 4), EvlatroColor.Orange);
 
             int iPowerIndex = 0;
             if (theGame.iListBoxIndex >= 14) iPowerIndex = theGame.iListBoxIndex - 14;
@@ -327,7 +327,7 @@ namespace DungeonMans
                 DrawDarkBox(800, 100, 6, 3);
 
 
-            DrawString(EvlatroCharacter.STAT_EXP_ICON + " Stats " + EvlatroCharacter.KEY_CIRC_M, new Vector2(824, 132), theMenuColor);
+            DrawString(((char)EvlatroCharacter.STAT_EXP_ICON) + " Stats " + ((char)EvlatroCharacter.KEY_CIRC_M), new Vector2(824, 132), theMenuColor);
 
             theMenuColor = Color.LightGray;
             tempFrame = theUIMouseManager.AddClickFrame(800, 500, 192, 96, 2, "mainingamemenu_" + iFrameId++, dmUICallbacks.GameInMainGameMenu);
@@ -343,7 +343,7 @@ namespace DungeonMans
                 DrawDarkBox(800, 500, 6, 3);
 
 
-            DrawString(EvlatroCharacter.STAT_BACKPACK.ToString() + " Items " + EvlatroCharacter.KEY_CIRC_S, new Vector2(800 + 44, 532), theMenuColor);
+            DrawString(((char)EvlatroCharacter.STAT_BACKPACK).ToString() + " Items " + ((char)EvlatroCharacter.KEY_CIRC_S), new Vector2(800 + 44, 532), theMenuColor);
 
 
 
@@ -360,7 +360,7 @@ namespace DungeonMans
             else
                 DrawDarkBox(550, 300, 6, 3);
 
-            DrawString(EvlatroCharacter.ITEM_SKILL_BOOK + " Skills " + EvlatroCharacter.KEY_CIRC_E, new Vector2(550 + 18, 332), theMenuColor);
+            DrawString(((char)EvlatroCharacter.ITEM_SKILL_BOOK) + " Skills " + ((char)EvlatroCharacter.KEY_CIRC_E), new Vector2(550 + 18, 332), theMenuColor);
 
 
 
@@ -377,7 +377,7 @@ namespace DungeonMans
             else
                 DrawDarkBox(1050, 300, 6, 3);
 
-            DrawString(EvlatroCharacter.ITEM_SCROLL + " Quests " + EvlatroCharacter.KEY_CIRC_Q, new Vector2(1050 + 40, 332), theMenuColor);
+            DrawString(((char)EvlatroCharacter.ITEM_SCROLL) + " Quests " + ((char)EvlatroCharacter.KEY_CIRC_Q), new Vector2(1050 + 40, 332), theMenuColor);
 
             theMenuColor = Color.LightGray;
             tempFrame = theUIMouseManager.AddClickFrame(800, 300, 192, 96, 2, "mainingamemenu_" + iFrameId++, dmUICallbacks.GameInMainGameMenu);
@@ -410,7 +410,7 @@ namespace DungeonMans
                 DrawDarkBox(1050, 100, 6, 3);
 
 
-            DrawString(EvlatroCharacter.STAT_STAMINAICON.ToString() + " Powers " + EvlatroCharacter.KEY_CIRC_Q, new Vector2(1050 + 50, 132), theMenuColor);
+            DrawString(((char)EvlatroCharacter.STAT_STAMINAICON).ToString() + " Powers " + ((char)EvlatroCharacter.KEY_CIRC_Q), new Vector2(1050 + 50, 132), theMenuColor);
 
             theMenuColor = Color.LightGray;
             tempFrame = theUIMouseManager.AddClickFrame(550, 100, 192, 96, 2, "mainingamemenu_" + iFrameId++, dmUICallbacks.GameInMainGameMenu);
@@ -426,7 +426,7 @@ namespace DungeonMans
                 DrawDarkBox(550, 100, 6, 3);
 
 
-            DrawString("Map " + EvlatroCharacter.KEY_CIRC_8, new Vector2(550 + 40, 132), theMenuColor);
+            DrawString("Map " + ((char)EvlatroCharacter.KEY_CIRC_8), new Vector2(550 + 40, 132), theMenuColor);
 
 
 

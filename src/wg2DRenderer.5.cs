@@ -156,10 +156,10 @@ namespace DungeonMans
 
             if(db.dialogInstigator != null && db.bUseInstigatorSpriteList == false)
             {
-                dmTile theTile = theGame.theCurrentLevel.GetTile(db.dialogInstigator.Location);
+                WorldTile theTile = theGame.theCurrentLevel.GetTile(db.dialogInstigator.Location);
                 if(db.dialogInstigator != null)
                 {
-                    dmSprite[] spritesToDraw = db.dialogInstigator.SpritesToDrawInDialogBox();
+                    List<dmSprite> spritesToDraw = db.dialogInstigator.SpritesToDrawInDialogBox();
                     foreach (dmSprite sp in spritesToDraw)
                     {
                         DrawSpriteToScreenCoordinates(sp, xLoc + 16 + (32 - sp.Width/2), yLoc + 16 + 64 - sp.Height, sp.Width, sp.Height, !db.bDontReverseSprite);

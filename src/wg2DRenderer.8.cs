@@ -335,7 +335,7 @@ namespace DungeonMans
             bUseForcedDrawSortValue = false;
         }
 
-        public Vector2 DrawStringCentered(string str, Vector2 vCenter, Color drawColor, int forcedAlpha)
+        public Vector2 DrawStringCentered(string str, Vector2 vCenter, Color drawColor, int forcedAlpha = -1)
         {
             //find the length of the string
             StringBuilder sbStripCodes = new StringBuilder();
@@ -374,7 +374,7 @@ namespace DungeonMans
         {
             return DrawWordWrappedString(str, startLoc, xWrapPoint, false, -1);
         }
-        public int DrawWordWrappedString(string str, Vector2 startLoc, int xWrapPoint, bool bPredictOnly, int forcedAlpha)
+        public int DrawWordWrappedString(string str, Vector2 startLoc, int xWrapPoint, bool bPredictOnly, int forcedAlpha = -1)
         {
             // Null or empty text draws nothing and reports zero lines.
             if(str == null || str == "")
@@ -574,21 +574,22 @@ namespace DungeonMans
 
             return vReturnVector;
         }
-        public void DrawString(string str, Vector2 loc, Color drawColor)
+        public Vector2 DrawString(string str, Vector2 loc, Color drawColor)
         {
             //this version of drawstring is for drawing to the main dungeon window
-            DrawString(str, loc, drawColor, false, -1);
+            return DrawString(str, loc, drawColor, false, -1);
         }
         //draws a string to the view window with the color markup and everything,
         //does not wrap long string, it just leaves this to the 
-        public void DrawString(string str, Vector2 loc, Color drawColor, bool bRightJustified, int forcedAlphaValue)
+        // Returns the size drawn: the pen's advance (icons included) by the font's height.
+        public Vector2 DrawString(string str, Vector2 loc, Color drawColor, bool bRightJustified, int forcedAlphaValue)
         {
             //draw the string left to right, with in-place strings to change it so that it will display flavorful colors and symbols
             //the flavor will show up for a few words, and then the color and sprite will update to say:
             //this ^ttext^ has ^2colory^ colors in it
 
             if(str == null)
-                return;
+                return Vector2.Zero;
 
             //replace symbolomitter characters, if they are in the string. Whee
             str = dmUtilities.ConvertStringMarkupToWords(str);
@@ -615,6 +616,7 @@ namespace DungeonMans
                 loc.X -= codeCounter;
             }
 
+            float fStartX = loc.X;
             //might force the alpha value down?
             if(forcedAlphaValue > 0)
             {
@@ -792,6 +794,7 @@ namespace DungeonMans
                 spriteBatch.DrawString(activeFont.font, m_drawStringChar, loc, drawColor);
                 loc.X += charLen.X - spriteFont_SpacingAdjustment;
             }
+            return new Vector2(loc.X - fStartX, activeFont.font.LineSpacing);
         }//draw a string
 
         public bool ChangeStringDrawColor(char chSelect, ref Color drawColor)

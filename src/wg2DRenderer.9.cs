@@ -162,7 +162,7 @@ namespace DungeonMans
             DrawSpriteToScreenCoordinates(sprite, xScreenPos, yScreenPos, width, height, bReversed, drawColor);
         }
 
-        public void DrawSpriteToGameCoordinates(dmSprite sprite, float xLocation, float yLocation, int width, int height, bool bReversed, Color drawColor, int xOffset, int yOffset)
+        public void DrawSpriteToGameCoordinates(dmSprite sprite, float xLocation, float yLocation, int width, int height, bool bReversed, Color drawColor, int xOffset = 0, int yOffset = 0)
         {
             int xScreenPos = (int)((xLocation - fXScreenPosThisFrame) * fTileSizeThisFrame) + xOffset;
             int yScreenPos = (int)((yLocation - fYScreenPosThisFrame) * fTileSizeThisFrame) + yOffset;
@@ -172,9 +172,9 @@ namespace DungeonMans
             DrawSpriteToScreenCoordinates(sprite, xScreenPos, yScreenPos, width, height, bReversed, drawColor);
         }
 
-        public void DrawSpriteToScreenCoordinates(dmSprite sprite, int xLoc, int yLoc, int width, int height, bool bReversed)
+        public void DrawSpriteToScreenCoordinates(dmSprite sprite, int iNewStartX, int iNewStartY, int iScaleWidth, int iScaleHeight, bool DoMirror = false)
         {
-            DrawSpriteToScreenCoordinates(sprite, xLoc, yLoc, width, height, bReversed, Color.White);
+            DrawSpriteToScreenCoordinates(sprite, iNewStartX, iNewStartY, iScaleWidth, iScaleHeight, DoMirror, Color.White);
         }
 
         public void DrawSpriteToScreenCoordinates(dmSprite sprite, int xLoc, int yLoc, int width, int height, bool bReversed, Color drawColor)
@@ -297,7 +297,7 @@ namespace DungeonMans
 
         }
 
-        public void DrawEffectInWorld(dmSprite sprite, float xWorldLoc, float yWorldLoc, int width, int height, double rotation, Color drawColor, int iSpriteXVariance, bool bReversed, bool bAllowDrawingInAnyDirection)
+        public void DrawEffectInWorld(dmSprite sprite, float xWorldLoc, float yWorldLoc, int width, int height, double rotation, Color drawColor, int iSpriteXVariance = 0, bool bReversed = false, bool bAllowDrawingInAnyDirection = false)
         {
             //convert the xLocation and yLocation (i.e. map/world values) into screen coordinates
             screenPosRect.X = (int)((xWorldLoc - this.fXScreenPosThisFrame) * 64);

@@ -12,8 +12,8 @@ namespace DungeonMans
 {
     public partial class wg2DRenderer
     {
-        public wg2DRenderer.TextureInfo baseEnvironmentTexture = null;
-        public wg2DRenderer.TextureInfo specialSnowflakeTexture = null;
+        public wg2DRenderer.TextureInfo baseEnvironmentTexture;
+        public wg2DRenderer.TextureInfo specialSnowflakeTexture;
         public inventoryPage ookInventoryPage = new inventoryPage();
         public itemcard ookItemCard = new itemcard();
 
@@ -168,7 +168,7 @@ namespace DungeonMans
                 return false;
 
             //  Tile foundation - draw dark tile base
-            int iTileTerrain = levelData.genData.terrainTextureIDs[whichTile.iTerrain];
+            int iTileTerrain = levelData.genData.terrainTextureIDs[(int)whichTile.iTerrain];
             // A nonzero per-tile texture index replaces the terrain lookup. It indexes
             // m_ListOfTextures directly, not terrainTextureIDs.
             if (whichTile.iSpecialSnowflakeTexture != 0)
@@ -186,7 +186,7 @@ namespace DungeonMans
 
             // Tiles with a bottom wall style or their own texture draw as one full 64x64 piece.
             // Only the rest are split into left and right halves.
-            if (whichTile.bottomWallStyle != bottomWallStyles.WS_NONE || whichTile.iSpecialSnowflakeTexture != 0)
+            if (whichTile.bottomWallStyle != WorldTile.ookBottomWallStyle.none || whichTile.iSpecialSnowflakeTexture != 0)
             {
                 sourceRect = whichTile.rectOokWall;
                 spriteBatch.Draw(theTexture.Texture, destRect, sourceRect, colorToUse, 0.0f, originVec, SpriteEffects.None, 1.0f);
@@ -201,15 +201,15 @@ namespace DungeonMans
                 Texture2D leftWallTexture = theTexture.Texture;
                 Texture2D rightWallTexture = theTexture.Texture;
 
-                // Each half can come from a neighbouring wall's terrain. WT_NONE keeps the tile's
+                // Each half can come from a neighbouring wall's terrain. TT_NULL keeps the tile's
                 // own texture for that half.
-                if (whichTile.leftWallTerrain != wallTerrainTypes.WT_NONE)
+                if (whichTile.leftWallTerrain != TerrainType.TT_NULL)
                 {
                     // The wall terrain enum value is cast and used as an index into
                     // terrainTextureIDs, so its values must stay valid indices there.
                     leftWallTexture = (this.m_ListOfTextures[levelData.genData.terrainTextureIDs[(int)whichTile.leftWallTerrain]]).Texture;
                 }
-                if (whichTile.rightWallTerrain != wallTerrainTypes.WT_NONE)
+                if (whichTile.rightWallTerrain != TerrainType.TT_NULL)
                 {
                     rightWallTexture = (this.m_ListOfTextures[levelData.genData.terrainTextureIDs[(int)whichTile.rightWallTerrain]]).Texture;
                 }
@@ -241,7 +241,7 @@ namespace DungeonMans
                 return false;
 
             //  Tile foundation - draw dark tile base
-            int iTileTerrain = levelData.genData.terrainTextureIDs[whichTile.iTerrain];
+            int iTileTerrain = levelData.genData.terrainTextureIDs[(int)whichTile.iTerrain];
             Texture2D theTexture = null;
             if (whichTile.iSpecialSnowflakeTexture != 0)
             {
@@ -284,7 +284,7 @@ namespace DungeonMans
 
             // The path overlay uses pathTerrain, not iTerrain. It draws over a floor tile and
             // skips the per-tile texture override.
-            int iTileTerrain = levelData.genData.terrainTextureIDs[whichTile.pathTerrain];
+            int iTileTerrain = levelData.genData.terrainTextureIDs[(int)whichTile.pathTerrain];
             TextureInfo theTexture = this.m_ListOfTextures[iTileTerrain];
 
             // Source is one of several floors or walls in the terrain texture
@@ -299,7 +299,7 @@ namespace DungeonMans
 
             // This reuses the wall source rects (rectOokWall and the halves) for the path texture,
             // so path art must follow the wall sheet layout.
-            if (whichTile.bottomWallStyle != bottomWallStyles.WS_NONE)
+            if (whichTile.bottomWallStyle != WorldTile.ookBottomWallStyle.none)
             {
                 sourceRect = whichTile.rectOokWall;
                 // A layer depth of 0.9999 sorts just off the 1.0 used by walls and floors, so
@@ -316,11 +316,11 @@ namespace DungeonMans
                 Texture2D leftWallTexture = theTexture.Texture;
                 Texture2D rightWallTexture = theTexture.Texture;
 
-                if (whichTile.leftWallTerrain != wallTerrainTypes.WT_NONE)
+                if (whichTile.leftWallTerrain != TerrainType.TT_NULL)
                 {
                     leftWallTexture = (this.m_ListOfTextures[levelData.genData.terrainTextureIDs[(int)whichTile.leftWallTerrain]]).Texture;
                 }
-                if (whichTile.rightWallTerrain != wallTerrainTypes.WT_NONE)
+                if (whichTile.rightWallTerrain != TerrainType.TT_NULL)
                 {
                     rightWallTexture = (this.m_ListOfTextures[levelData.genData.terrainTextureIDs[(int)whichTile.rightWallTerrain]]).Texture;
                 }
@@ -346,7 +346,7 @@ namespace DungeonMans
             WorldTile whichTile = levelData.GetTile(iTileNum);
             if (whichTile == null)
                 return false;
-            if (whichTile.hangingWallEdgeStyle == hangingWallEdgeStyles.HWES_NONE)
+            if (whichTile.hangingWallEdgeStyle == WorldTile.ookTopWallStyle.none)
                 return false;
 
             Rectangle sourceRect = whichTile.rectOokHangingWall;
@@ -355,11 +355,11 @@ namespace DungeonMans
             // The hanging edge takes its texture from the tile to the south when there is one, so
             // it matches the wall face below it. Without a southern neighbour it falls back to the
             // tile's own terrain.
-            int iTileTerrain = levelData.genData.terrainTextureIDs[whichTile.iTerrain];
+            int iTileTerrain = levelData.genData.terrainTextureIDs[(int)whichTile.iTerrain];
             WorldTile otherTile = levelData.GetTileNeighbor(whichTile, CompassDirection.CD_S);
             if (otherTile != null)
             {
-                iTileTerrain = levelData.genData.terrainTextureIDs[otherTile.iTerrain];
+                iTileTerrain = levelData.genData.terrainTextureIDs[(int)otherTile.iTerrain];
             }
 
             Texture2D theTexture = (this.m_ListOfTextures[iTileTerrain]).Texture;
@@ -431,6 +431,7 @@ namespace DungeonMans
         public int GAME_MENU_TOP = 152;
         public int GAME_MENU_BOTTOM = 605;
 
+#if ITEM_TEMPLATE_FILTERS
         #region Sorting stuff
 
         /// <summary>
@@ -457,6 +458,7 @@ namespace DungeonMans
             return (dilh.itemTemplate.eObjectSubType == 1);
         };
         #endregion
+#endif
 
         #region Drawing stuff
 

@@ -109,7 +109,7 @@ namespace DungeonMans
             }
         }
 
-        protected virtual void DetermineOokWallData(WorldTile wallTile, bool bActuallyDeterminePathData)
+        protected virtual void DetermineOokWallData(WorldTile wallTile, bool bActuallyDeterminePathData = false)
         {
             WorldTile SouthTile = GetTileNeighbor(wallTile, CompassDirection.CD_S);
             // Past the map edge counts as solid. In path mode, any tile that is not plains counts
@@ -1015,6 +1015,12 @@ namespace DungeonMans
             return baseThreat;
         }
 
+        // The area's own threat, as callers ask with (0, 0).
+        public int DetermineThreatFromLocation()
+        {
+            return DetermineThreatFromLocation(0, 0);
+        }
+
         public virtual void GenerateRenderTiles()
         {
             renderTileData = new worldRenderTile[iMaxTiles];
@@ -1472,7 +1478,7 @@ namespace DungeonMans
                 return true; //clipped
             }
 
-            List<dmObject> workList = tile.ContainedObjects();
+            List<dmActor> workList = tile.ContainedObjects();
             foreach(dmObject blockTest in workList)
             {
                 if (blockTest.bBlockTileEntry)
@@ -1927,7 +1933,7 @@ namespace DungeonMans
             {
                 iSpace = dmUtilities.RandomInt() % iMaxTiles;
                 bFound = true;
-                List<dmObject> checkList = GetTile(iSpace).ContainedObjects();
+                List<dmActor> checkList = GetTile(iSpace).ContainedObjects();
                 if (checkList.Count > 0)
                 {
                     bFound = false;
@@ -1988,7 +1994,7 @@ namespace DungeonMans
             TurnTileToRoad(ref pTile, theGame);
         }
 
-        public WorldTile ChangeTileToArchetype(int x, int y, TerrainType ttype, bool bCarryActors)
+        public WorldTile ChangeTileToArchetype(int x, int y, TerrainType ttype, bool bCarryActors = true)
         {
             WorldTile ticket = GetTile(x, y);
             if (ticket != null)
@@ -1998,7 +2004,7 @@ namespace DungeonMans
             return ticket;
         }
 
-        public WorldTile ChangeTileToArchetype(int iNum, TerrainType ttype, bool bCarryActors)
+        public WorldTile ChangeTileToArchetype(int iNum, TerrainType ttype, bool bCarryActors = true)
         {
             WorldTile ticket = GetTile(iNum);
 
@@ -2009,7 +2015,7 @@ namespace DungeonMans
             return ticket;
         }
 
-        public WorldTile ChangeTileToArchetype(ref WorldTile changeTile, TerrainType ttype, bool bCarryActors)
+        public WorldTile ChangeTileToArchetype(ref WorldTile changeTile, TerrainType ttype, bool bCarryActors = true)
         {
             string arch = genData.terrainTileTypes[(int)ttype];
             WorldTile newTile = theGame.CreateTileFromArchetype(arch);
@@ -2084,7 +2090,7 @@ namespace DungeonMans
 
                 ChangeTileToArchetype(ref changeMe, terrain, true);
 
-                List<dmObject> checkObjects = changeMe.ContainedObjects();
+                List<dmActor> checkObjects = changeMe.ContainedObjects();
                 foreach (dmObject checkObject in checkObjects)
                 {
                     if (checkObject.ArchetypeName == "overworld_tree" || checkObject.ArchetypeName == "simple_wall" || checkObject.ArchetypeName == "simple_mountain")

@@ -1,0 +1,1 @@
+// Placeholder effect: the XNA stand-in runs no shaders.

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+
+namespace DungeonMans
+{
+    /// <summary>
+    /// A stretch of overworld road, 60x27: the road runs west to east over rows 10..16 with
+    /// wilderness (trees, bushes, rocks) on both verges. Subclasses such as the roadblock put
+    /// their obstacles and foes on the road.
+    /// </summary>
+    public class dmOutdoorEncounter_Road : dmOutdoorEncounter
+    {
+        protected const int kRoadTop = 10;
+        protected const int kRoadBottom = 16;
+
+        public override void InitializeFromData(dmGame theGame)
+        {
+            iWorldSizeX = 60;
+            iWorldSizeY = 27;
+            iMaxTiles = iWorldSizeX * iWorldSizeY;
+
+            base.InitializeFromData(theGame);
+        }
+
+        public override void GenerateWorld(int WorldGenSeed, dmGame _theGame, string strAreaName, int _floorNum, string strGenData, int iBaseThreat)
+        {
+            DoBaseGenerateWorldFunctionsForDungeon(WorldGenSeed, _theGame, strAreaName, _floorNum, strGenData, iBaseThreat);
+
+            worldTileData = new WorldTile[iMaxTiles];
+            for (int i = 0; i < iMaxTiles; i++)
+            {
+                worldTileData[i] = theGame.CreateTileFromArchetype(genData.terrainTileTypes[0]);
+                worldTileData[i].iTileID = i;
+                worldTileData[i].Location.X = i % iWorldSizeX;
+                worldTileData[i].Location.Y = i / iWorldSizeX;
+                worldTileData[i].bExplored = true;
+                worldTileData[i].bHasHeroLOS = true;
+                worldTileData[i].bIsLit = true;
+                worldTileData[i].fBrightness = 1.0f;
+                worldTileData[i].iXVariance = GetOutdoorWildGrassTileVariance();
+
+                int y = i / iWorldSizeX;
+                if (y >= kRoadTop && y <= kRoadBottom)
+                {
+                    ChangeTileToArchetype(i, TerrainType.TT_ROAD, false);
+                }
+            }
+
+            gatewayOutOfArea = (dmGateway)theGame.SpawnActorFromArchetype("overworld_gateway");
+            gatewayOutOfArea.Location.X = 0;
+            gatewayOutOfArea.Location.Y = 0;
+            gatewayOutOfArea.bDontDrawMe = true;
+            AddObjectToTile(gatewayOutOfArea, 0, 0);
+
+            // A normal start walks in from the west end of the road; any other start is mid-road.
+            int iRoadMiddle = (kRoadTop + kRoadBottom) / 2;
+            if ((int)theGame.oe_startCondition == 0)
+            {
+                startLocation = new LocValue(3, iRoadMiddle);
+            }
+            else
+            {
+                startLocation = new LocValue(iWorldSizeX / 2, iRoadMiddle);
+            }
+
+            // The verges thicken with distance from the road: 1d10 against the rows away from it.
+            for (int i = 0; i < iMaxTiles; i++)
+            {
+                WorldTile w = GetTile(i);
+                int iAway = Math.Max(kRoadTop - w.Location.Y, w.Location.Y - kRoadBottom);
+                if (iAway < 2 || !w.IsEmpty() || dmUtilities.RollDice("1d10") > iAway + 1)
+                {
+                    continue;
+                }
+
+                int r = dmUtilities.RollDice("1d10");
+                if (r <= 6)
+                {
+                    AddTree(w);
+                }
+                else if (r <= 8)
+                {
+                    SpawnActorProp(w, "outdoor_bush");
+                }
+                else
+                {
+                    SpawnActorProp(w, "outdoor_rock");
+                }
+            }
+
+            PlaceEncountersInField();
+
+            LightEverything(true);
+            ApplyWallAndFloorVariants();
+            GenerateRenderTiles();
+            CreateOokRenderDataForTiles();
+        }
+
+        public override LocValue GetStartLocation(dmGateway stairwell)
+        {
+            return startLocation;
+        }
+
+        public override LocValue GetAmbushPlayerStart()
+        {
+            return new LocValue(iWorldSizeX / 2, (kRoadTop + kRoadBottom) / 2);
+        }
+    }
+}
