@@ -235,7 +235,7 @@ namespace DungeonMans {
                 string[] separator = new string[2]
                 {
           "=",
-          "\r\n"
+          System.Environment.NewLine
                 };
                 try
                 {

@@ -293,6 +293,10 @@ namespace DungeonMans
                 {
                     theRenderer.DrawHelpDialog();
                 }
+                else if (bQuestLogMode)
+                {
+                    theRenderer.DrawQuestLog(); // J opens the log (HandleQuestLogInput); nothing else draws it
+                }
                 else if(bOptionsMode)
                 {
                     theRenderer.Dialog_Options();

@@ -1828,7 +1828,7 @@ namespace DungeonMans
         public String GetHeroNameAndTitle()
         {
             string heroString = "";
-            heroString += Name + "" + iLevel.ToString();
+            heroString += Name + ", " + iLevel.ToString(); // the character sheet splits name and title at the comma
 
             if (gender == CreatureGender.female)
             {

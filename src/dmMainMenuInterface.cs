@@ -1857,7 +1857,7 @@ namespace DungeonMans
                     return (null);
                 }
             }
-            string s = di.GetDirectories()[0].ToString();
+            string s = di.GetDirectories()[0].Name;
 
             DirectoryInfo worldDir = new DirectoryInfo(dirPath + "\\" + s);
             if (worldDir == null)

@@ -84,7 +84,7 @@ namespace DungeonMans
         LocValue storedEndLocation;
 
         // DAMAGE
-        public List<dmDamageModifier> magicDamageToDeal;
+        public List<dmDamageModifier> magicDamageToDeal = new List<dmDamageModifier>();
 
         // HEALING
         public String strHealing;
@@ -102,8 +102,8 @@ namespace DungeonMans
 
         // CONDITIONS OF APPLICATION
 
-        public Dictionary<String, int> statusEffectsApplied;
-        public List<String> statusEffectsOnCaster;
+        public Dictionary<String, int> statusEffectsApplied = new Dictionary<String, int>();
+        public List<String> statusEffectsOnCaster = new List<String>();
 
         public bool bCauseParalyze;
         public bool bCauseDaze;

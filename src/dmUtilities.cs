@@ -574,7 +574,7 @@ namespace DungeonMans
         public static string GetBaseDirectory()
         {
             string docs = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            return Path.Combine(docs, typeof(dmUtilities).Namespace) + Path.DirectorySeparatorChar;
+            return Path.Combine(docs, typeof(dmUtilities).Namespace.ToLowerInvariant()) + Path.DirectorySeparatorChar; // the game lower-cases whole save paths
         }
 
         public static string GetSaveDirectory(int iSlot)

@@ -264,6 +264,17 @@ namespace DungeonMans
                     yTop + (heroLoc.Y - anchor.Y + iHalfY) * iCell - iCell, iCell * 2, iCell * 2);
             }
             EvlatroSpriteFont oldFont = activeFont;
+            if (bOverworld)
+            {
+                // Known and rumoured places in view are named where they lie, the nearest last so it stays on top.
+                SetActiveFont(fontNyala18);
+                List<GazetteerLocationEntry> known = dmGazetteer.GetKnownLocationsOnOverworldMap(anchor.X - iHalfX, anchor.Y - iHalfY, 2 * iHalfX + 1, 2 * iHalfY + 1, heroLoc);
+                for (int i = known.Count - 1; i >= 0; i--)
+                {
+                    Vector2 vAt = new Vector2(xLeft + (known[i].location.X - anchor.X + iHalfX) * iCell + iCell / 2, yTop + (known[i].location.Y - anchor.Y + iHalfY) * iCell - 18);
+                    DrawStringCentered(known[i].strLocationName, vAt, known[i].status == LocationStatus.rumored ? Color.Gray : Color.White);
+                }
+            }
             SetActiveFont(fontNyala30);
             DrawStringCentered(area.levelName, new Vector2(fWindowXSize / 2, yTop - 44), Color.White);
             SetActiveFont(oldFont);

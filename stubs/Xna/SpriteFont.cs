@@ -21,7 +21,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         private static StringFormat CreateFormat()
         {
-            StringFormat f = (StringFormat)StringFormat.GenericTypographic.Clone();
+            StringFormat f = (StringFormat)StringFormat.GenericDefault.Clone(); // GDI+ pads each glyph, as the game's spacing adjustment expects
             f.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces | StringFormatFlags.NoWrap;
             return f;
         }
