@@ -597,7 +597,7 @@ namespace DungeonMans
 
             // Place stairs (a room + stair combo)
             dmDungeonRoom stairRoom = ListOfRooms[0];
-            if (stairRoom == SpecialAnchorRoom)
+            while (stairRoom == SpecialAnchorRoom || stairRoom.bHasPurpose) // baked secret rooms have no free tiles for stairs
             {
                 stairRoom = ListOfRooms[(dmUtilities.RandomInt()%(ListOfRooms.Count-1))+1];
             }

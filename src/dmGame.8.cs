@@ -727,7 +727,7 @@ namespace DungeonMans
         private void DeleteHeroData()
         {
             string strSaveDir = dmUtilities.GetSaveDirectory(iSaveSlot);
-            string levelDirectory = strSaveDir + "worlds\\" + strActiveWorldName + "\\" + strPlayerName;
+            string levelDirectory = (strSaveDir + "worlds\\" + strActiveWorldName + "\\" + strPlayerName).ToLowerInvariant();
 
             if (Directory.Exists(levelDirectory))
             {
@@ -810,7 +810,7 @@ namespace DungeonMans
         {
             string strSaveDir = dmUtilities.GetSaveDirectory(iSaveSlot);
 
-            string currentLevelDir = strSaveDir + "worlds\\" + strActiveWorldName + "\\" + strPlayerName;
+            string currentLevelDir = (strSaveDir + "worlds\\" + strActiveWorldName + "\\" + strPlayerName).ToLowerInvariant();
             string deletingDirectoryName = currentLevelDir + "\\" + strPlayerName + "_save.xml";
 
             if (!Directory.Exists(currentLevelDir))
@@ -844,7 +844,7 @@ namespace DungeonMans
         {
             string sSaveDir = dmUtilities.GetSaveDirectory(iSaveSlot);
 
-            string currentLevelDir = sSaveDir + "worlds\\" + strActiveWorldName + "\\" + strPlayerName;
+            string currentLevelDir = (sSaveDir + "worlds\\" + strActiveWorldName + "\\" + strPlayerName).ToLowerInvariant();
             string deletingDirectoryName = currentLevelDir + "\\" + strPlayerName + "_save.xml";
 
             if (File.Exists(deletingDirectoryName))
@@ -970,7 +970,7 @@ namespace DungeonMans
         {
             string sSaveDir = dmUtilities.GetSaveDirectory(iSaveSlot);
 
-            string strSaveFile = sSaveDir + "worlds\\" + strActiveWorldName + "\\" + strPlayerName + "\\" + strPlayerName + "_hero.tempsave";
+            string strSaveFile = (sSaveDir + "worlds\\" + strActiveWorldName + "\\" + strPlayerName + "\\" + strPlayerName + "_hero.tempsave").ToLowerInvariant();
 
             if (dungeonMans.bDebugMode)
             {

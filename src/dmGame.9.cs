@@ -171,7 +171,7 @@ namespace DungeonMans
 
             string path = dmUtilities.GetSaveDirectory( iSaveSlot );
             path = path + "worlds\\" + strActiveWorldName + "\\";
-            string pathString = path + strActiveWorldName + "_gazetteer.xml";
+            string pathString = (path + strActiveWorldName + "_gazetteer.xml").ToLowerInvariant(); // save paths are all lower case, as the saves write them
 
             if( System.IO.File.Exists( pathString ) )
             {
@@ -404,7 +404,7 @@ namespace DungeonMans
                 System.IO.Directory.CreateDirectory(path);
             }
 
-            string pathString = path + "\\" + saveName;
+            string pathString = (path + "\\" + saveName).ToLowerInvariant();
 
             if( !System.IO.Directory.Exists( pathString ) )
             {
@@ -693,7 +693,7 @@ namespace DungeonMans
                 return dungeonMans;
             }
 
-            string pathString = dmUtilities.GetSaveDirectory(iSaveSlot) + "worlds\\" + strWorldName + "\\" + strHeroName + "\\" + strHeroName + "_hero.xml";
+            string pathString = (dmUtilities.GetSaveDirectory(iSaveSlot) + "worlds\\" + strWorldName + "\\" + strHeroName + "\\" + strHeroName + "_hero.xml").ToLowerInvariant();
 
             FileStream fileStream = new FileStream(pathString, FileMode.Open);
             XmlReader r = XmlReader.Create(fileStream);

@@ -221,7 +221,7 @@ namespace DungeonMans
 		public ui_identifyMysteriousItemsDialog museumIdentifyItemsDialog;
 
 		public dmUIMouseFrameManager theUIFrames;
-		public ui_tooltip mainTooltip;
+		public ui_tooltip mainTooltip = new ui_tooltip();
 
 		public WorldTile mouseTile;
 		public float fTileMouseoverTimer;
