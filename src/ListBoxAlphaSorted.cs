@@ -6,16 +6,22 @@ namespace DungeonMans
 {
     public class ListBoxAlphaSorted : ListBox
     {
+        // Mono's list box re-sorts whenever an item is set while Sorted is on, which breaks the swaps
+        // below; they run with Sorted off, and turning it back on must not sort again.
+        bool bSorting;
+
         public ListBoxAlphaSorted()
         {
         }
 
         protected override void Sort()
         {
-            if (this.Items.Count <= 1)
+            if (this.Items.Count <= 1 || bSorting)
             {
                 return;
             }
+            bSorting = true;
+            Sorted = false;
             bool doSort;
             do
             {
@@ -36,6 +42,8 @@ namespace DungeonMans
                     i--;
                 }
             } while (doSort);
+            Sorted = true;
+            bSorting = false;
         }
     }
 }

@@ -68,7 +68,7 @@ namespace DungeonMans
         }
 
         /// <summary>
-        /// Writes the def form that the string constructor reads back.
+        /// Writes the def form that the string constructor reads back (names by GetName: Mono's ToString of a flag adds the zero names).
         /// </summary>
         public string WriteAsDataString()
         {
@@ -76,7 +76,7 @@ namespace DungeonMans
             foreach (DamageTypes t in Enum.GetValues(typeof(DamageTypes)))
             {
                 if (t != DamageTypes.NONE && (damageTypeFlag & t) == t)
-                    names.Add(t.ToString().Replace("DMG_", "").ToLowerInvariant());
+                    names.Add(Enum.GetName(typeof(DamageTypes), t).Replace("DMG_", "").ToLowerInvariant());
             }
             string strTypes = names.Count > 0 ? string.Join("|", names.ToArray()) : "none";
             return strTypes + "," + strAddedDamage + "," + fDamageMultiplier.ToString(CultureInfo.InvariantCulture);

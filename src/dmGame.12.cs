@@ -12,7 +12,7 @@ namespace DungeonMans
 {
     public partial class dmGame : Microsoft.Xna.Framework.Game
     {
-        // The death screen takes choices only from the frame after it first shows.
+        // The kill screen has been drawn: from then on Update takes its choice.
         private bool bDeathScreenShown;
 
         #region Dialogs
@@ -521,12 +521,14 @@ namespace DungeonMans
             theRenderer.SetActiveFont(theRenderer.fontNyala18);
             theRenderer.EndSpriteBatch();
 
+            bDeathScreenShown = true;
+        }
+
+        // The kill screen's choice, read in Update (CheckControllerInputForGame) as a drawn frame can follow
+        // several updates: send feedback (end-of-game form) or go back to the main menu.
+        private void HandleDeathScreenInput()
+        {
             List<ActionButton> actions = theInput.ExecutedActions;
-            if (!bDeathScreenShown)
-            {
-                bDeathScreenShown = true;
-                return;
-            }
             if (actions.Contains(ActionButton.Up) || actions.Contains(ActionButton.Down))
             {
                 theRenderer.ui_iMainGameMenuSelectedBox = 1 - theRenderer.ui_iMainGameMenuSelectedBox;
@@ -539,6 +541,7 @@ namespace DungeonMans
 
             dmAudio.PlayUIFX("ui_back_02");
             bPlayerDeadSongAndDanceStarted = false;
+            bDeathScreenShown = false;
             bHideGameUI = false;
             bSongAndDanceMode = false;
             TurnOffAllDialogModes();

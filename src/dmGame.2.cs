@@ -363,10 +363,9 @@ namespace DungeonMans
                 System.IO.Directory.CreateDirectory(saveDir);
             }
 
-            string saveAs = saveDir + @"\" + strSaveName + ".dmans";
-            // The whole path is lowercased, folder included, and the loader lowercases the same
-            // way, so names match regardless of case.
-            saveAs = saveAs.ToLowerInvariant();
+            // The name is lowercased, and the loader lowercases the same way, so names match
+            // regardless of case; the folder keeps its case for case-sensitive file systems.
+            string saveAs = saveDir + @"\" + strSaveName.ToLowerInvariant() + ".dmans";
             FileStream stream = new FileStream(saveAs, FileMode.Create);
             BinaryWriter br = new BinaryWriter(stream);
 
@@ -427,8 +426,7 @@ namespace DungeonMans
         public void EditMode_LoadLevel(string strLoadName)
         {
             string saveDir = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\DungeonmansLevelEdit";
-            string loadName = saveDir + @"\" + strLoadName + ".dmans";
-            loadName = loadName.ToLowerInvariant();
+            string loadName = saveDir + @"\" + strLoadName.ToLowerInvariant() + ".dmans";
             if(!System.IO.File.Exists(loadName))
             {
                 this.AddStringToConsole("Noooooope");

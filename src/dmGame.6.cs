@@ -31,6 +31,12 @@ namespace DungeonMans
 				return;
 			}
 
+			if (bPlayerDeadSongAndDanceStarted && bDeathScreenShown)
+			{
+				HandleDeathScreenInput();
+				return;
+			}
+
 			if (theInput.ExecutedActions.Contains(ActionButton.Close))
 			{
 				if (targetingIcon != null)

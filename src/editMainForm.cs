@@ -512,7 +512,7 @@ namespace DungeonMans
 						    sw.WriteLine("hasranged true");
 						    sw.WriteLine("rangedattackrange "+m.rangedAttackRange);
 						    sw.WriteLine("rangedattackrecharge "+m.rangedAttackRechargeString);
-						    sw.WriteLine("rangedattacksprite "+m.rangedAttackSpriteName);
+						    WriteIfNotNull("rangedattacksprite", m.rangedAttackSpriteName, sw);
 						    damageTypeIndex = 0;
                             foreach (dmDamageModifier d in m.rangedAttacks)
                             {

@@ -206,8 +206,10 @@ namespace Microsoft.Xna.Framework.Graphics
             System.Drawing.RectangleF srcF = new System.Drawing.RectangleF(src.X, src.Y, src.Width, src.Height);
             if (tint != Color.White)
             {
-                image = tinted = item.Texture.Tinted(src, tint.R, tint.G, tint.B, tint.A);
-                srcF = new System.Drawing.RectangleF(0, 0, src.Width, src.Height);
+                // A negative source size mirrors the sprite: tint the covered area, then mirror within it.
+                Rectangle area = new Rectangle(Math.Min(src.X, src.X + src.Width), Math.Min(src.Y, src.Y + src.Height), Math.Abs(src.Width), Math.Abs(src.Height));
+                image = tinted = item.Texture.Tinted(area, tint.R, tint.G, tint.B, tint.A);
+                srcF = new System.Drawing.RectangleF(src.Width < 0 ? area.Width : 0, src.Height < 0 ? area.Height : 0, src.Width, src.Height);
             }
             if (item.Rotation == 0f && item.Effects == SpriteEffects.None)
             {

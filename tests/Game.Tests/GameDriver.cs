@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using DungeonMans;
@@ -9,23 +8,14 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Runs the real game: dmGame through its own Run loop, on the content shipped next to the tests, with the
-    // saves in a fresh folder. A WinForms timer on the game's thread runs the test's steps between frames.
+    // Runs the real game: dmGame through its own Run loop, on the content shipped next to the tests (saves go under
+    // the HOME that test.runsettings gives). A WinForms timer on the game's thread runs the test's steps between frames.
     public static class GameDriver
     {
-        public static string NewSaveHome()
-        {
-            string home = Path.Combine(Path.GetTempPath(), "gamehome_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
-            Environment.SetEnvironmentVariable("HOME", home);
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            return home;
-        }
-
         // step is called every 20 ms with the game; returning true ends the run. Fails after timeoutSeconds.
         public static void Run(Func<dmGame, bool> step, int timeoutSeconds = 60)
         {
-            NewSaveHome();
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             Exception failure = null;
             bool done = false;
             DateTime deadline = DateTime.Now.AddSeconds(timeoutSeconds);
