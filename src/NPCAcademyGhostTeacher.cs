@@ -129,7 +129,7 @@ namespace DungeonMans
             }
             if (strCurrentConversation == "I remember something you might not.")
             {
-                if (iResponseNum == 1)
+                if (iResponseNum == 0) // "Yes, you're right. Train me."
                 {
                     dmMastery masteryArchetype = (dmMastery)theGame.GetGameSystemDataArchetype(myRecord.strBestMasteryArc);
                     bool bRepeat = true;

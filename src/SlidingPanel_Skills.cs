@@ -334,7 +334,7 @@ namespace DungeonMans
                                         if ( selectedPerk != null && theGame.theInput.bHideMouse )
                                         {
                                                   //draw perk description
-                                                  if ( selectedPerk.strPowerOnIconDrag == null )
+                                                  if ( string.IsNullOrEmpty( selectedPerk.strPowerOnIconDrag ) )
                                                   {
                                                             theGame.mainTooltip.tooltipPerk = selectedPerk;
                                                             theGame.mainTooltip.tooltipPower = null;

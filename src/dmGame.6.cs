@@ -103,7 +103,7 @@ namespace DungeonMans
 						return;
 					}
 
-					if ((bHelpMode || bDialogBoxMode || bInventoryMode || bDrinkablesMode || bAreaMapMode || bShopMode || bShowMasteriesMode || bSelectPowerMode || bShouldShowEquippedItemsInInventoryList || bSendFeedbackMode))
+					if ((bHelpMode || bDialogBoxMode || bInventoryMode || bDrinkablesMode || bAreaMapMode || bShopMode || bShowMasteriesMode || bSelectPowerMode || bShouldShowEquippedItemsInInventoryList || bSendFeedbackMode || bQuestLogMode))
 					{
 						bool bRememberToTriggerDialogOnClose = false;
 						if (bDialogBoxMode && dungeonMans != null && dungeonMans.dialogReason == HeroDialogReason.HERODR_OutdoorAmbush)

@@ -324,6 +324,16 @@ namespace DungeonMans
                     theRenderer.DrawDialogBox(this);
                 }
 
+                // A quest giver's offer and turn-in (HandleQuestDialogInput answers them)
+                if (bQuestAcceptDialogMode)
+                {
+                    theRenderer.DrawQuestAcceptDialog(this);
+                }
+                else if (bQuestTurnInDialogMode)
+                {
+                    theRenderer.DrawQuestTurninDialog(this);
+                }
+
                 if(bGenericHowManyMode)
                 {
                     genericHowManyDialog.Draw();

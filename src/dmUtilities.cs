@@ -604,19 +604,21 @@ namespace DungeonMans
             return t;
         }
 
+        // A roll on a table that doesn't exist gives null (callers such as the rolltable command test for it).
         public static string RollOnTable(string name)
         {
-            return GetTable(name).RollOnTable(0, null);
+            return RollOnTable(name, 0, null);
         }
 
         public static string RollOnTable(string name, int iBoost)
         {
-            return GetTable(name).RollOnTable(iBoost, null);
+            return RollOnTable(name, iBoost, null);
         }
 
         public static string RollOnTable(string name, int iBoost, string[] seedStrings)
         {
-            return GetTable(name).RollOnTable(iBoost, seedStrings);
+            dmTable t = GetTableIfExists(name);
+            return t == null ? null : t.RollOnTable(iBoost, seedStrings);
         }
 
         public static string GetTableEntry(string name, int iEntry)
