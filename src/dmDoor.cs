@@ -29,8 +29,24 @@ namespace DungeonMans
 
         public override void InitFromArchetype(dmObject _arc)
         {
+            bLocked = ((dmDoor)_arc).bLocked;
+            bCantBeCrushed = ((dmDoor)_arc).bCantBeCrushed;
             base.InitFromArchetype(_arc);
             ApplyDoorState();
+        }
+
+        // Def keys: "locked" (sealed until something unlocks it) and "cantbecrushed".
+        public override void BuildFromEntityDef(dvDefInfo def)
+        {
+            string key = null, val = null;
+            def.ResetCounter();
+            while (def.GetKeyAndValue(ref key, ref val))
+            {
+                if (key.ToLowerInvariant() == "locked") bLocked = dmUtilities.ParseBoolean(val);
+                if (key.ToLowerInvariant() == "cantbecrushed") bCantBeCrushed = dmUtilities.ParseBoolean(val);
+                def.Advance();
+            }
+            base.BuildFromEntityDef(def);
         }
 
         public override void WriteToSaveGame(XmlWriter writer)

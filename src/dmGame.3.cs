@@ -22,6 +22,7 @@ namespace DungeonMans
         {
             towerLayouts = new List<dmTowerLayoutInfo>();
             string[] files = Directory.GetFiles("Content/TowerFloorData/");
+            Array.Sort(files, StringComparer.Ordinal); // floor n is file n; Windows lists names sorted, Mono does not
             foreach (string m in files) { 
                 towerLayouts.Add(parser.ParseTowerLayoutInfoFile(m));
             }

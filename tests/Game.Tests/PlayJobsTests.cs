@@ -1,0 +1,754 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DungeonMans;
+using Xunit;
+using Xunit.Abstractions;
+using Keys = System.Windows.Forms.Keys;
+
+namespace Game.Tests
+{
+    public class PlayJobsTests
+    {
+        readonly ITestOutputHelper log;
+        public PlayJobsTests(ITestOutputHelper output) { log = output; }
+
+        // Does what the menu does for a new game (world, hero, class, sprite, BeginGameplay), then runs the steps in turn
+        // (a step returns true when done) once the hero stands in the academy and the turn loop waits for him.
+        void Play(string heroClass, params Func<dmGame, bool>[] steps)
+        {
+            Play(heroClass, true, steps);
+        }
+
+        // With bNew false, the game loads the hero saved in the slot, as Continue does.
+        void Play(string heroClass, bool bNew, params Func<dmGame, bool>[] steps)
+        {
+            int stage = 0, step = 0, frames = 0;
+            dmGame game = null;
+            try
+            {
+                GameDriver.Run(g =>
+                {
+                    game = g;
+                    if (stage == 0)
+                    {
+                        if (g.mainMenu == null || ++frames < 3) return false;
+                        g.iSaveSlot = 0;
+                        if (!bNew)
+                        {
+                            g.strPlayerName = "tester";
+                            g.strActiveWorldName = "testworld";
+                            g.mainMenu.InitMainMenu();
+                            Assert.True(g.BeginGameplay(false), g.mainMenu.strErrorText);
+                            g.bShowMainMenu = false;
+                            stage = 2;
+                        }
+                        else
+                        {
+                            g.DeleteCurrentAcademy();
+                            g.GenerateOverworld("testworld");
+                            stage = 1;
+                        }
+                    }
+                    if (stage == 1)
+                    {
+                        if (g.iThreadCompleteNumber != 100) return false;
+                        g.SaveAllGameData();
+                        g.strPlayerName = "tester";
+                        dmGazetteer.AddRecordOfPlayerCharacter(new RecordOfPlayerCharacter { strName = "tester", bIsAlive = true, bIsHero = true });
+                        g.SaveGazetteerData();
+                        g.selectedStatsFromMenu = new[] { 14, 14, 14, 14, 0 };
+                        g.dungeonMans = g.SpawnDungeonmans();
+                        g.dungeonMans.strCharacterClassArch = heroClass;
+                        g.dungeonMans.AssignSprite(g.theRenderer.GetSpriteByName(g.heroSpriteData[0].strSpriteName));
+                        g.dungeonMans.heroData = g.heroSpriteData[0];
+                        g.mainMenu.InitMainMenu();
+                        Assert.True(g.BeginGameplay(true), g.mainMenu.strErrorText);
+                        g.bShowMainMenu = false;
+                        stage = 2;
+                    }
+                    if (stage == 2)
+                    {
+                        if (!Ready(g)) return false;
+                        if (g.bDialogBoxMode) { GameDriver.Press(g, Keys.Escape); return false; }
+                        stage = 3;
+                    }
+                    while (step < steps.Length && steps[step](g)) step++;
+                    return step == steps.Length;
+                }, 120);
+            }
+            finally
+            {
+                log.WriteLine("stage " + stage + " step " + step + (game?.dungeonMans == null ? "" : " level " + game.theCurrentLevel?.GetType().Name
+                    + " hero " + game.dungeonMans.Location.X + "," + game.dungeonMans.Location.Y + " phase " + game.gamePhase + " dialog " + game.bDialogBoxMode + " gw " + game.currentActivatedGateway?.worldArchetypeToLoad + " delaying " + game.bDelayingUpdate + " reason " + game.dungeonMans.dialogReason));
+            }
+        }
+
+        // The hero's turn: the loop waits for him, nothing holds the game (fades, flying shots) and his AP is back.
+        static bool Ready(dmGame g) { return g.gamePhase == GameTurnPhase.WaitForHeroAction && !g.theRenderer.bFadeMode && !g.bDelayingUpdate && g.dungeonMans.iCurrentAP >= 100; }
+
+        // Presses the keys one every other game frame, so a repeated key is seen twice.
+        static Func<dmGame, bool> Press(params Keys[] keys)
+        {
+            int next = 0, frames = 0;
+            double last = -1;
+            return g =>
+            {
+                if (g.dTotalGameSeconds != last) { last = g.dTotalGameSeconds; frames++; }
+                if (frames < 2) return false;
+                frames = 0;
+                if (next == keys.Length) return true;
+                GameDriver.Press(g, keys[next++]);
+                return false;
+            };
+        }
+
+        // Opens the console, types the line (letters, digits, spaces, underscores) and runs it, then closes the console.
+        static Func<dmGame, bool>[] Console(string line)
+        {
+            var keys = new List<Keys[]> { new[] { Keys.Oemtilde } };
+            foreach (char c in line)
+                keys.Add(c == '_' ? new[] { Keys.ShiftKey, Keys.OemMinus } : new[] { c == '-' ? Keys.OemMinus : c == ' ' ? Keys.Space : char.IsDigit(c) ? Keys.D0 + (c - '0') : Keys.A + (c - 'a') });
+            keys.Add(new[] { Keys.Enter });
+            keys.Add(new[] { Keys.Oemtilde });
+            int next = 0, frames = 0;
+            double last = -1;
+            return new Func<dmGame, bool>[]
+            {
+                Ready,
+                g =>
+                {
+                    if (g.dTotalGameSeconds != last) { last = g.dTotalGameSeconds; frames++; }
+                    if (frames < 2) return false;
+                    frames = 0;
+                    if (next == keys.Count) return !g.bConsoleMode;
+                    foreach (Keys k in keys[next++]) GameDriver.Press(g, k);
+                    return false;
+                },
+            };
+        }
+
+        // Steps made when reached (from the game's state then), run in turn.
+        static Func<dmGame, bool> Later(Func<dmGame, IEnumerable<Func<dmGame, bool>>> make)
+        {
+            Func<dmGame, bool>[] steps = null;
+            int i = 0;
+            return g =>
+            {
+                steps = steps ?? make(g).ToArray();
+                while (i < steps.Length && steps[i](g)) i++;
+                return i == steps.Length;
+            };
+        }
+
+        // Moves the targeting icon with the arrow keys until it is on the tile.
+        static Func<dmGame, bool> MoveIcon(Func<dmGame, LocValue> to)
+        {
+            int frame = 0;
+            return g =>
+            {
+                if (g.targetingIcon.Location == to(g)) return true;
+                if (++frame % 4 == 0) GameDriver.Press(g, KeyToward(g.targetingIcon.Location, to(g)));
+                return false;
+            };
+        }
+
+        static Func<dmGame, bool> Do(Action<dmGame> a) { return g => { a(g); return true; }; }
+
+        static void Shot(dmGame g, string path)
+        {
+            var f = typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice).GetField("backBuffer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var t = f.GetValue(g.GraphicsDevice);
+            var bmp = (System.Drawing.Bitmap)t.GetType().GetField("Bitmap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(t);
+            bmp.Save(path);
+        }
+
+        static Keys KeyToward(LocValue from, LocValue to)
+        {
+            int dx = Math.Sign(to.X - from.X), dy = Math.Sign(to.Y - from.Y);
+            if (dy < 0) return dx < 0 ? Keys.NumPad7 : dx > 0 ? Keys.NumPad9 : Keys.Up;
+            if (dy > 0) return dx < 0 ? Keys.NumPad1 : dx > 0 ? Keys.NumPad3 : Keys.Down;
+            return dx < 0 ? Keys.Left : Keys.Right;
+        }
+
+        // A free floor tile beside the target tile (orthogonal), or null.
+        static WorldTile FreeBeside(dmGame g, LocValue target)
+        {
+            foreach (var d in new[] { CompassDirection.CD_W, CompassDirection.CD_E, CompassDirection.CD_N, CompassDirection.CD_S })
+            {
+                WorldTile t = g.theCurrentLevel.GetTileNeighbor(g.theCurrentLevel.GetTile(target), d);
+                if (t != null && !t.IsWall() && t.IsEmpty()) return t;
+            }
+            return null;
+        }
+
+        // Steps the hero into the target tile with the key toward it, then waits for his next turn.
+        static Func<dmGame, bool>[] Bump(Func<dmGame, LocValue> target)
+        {
+            Keys key = Keys.None;
+            Func<dmGame, bool> press = null;
+            return new Func<dmGame, bool>[]
+            {
+                Ready,
+                Do(g => { LocValue t = target(g); g.TeleportHeroToLocation(FreeBeside(g, t).Location); key = KeyToward(g.dungeonMans.Location, t); }),
+                Ready,
+                g => (press = press ?? Press(key))(g),
+                Frames(6),
+                Ready,
+            };
+        }
+
+        // Presses the key every ten frames until the condition holds (a key pressed while the game is busy is dropped).
+        static Func<dmGame, bool> Until(Func<dmGame, bool> done, Keys key)
+        {
+            int frames = 0;
+            double last = -1;
+            return g =>
+            {
+                if (done(g)) return true;
+                if (g.dTotalGameSeconds != last) { last = g.dTotalGameSeconds; if (frames++ % 10 == 0) GameDriver.Press(g, key); }
+                return false;
+            };
+        }
+
+        static Func<dmGame, bool> Frames(int n)
+        {
+            double last = -1;
+            return g => { if (g.dTotalGameSeconds != last) { last = g.dTotalGameSeconds; n--; } return n < 0; };
+        }
+
+        // Puts the hero on the first gateway that matches and takes it with the EnterArea key.
+        static Func<dmGame, bool>[] TakeGateway(Func<dmGateway, bool> which)
+        {
+            return new Func<dmGame, bool>[]
+            {
+                Ready,
+                Do(g => g.TeleportHeroToLocation(g.allActors.OfType<dmGateway>().First(which).Location)),
+                Frames(2),
+                Until(g => !Ready(g), Keys.Oemcomma),
+                Ready,
+            };
+        }
+
+        // Walks out of the academy's north edge and says yes to leaving.
+        static Func<dmGame, bool>[] LeaveAcademy()
+        {
+            return new Func<dmGame, bool>[]
+            {
+                Ready,
+                Do(g => g.TeleportHeroToLocation(new LocValue(100, 155))),
+                Press(Keys.Up),
+                g => g.bDialogBoxMode,
+                Press(Keys.Y),
+                g => !Ready(g),
+                Ready,
+            };
+        }
+
+        // The tiles a walker reaches from a tile: no walls, and no blockers but doors and creatures.
+        static HashSet<int> Reachable(wgWorldData m, LocValue from)
+        {
+            var seen = new HashSet<int>();
+            var todo = new Queue<WorldTile>();
+            todo.Enqueue(m.GetTile(from));
+            while (todo.Count > 0)
+            {
+                WorldTile t = todo.Dequeue();
+                if (t == null || seen.Contains(t.iTileID)) continue;
+                if (t.Location != from && (t.IsWall() || t.ContainedObjects().Any(a => a.bBlockTileEntry && !(a is dmDoor) && !(a is dmCreature) && !(a is dmContainer)))) continue;
+                seen.Add(t.iTileID);
+                for (int d = 0; d < 8; d++) todo.Enqueue(m.GetTileNeighbor(t, (CompassDirection)d));
+            }
+            return seen;
+        }
+
+        void Dump(wgWorldData m, HashSet<int> reach)
+        {
+            var sb = new System.Text.StringBuilder();
+            for (int y = 0; y < m.WorldSizeY; y++)
+            {
+                for (int x = 0; x < m.WorldSizeX; x++)
+                {
+                    var t = m.GetTile(x, y);
+                    char c = t.IsWall() ? '#' : '.';
+                    var objs = t.ContainedObjects();
+                    if (objs.Any(a => a is dmGateway)) c = 'G';
+                    else if (objs.Any(a => a is dmDoor)) c = 'D';
+                    else if (objs.Any(a => a is dmCreature)) c = 'm';
+                    else if (objs.Any(a => a.bBlockTileEntry)) c = 'B';
+                    if (c == '.' && reach.Contains(t.iTileID)) c = ',';
+                    if (c == '.' ) c = t.iTerrain.ToString()[3];
+                    sb.Append(c);
+                }
+                sb.Append('\n');
+            }
+            log.WriteLine(sb.ToString());
+            foreach (var a in m.worldTileData.SelectMany(t => t.ContainedObjects()).Where(a => a.bBlockTileEntry && !(a is dmCreature) && !(a is dmDoor)).GroupBy(a => a.ArchetypeName)) log.WriteLine(a.Key + " " + a.Count());
+        }
+
+        static int ItemsAround(dmGame g, LocValue at)
+        {
+            int n = 0;
+            for (int x = -3; x <= 3; x++)
+                for (int y = -3; y <= 3; y++)
+                {
+                    WorldTile t = g.theCurrentLevel.GetTile(at.X + x, at.Y + y);
+                    if (t != null) n += t.ContainedObjects().Count(a => a is dmTreasure);
+                }
+            return n;
+        }
+
+        // Into the academy's world: out of the academy, onto the overworld, down a standard dungeon's entrance.
+        static IEnumerable<Func<dmGame, bool>> IntoADungeon()
+        {
+            foreach (var st in LeaveAcademy()) yield return st;
+            yield return Do(g => Assert.True(g.dungeonMans.bIsInOverworld && g.theCurrentLevel is dmOverworld));
+            foreach (var st in TakeGateway(w => w.areaGenerationData == "standard_dungeon_a")) yield return st;
+        }
+
+        [Fact]
+        public void HeroEntersADungeonWhereAMonsterComesAtHimDiesToHisSwordAndLeavesXpAndLoot()
+        {
+            dmMonster rat = null;
+            int xp = 0, loot = 0;
+            LocValue spot = default(LocValue);
+            var steps = new List<Func<dmGame, bool>>(IntoADungeon());
+            steps.Add(Do(g =>
+            {
+                var lvl = Assert.IsType<dmDungeonLevel_Structured>(g.theCurrentLevel);
+                LocValue h = g.dungeonMans.Location;
+                Assert.Equal(lvl.stairsUp[0].Location, h);
+                Assert.True(lvl.GetTile(h).bHasHeroLOS && lvl.GetTile(h).bExplored, "the hero sees where he stands");
+                Assert.Contains(lvl.worldTileData, t => !t.bExplored);
+                xp = g.dungeonMans.iCurrentXP;
+                spot = lvl.worldTileData.First(t => !t.IsWall() && t.IsEmpty() && t.bHasHeroLOS && t.Location.FlatTileDistanceFrom(h) == 3).Location;
+            }));
+            steps.Add(Later(g => Console("spawn giant_rat " + (spot.X - g.dungeonMans.Location.X) + " " + (spot.Y - g.dungeonMans.Location.Y))));
+            steps.Add(Do(g => { rat = (dmMonster)g.theCurrentLevel.GetTile(spot).ContainedObjects().First(a => a is dmMonster); Shot(g, "/tmp/jplay_rat.png"); }));
+            // He waits; the rat comes at him and attacks.
+            steps.Add(Later(g => Enumerable.Range(0, 6).SelectMany(i => new[] { Press(Keys.OemPeriod), Frames(8), (Func<dmGame, bool>)Ready })));
+            steps.Add(Do(g =>
+            {
+                Assert.True(rat.Location.IsAdjacentTo(g.dungeonMans.Location, true), "the rat came to the hero");
+                Assert.Same(rat, g.dungeonMans.lastCreatureToTargetMe);
+                Shot(g, "/tmp/jplay_fight.png");
+            }));
+            // He hits it until it dies.
+            steps.Add(g => { if (rat.health <= 0 || rat.bRemove) return true; if (Ready(g)) GameDriver.Press(g, KeyToward(g.dungeonMans.Location, rat.Location)); return false; });
+            steps.Add(Frames(20));
+            steps.Add(Do(g =>
+            {
+                Assert.True(g.dungeonMans.iCurrentXP > xp, "killing the rat gives XP");
+                Assert.DoesNotContain(rat, g.allActors);
+            }));
+            // A boss always leaves treasure.
+            steps.AddRange(Spawn("spawnmonster giant_rat boss", m => rat = m));
+            steps.Add(Do(g => loot = ItemsAround(g, rat.Location)));
+            steps.Add(g => { if (rat.health <= 0 || rat.bRemove) return true; if (Ready(g)) GameDriver.Press(g, KeyToward(g.dungeonMans.Location, rat.Location)); return false; });
+            // The loot flies out and lands around it.
+            // The boss's death plays out, then a word from the game; after the hero's next turn the loot flies out and lands.
+            steps.Add(g => g.bDialogBoxMode);
+            steps.Add(Until(g => !g.bDialogBoxMode, Keys.Enter));
+            steps.Add(Until(g => ItemsAround(g, rat.Location) > loot, Keys.OemPeriod));
+            steps.Add(Do(g => Shot(g, "/tmp/jplay_dead.png")));
+            Play("class_fighter", steps.ToArray());
+        }
+
+        [Fact]
+        public void SaveKeyWritesTheDungeonAndHeroAndTheyLoadBackAfterARestart()
+        {
+            string level = null;
+            LocValue at = default(LocValue);
+            int xp = 0, items = 0, monsters = 0;
+            string[] files = null;
+            var steps = new List<Func<dmGame, bool>>(IntoADungeon());
+            steps.Add(Do(g =>
+            {
+                level = g.theCurrentLevel.saveName;
+                // The game lower-cases its save paths.
+                string dir = (dmUtilities.GetSaveDirectory(0) + "worlds/testworld/").ToLowerInvariant();
+                files = new[] { dir + "tester/tester_save.xml", dir + "tester/tester_hero.xml", dir + "tester/" + level.ToLowerInvariant() + ".map", dir + level.ToLowerInvariant() + "_actors.xml", dir + "testworld_gazetteer.xml" };
+                foreach (string f in files) System.IO.File.Delete(f);
+            }));
+            steps.Add(Until(g => System.IO.File.Exists(files[0]), Keys.F12));
+            steps.Add(Do(g =>
+            {
+                foreach (string f in files) Assert.True(System.IO.File.Exists(f), f);
+                at = g.dungeonMans.Location;
+                xp = g.dungeonMans.iCurrentXP;
+                items = g.dungeonMans.GetInventoryList().Count;
+                monsters = g.allActors.OfType<dmMonster>().Count();
+            }));
+            Play("class_fighter", steps.ToArray());
+            Play("class_fighter", false, Do(g =>
+            {
+                Assert.IsType<dmDungeonLevel_Structured>(g.theCurrentLevel);
+                Assert.Equal(level, g.theCurrentLevel.saveName);
+                Assert.Equal(at, g.dungeonMans.Location);
+                Assert.Equal(xp, g.dungeonMans.iCurrentXP);
+                Assert.Equal(items, g.dungeonMans.GetInventoryList().Count);
+                Assert.Equal(monsters, g.allActors.OfType<dmMonster>().Count());
+            }));
+        }
+
+        static dmMastery Weapons(dmGame g) { return g.dungeonMans.masteries.Single(m => m.ArchetypeName == "mastery_weapons"); }
+
+        [Fact]
+        public void XpLevelsTheHeroUpAndHisPointBuysTheNextPerkInTheMasteriesPanel()
+        {
+            var steps = new List<Func<dmGame, bool>>
+            {
+                Do(g =>
+                {
+                    Assert.Equal(1, g.dungeonMans.iLevel);
+                    Assert.Equal(1, Weapons(g).iPointsSpentByPlayer);
+                    Assert.DoesNotContain(g.dungeonMans.perks, p => p.ArchetypeName == "perk_weapons_2");
+                }),
+            };
+            // Without a point to spend, the second perk stays unbought. (The panel takes a press in Update and acts on
+            // it in Draw, so a press may pass unseen when the game catches up frames: press a few times.)
+            steps.Add(Press(Keys.K));
+            steps.Add(g => g.bShowMasteriesMode);
+            steps.Add(Press(Keys.Right, Keys.Right, Keys.Enter, Keys.Enter, Keys.Enter, Keys.Enter));
+            steps.Add(Frames(4));
+            steps.Add(Do(g => Assert.Equal(1, Weapons(g).iPointsSpentByPlayer)));
+            steps.Add(Press(Keys.K));
+            steps.Add(g => !g.bShowMasteriesMode);
+            // 130 XP reach level 2, which gives a mastery point.
+            steps.AddRange(Console("awardxp 130"));
+            steps.Add(Do(g =>
+            {
+                Assert.Equal(2, g.dungeonMans.iLevel);
+                Assert.Equal(1, g.dungeonMans.iUnspentMasteryPoints);
+                Assert.Equal(g.dungeonMans.maxHealth, g.dungeonMans.health);
+            }));
+            steps.Add(Ready);
+            steps.Add(Press(Keys.K));
+            steps.Add(g => g.bShowMasteriesMode);
+            steps.Add(Until(g => Weapons(g).iPointsSpentByPlayer == 2, Keys.Enter));
+            steps.Add(Do(g =>
+            {
+                Assert.Equal(0, g.dungeonMans.iUnspentMasteryPoints);
+                Assert.Contains(g.dungeonMans.perks, p => p.ArchetypeName == "perk_weapons_2");
+                Shot(g, "/tmp/jplay_mastery.png");
+            }));
+            Play("class_fighter", steps.ToArray());
+        }
+
+        [Fact]
+        public void InventoryEquipsAGivenBladeAndTheDrinkablesMenuHealsWithAPotion()
+        {
+            dmItem blade = null;
+            int hp = 0, potions = 0;
+            Func<dmGame, int> Potions = g => g.dungeonMans.GetInventoryList().Count(i => i.ArchetypeName == "potion_healing");
+            var steps = new List<Func<dmGame, bool>>();
+            steps.AddRange(Console("giveitem weapon_1h_legendary"));
+            steps.Add(Do(g =>
+            {
+                blade = g.dungeonMans.GetInventoryList().Single(i => i.ArchetypeName == "weapon_1h_legendary");
+                Assert.Equal("weapon_sword", g.dungeonMans.GetItemForSlot(ESlot.ES_RightHand).ArchetypeName);
+            }));
+            // The equipment panel: down the list to the blade, Enter wields it.
+            steps.Add(Press(Keys.E));
+            steps.Add(g => g.bInventoryMode);
+            steps.Add(Later(g => Enumerable.Repeat(Keys.Down, g.displayInventoryList.FindIndex(h => h.myItem == blade)).Concat(new[] { Keys.Enter }).Select(k => Press(k))));
+            steps.Add(g => g.dungeonMans.GetItemForSlot(ESlot.ES_RightHand) == blade);
+            steps.Add(Do(g => Assert.Contains(g.dungeonMans.GetInventoryList(), i => i.ArchetypeName == "weapon_sword" && !i.bEquipped)));
+            steps.Add(Press(Keys.E));
+            steps.Add(g => !g.bInventoryMode && Ready(g));
+            // Hurt, he drinks a healing potion from the drinkables menu; it costs his turn.
+            steps.Add(Do(g => { g.dungeonMans.health = hp = g.dungeonMans.maxHealth - 10; potions = Potions(g); Assert.True(potions > 0); }));
+            steps.Add(Press(Keys.Q));
+            steps.Add(g => g.bDrinkablesMode);
+            steps.Add(Press(Keys.Enter));
+            steps.Add(g => g.dungeonMans.health > hp);
+            steps.Add(Do(g =>
+            {
+                Assert.Equal(hp + 10, g.dungeonMans.health);
+                Assert.Equal(potions - 1, Potions(g));
+                Assert.False(g.bDrinkablesMode);
+            }));
+            Play("class_fighter", steps.ToArray());
+        }
+
+        // Runs a console line that spawns a monster, then hands it over.
+        static IEnumerable<Func<dmGame, bool>> Spawn(string line, Action<dmMonster> got)
+        {
+            List<dmMonster> before = null;
+            yield return Do(g => before = g.allActors.OfType<dmMonster>().ToList());
+            foreach (var st in Console(line)) yield return st;
+            yield return Do(g => got(g.allActors.OfType<dmMonster>().Except(before).Single()));
+        }
+
+        // A rat three tiles away in the hero's sight, spawned with the console; the steps hand it over when it stands.
+        static IEnumerable<Func<dmGame, bool>> RatInSight(Action<dmMonster> got)
+        {
+            LocValue spot = default(LocValue);
+            yield return Do(g => spot = g.theCurrentLevel.worldTileData.First(t => !t.IsWall() && t.IsEmpty() && t.bHasHeroLOS && t.Location.FlatTileDistanceFrom(g.dungeonMans.Location) == 3).Location);
+            yield return Later(g => Console("spawn giant_rat " + (spot.X - g.dungeonMans.Location.X) + " " + (spot.Y - g.dungeonMans.Location.Y)));
+            yield return Do(g => got((dmMonster)g.theCurrentLevel.GetTile(spot).ContainedObjects().First(a => a is dmMonster)));
+        }
+
+        // Equips an item the console gives, through the equipment panel.
+        static IEnumerable<Func<dmGame, bool>> GiveAndEquip(string arc)
+        {
+            dmItem item = null;
+            foreach (var st in Console("giveitem " + arc)) yield return st;
+            yield return Press(Keys.E);
+            yield return g => g.bInventoryMode;
+            yield return Later(g =>
+            {
+                item = g.dungeonMans.GetInventoryList().First(i => i.ArchetypeName == arc);
+                return Enumerable.Repeat(Keys.Down, g.displayInventoryList.FindIndex(h => h.myItem == item)).Concat(new[] { Keys.Enter, Keys.E }).Select(k => Press(k));
+            });
+            yield return g => !g.bInventoryMode && item.bEquipped && Ready(g);
+        }
+
+        [Fact]
+        public void LookModeAndAShotWithABowAtTheNearestFoe()
+        {
+            dmMonster rat = null;
+            var steps = new List<Func<dmGame, bool>>(IntoADungeon());
+            steps.AddRange(GiveAndEquip("weapon_bow"));
+            // A champion, so one arrow does not kill it.
+            steps.AddRange(Spawn("spawnmonster giant_rat champ", m => rat = m));
+            // Look: the icon comes up and goes away again.
+            steps.Add(Press(Keys.L));
+            steps.Add(g => g.bTargetingMode && g.targetingIcon != null);
+            steps.Add(Press(Keys.L));
+            steps.Add(g => !g.bTargetingMode && g.targetingIcon == null);
+            // Ranged: the icon starts on the hero; he moves it onto the rat, and the second press shoots and ends the turn.
+            steps.Add(Press(Keys.F));
+            steps.Add(g => g.bTargetingMode);
+            steps.Add(Do(g => Assert.Equal(g.dungeonMans.Location, g.targetingIcon.Location)));
+            steps.Add(MoveIcon(g => rat.Location));
+            steps.Add(Press(Keys.F));
+            steps.Add(g => !g.bTargetingMode && Ready(g));
+            steps.Add(Do(g =>
+            {
+                Assert.Same(rat, g.dungeonMans.lastTargetedActor);
+                Assert.Same(g.dungeonMans, rat.lastCreatureToTargetMe);
+            }));
+            // The next shot starts on the last target; aimed at himself, he is asked first and No cancels.
+            steps.Add(Press(Keys.F));
+            steps.Add(g => g.bTargetingMode);
+            steps.Add(Do(g => Assert.Equal(rat.Location, g.targetingIcon.Location)));
+            steps.Add(MoveIcon(g => g.dungeonMans.Location));
+            steps.Add(Press(Keys.F));
+            steps.Add(g => g.bDialogBoxMode);
+            steps.Add(Do(g => Assert.Equal(HeroDialogReason.HERODR_TryingToShootSelf, g.dungeonMans.dialogReason)));
+            steps.Add(Press(Keys.N));
+            steps.Add(g => !g.bDialogBoxMode);
+            Play("class_fighter", steps.ToArray());
+        }
+
+        [Fact]
+        public void AWizardCastsBoltOfFoomFromThePowersMenuAndAgainFromItsHotkey()
+        {
+            dmMonster rat = null;
+            int mana = 0;
+            var steps = new List<Func<dmGame, bool>>(IntoADungeon());
+            steps.AddRange(Spawn("spawnmonster giant_rat champ", m => rat = m));
+            steps.Add(Do(g => mana = g.dungeonMans.mana));
+            // The powers menu: F1 puts the bolt on hotkey 1. Key 1 then chambers it, the target on the nearest foe; Escape
+            // puts it away unspent.
+            steps.Add(Press(Keys.P));
+            steps.Add(g => g.bSelectPowerMode);
+            steps.Add(Press(Keys.F1, Keys.P));
+            steps.Add(g => !g.bSelectPowerMode && dmGazetteer.PowerHotkeys[0] == "sp_bolt_of_foom");
+            steps.Add(Press(Keys.D1));
+            steps.Add(g => g.bTargetingMode);
+            steps.Add(Do(g =>
+            {
+                Assert.Equal("sp_bolt_of_foom", g.dungeonMans.chamberedSpecialPower.ArchetypeName);
+                Assert.Equal(rat.Location, g.targetingIcon.Location);
+            }));
+            steps.Add(Press(Keys.Escape));
+            steps.Add(g => !g.bTargetingMode && g.dungeonMans.chamberedSpecialPower == null);
+            steps.Add(Do(g => Assert.Equal(mana, g.dungeonMans.mana)));
+            // From the menu, Enter chambers it and Enter casts it: the mana is paid and the rat is hit at.
+            steps.Add(Press(Keys.P));
+            steps.Add(g => g.bSelectPowerMode);
+            steps.Add(Press(Keys.Enter));
+            steps.Add(g => g.bTargetingMode);
+            steps.Add(Press(Keys.Enter));
+            steps.Add(g => !g.bTargetingMode);
+            steps.Add(Do(g =>
+            {
+                Assert.Equal(mana - 5, g.dungeonMans.mana);
+                Assert.Same(g.dungeonMans, rat.lastCreatureToTargetMe);
+                Assert.Null(g.dungeonMans.chamberedSpecialPower);
+            }));
+            Play("class_wizard", steps.ToArray());
+        }
+
+        [Fact]
+        public void StairsLeadDownAndBackUpToTheSavedFloorAndOutToTheOverworld()
+        {
+            LocValue entrance = default(LocValue), down = default(LocValue);
+            string floor1 = null;
+            var steps = new List<Func<dmGame, bool>>(IntoADungeon());
+            steps.Add(Do(g =>
+            {
+                var lvl = (dmDungeonLevel)g.theCurrentLevel;
+                entrance = g.lastOverworldPosition;
+                down = lvl.stairsDown[0].Location;
+                floor1 = lvl.saveName;
+                Assert.Equal(1, g.dungeonMans.iCurrentFloor);
+            }));
+            steps.AddRange(TakeGateway(w => w.direction == GatewayDirection.down));
+            steps.Add(Do(g =>
+            {
+                var lvl = (dmDungeonLevel)g.theCurrentLevel;
+                Assert.Equal(2, g.dungeonMans.iCurrentFloor);
+                Assert.NotEqual(floor1, lvl.saveName);
+                Assert.Null(lvl.stairsDown);
+                Assert.IsType<dmRoom_BossArena>(lvl.GetRoomFromID(0));
+                Assert.Equal(lvl.stairsUp[0].Location, g.dungeonMans.Location);
+            }));
+            // Back up: the first floor is the one saved on the way down, and he stands on its stairs down.
+            steps.AddRange(TakeGateway(w => w.direction == GatewayDirection.up));
+            steps.Add(Do(g =>
+            {
+                var lvl = (dmDungeonLevel)g.theCurrentLevel;
+                Assert.Equal(floor1, lvl.saveName);
+                Assert.Equal(down, g.dungeonMans.Location);
+                Assert.Equal(down, lvl.stairsDown[0].Location);
+            }));
+            // Up again: out to the dungeon's entrance on the overworld.
+            steps.AddRange(TakeGateway(w => w.direction == GatewayDirection.up));
+            steps.Add(Do(g =>
+            {
+                Assert.True(g.dungeonMans.bIsInOverworld);
+                Assert.Same(g.theWorld, g.theCurrentLevel);
+                Assert.Equal(entrance, g.dungeonMans.Location);
+            }));
+            Play("class_fighter", steps.ToArray());
+        }
+
+        [Fact]
+        public void HeroWalksBumpsWallsOpensDoorsAndSwapsWithNpcsAsTheTurnsGoRound()
+        {
+            LocValue start = default(LocValue), npcAt = default(LocValue), heroAt = default(LocValue);
+            dmTownsmans npc = null;
+            dmDoor door = null;
+            int minAP = 100;
+            float camY = 0;
+            // Down out of the great hall: the door on the way opens as he walks into it.
+            var steps = new List<Func<dmGame, bool>>
+            {
+                Ready,
+                Do(g => { start = g.dungeonMans.Location; camY = g.vCameraAnchor.Y; door = (dmDoor)g.theCurrentLevel.GetTile(start.X, start.Y + 5).ContainedObjects().First(a => a is dmDoor); }),
+            };
+            for (int i = 1; i <= 7; i++)
+            {
+                int n = i;
+                steps.Add(Press(Keys.Down));
+                steps.Add(g => { minAP = Math.Min(minAP, g.dungeonMans.iCurrentAP); return g.dungeonMans.Location.Y == start.Y + n && Ready(g) && g.dungeonMans.iCurrentAP >= 100; });
+            }
+            steps.Add(Do(g =>
+            {
+                Assert.True(door.bOpen);
+                Assert.True(minAP < 100, "a step costs AP, given back when the turn comes round");
+                Assert.True(g.vCameraAnchor.Y > camY, "the camera follows the hero");
+            }));
+            // A wall stops him and costs nothing.
+            steps.AddRange(Bump(g => g.theCurrentLevel.worldTileData.First(t => t.IsWall() && FreeBeside(g, t.Location) != null && t.Location.FlatTileDistanceFrom(g.dungeonMans.Location) < 20).Location));
+            steps.Add(Do(g => { heroAt = g.dungeonMans.Location; }));
+            steps.Add(Frames(10));
+            steps.Add(Do(g => { Assert.Equal(heroAt, g.dungeonMans.Location); Assert.Equal(100, g.dungeonMans.iCurrentAP); }));
+            // A townsman swaps places with him.
+            steps.AddRange(Bump(g =>
+            {
+                npc = g.allActors.OfType<dmTownsmans>().First(n => n.GetType() == typeof(dmTownsmans) && !n.bDontSwapWithHero && n.questToGive == null && FreeBeside(g, n.Location) != null);
+                npcAt = npc.Location;
+                return npcAt;
+            }));
+            steps.Add(Do(g => { Assert.Equal(npcAt, g.dungeonMans.Location); Assert.True(npc.Location.IsAdjacentTo(npcAt, true), "the NPC takes the hero's tile"); }));
+            Play("class_fighter", steps.ToArray());
+        }
+
+        [Fact]
+        public void AcadExplore()
+        {
+            Play("class_fighter", Do(g =>
+            {
+                var m = g.theCurrentLevel; var h = g.dungeonMans.Location;
+                for (int y = h.Y - 8; y <= h.Y + 8; y++)
+                {
+                    var sb = new System.Text.StringBuilder();
+                    for (int x = h.X - 30; x <= h.X + 30; x++)
+                    {
+                        var t = m.GetTile(x, y);
+                        char c = t == null ? ' ' : t.IsWall() ? '#' : '.';
+                        if (t != null) { var o = t.ContainedObjects(); if (x == h.X && y == h.Y) c = '@'; else if (o.Any(a => a is dmDoor)) c = 'D'; else if (o.Any(a => a is dmCreature)) c = 'n'; else if (o.Any(a => a.bBlockTileEntry)) c = 'B'; }
+                        sb.Append(c);
+                    }
+                    log.WriteLine(sb.ToString());
+                }
+                foreach (var a in m.GetTile(h.X + 4, h.Y).ContainedObjects()) log.WriteLine(a.ArchetypeName + " " + a.GetType().Name);
+                log.WriteLine(m.GetTile(h.X + 4, h.Y).iTerrain.ToString());
+            }));
+        }
+
+        [Fact]
+        public void GenExplore()
+        {
+            Play("class_fighter", Do(g =>
+            {
+                var fails = new Dictionary<string, int>();
+                bool dumped = false;
+                int ok = 0;
+                for (int seed = 0; seed < 12; seed++)
+                foreach (var gde in dmGazetteer.locationDictionary.Values.OfType<GazetteerDungeonEntry>())
+                for (int floor = 1; floor <= gde.numFloors; floor++)
+                {
+                    var old = g.theCurrentLevel;
+                    var data = (dmAreaData)g.GetGenerationDataArchetype(gde.dungeonArchetype);
+                    try
+                    {
+                        g.allActors.Clear(); g.allObjects.Clear(); g.allUpdateActors.Clear();
+                        var m = (wgWorldData)Activator.CreateInstance(typeof(dmGame).Assembly.GetType("DungeonMans." + data.worldArchetype));
+                        g.theCurrentLevel = m;
+                        var gw = data.worldArchetype == "dmDungeonLevel_Cave" ? new dmCaveGateway { bWestSideEntry = true } : new dmGateway();
+                        gw.direction = GatewayDirection.down;
+                        g.currentActivatedGateway = gw;
+                        m.GenerateWorld(seed * 1000 + floor, g, gde.strLocationName, floor, gde.dungeonArchetype, gde.baseThreat);
+                        var lvl = (dmDungeonLevel)m;
+                        LocValue from = m.GetStartLocation(gw);
+                        var reach = Reachable(m, from);
+                        var stairs = (lvl.stairsUp ?? new List<dmGateway>()).Concat(lvl.stairsDown ?? new List<dmGateway>()).ToList();
+                        if (!stairs.All(d => reach.Contains(m.GetTile(d.Location).iTileID)))
+                        {
+                            if (!dumped) { dumped = true; Dump(m, reach); }
+                            throw new Exception("stairs unreachable");
+                        }
+                        if (floor < gde.numFloors && (lvl.stairsDown == null || lvl.stairsDown.Count == 0)) throw new Exception("no stairs down");
+                        ok++;
+                    }
+                    catch (Exception e)
+                    {
+                        if (!dumped && data.worldArchetype.Contains("Tower")) { dumped = true; try { Dump(g.theCurrentLevel, new HashSet<int>()); } catch (Exception e2) { log.WriteLine("dump failed " + e2.Message); } }
+                        string k = data.worldArchetype + " F" + floor + " T" + gde.baseThreat + " " + e.GetType().Name + " " + e.Message + " " + string.Join(" | ", e.StackTrace.Split('\n').Take(4));
+                        fails[k] = fails.TryGetValue(k, out int n) ? n + 1 : 1;
+                    }
+                    g.theCurrentLevel = old;
+                }
+                log.WriteLine("ok " + ok);
+                foreach (var kv in fails) log.WriteLine(kv.Value + "x " + kv.Key);
+            }));
+        }
+
+        [Fact]
+        public void Explore()
+        {
+            var steps = new List<Func<dmGame, bool>>();
+            steps.Add(Do(g => log.WriteLine(string.Join("\n", g.allActors.OfType<dmGateway>().Select(w => w.Location.X + "," + w.Location.Y + " " + w.worldArchetypeToLoad + " " + w.bSendToOverworld)))));
+            steps.AddRange(LeaveAcademy());
+            steps.Add(Do(g => log.WriteLine(g.theCurrentLevel.GetType().Name + "\n" + string.Join("\n", g.allActors.OfType<dmGateway>().Select(w => w.Location.X + "," + w.Location.Y + " " + w.worldArchetypeToLoad + " " + w.areaGenerationData)))));
+            steps.AddRange(TakeGateway(w => w.areaGenerationData == "standard_dungeon_a"));
+            steps.Add(Do(g => { log.WriteLine(g.theCurrentLevel.GetType().Name); Shot(g, "/tmp/jplay_d.png"); }));
+            Play("class_fighter", steps.ToArray());
+        }
+    }
+}
