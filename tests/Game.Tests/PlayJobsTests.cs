@@ -77,10 +77,11 @@ namespace Game.Tests
                     return step == steps.Length;
                 }, 120);
             }
-            finally
+            catch
             {
-                log.WriteLine("stage " + stage + " step " + step + (game?.dungeonMans == null ? "" : " level " + game.theCurrentLevel?.GetType().Name
-                    + " hero " + game.dungeonMans.Location.X + "," + game.dungeonMans.Location.Y + " phase " + game.gamePhase + " dialog " + game.bDialogBoxMode + " gw " + game.currentActivatedGateway?.worldArchetypeToLoad + " delaying " + game.bDelayingUpdate + " reason " + game.dungeonMans.dialogReason));
+                log.WriteLine("stuck at stage " + stage + " step " + step + (game?.dungeonMans == null ? "" : " in " + game.theCurrentLevel?.GetType().Name
+                    + " at " + game.dungeonMans.Location.X + "," + game.dungeonMans.Location.Y + ", " + game.gamePhase + (game.bDialogBoxMode ? ", dialog open" : "")));
+                throw;
             }
         }
 
@@ -154,14 +155,6 @@ namespace Game.Tests
         }
 
         static Func<dmGame, bool> Do(Action<dmGame> a) { return g => { a(g); return true; }; }
-
-        static void Shot(dmGame g, string path)
-        {
-            var f = typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice).GetField("backBuffer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            var t = f.GetValue(g.GraphicsDevice);
-            var bmp = (System.Drawing.Bitmap)t.GetType().GetField("Bitmap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(t);
-            bmp.Save(path);
-        }
 
         static Keys KeyToward(LocValue from, LocValue to)
         {
@@ -262,30 +255,6 @@ namespace Game.Tests
             return seen;
         }
 
-        void Dump(wgWorldData m, HashSet<int> reach)
-        {
-            var sb = new System.Text.StringBuilder();
-            for (int y = 0; y < m.WorldSizeY; y++)
-            {
-                for (int x = 0; x < m.WorldSizeX; x++)
-                {
-                    var t = m.GetTile(x, y);
-                    char c = t.IsWall() ? '#' : '.';
-                    var objs = t.ContainedObjects();
-                    if (objs.Any(a => a is dmGateway)) c = 'G';
-                    else if (objs.Any(a => a is dmDoor)) c = 'D';
-                    else if (objs.Any(a => a is dmCreature)) c = 'm';
-                    else if (objs.Any(a => a.bBlockTileEntry)) c = 'B';
-                    if (c == '.' && reach.Contains(t.iTileID)) c = ',';
-                    if (c == '.' ) c = t.iTerrain.ToString()[3];
-                    sb.Append(c);
-                }
-                sb.Append('\n');
-            }
-            log.WriteLine(sb.ToString());
-            foreach (var a in m.worldTileData.SelectMany(t => t.ContainedObjects()).Where(a => a.bBlockTileEntry && !(a is dmCreature) && !(a is dmDoor)).GroupBy(a => a.ArchetypeName)) log.WriteLine(a.Key + " " + a.Count());
-        }
-
         static int ItemsAround(dmGame g, LocValue at)
         {
             int n = 0;
@@ -311,7 +280,6 @@ namespace Game.Tests
         {
             dmMonster rat = null;
             int xp = 0, loot = 0;
-            LocValue spot = default(LocValue);
             var steps = new List<Func<dmGame, bool>>(IntoADungeon());
             steps.Add(Do(g =>
             {
@@ -321,17 +289,14 @@ namespace Game.Tests
                 Assert.True(lvl.GetTile(h).bHasHeroLOS && lvl.GetTile(h).bExplored, "the hero sees where he stands");
                 Assert.Contains(lvl.worldTileData, t => !t.bExplored);
                 xp = g.dungeonMans.iCurrentXP;
-                spot = lvl.worldTileData.First(t => !t.IsWall() && t.IsEmpty() && t.bHasHeroLOS && t.Location.FlatTileDistanceFrom(h) == 3).Location;
             }));
-            steps.Add(Later(g => Console("spawn giant_rat " + (spot.X - g.dungeonMans.Location.X) + " " + (spot.Y - g.dungeonMans.Location.Y))));
-            steps.Add(Do(g => { rat = (dmMonster)g.theCurrentLevel.GetTile(spot).ContainedObjects().First(a => a is dmMonster); Shot(g, "/tmp/jplay_rat.png"); }));
+            steps.AddRange(RatInSight(m => rat = m));
             // He waits; the rat comes at him and attacks.
             steps.Add(Later(g => Enumerable.Range(0, 6).SelectMany(i => new[] { Press(Keys.OemPeriod), Frames(8), (Func<dmGame, bool>)Ready })));
             steps.Add(Do(g =>
             {
                 Assert.True(rat.Location.IsAdjacentTo(g.dungeonMans.Location, true), "the rat came to the hero");
                 Assert.Same(rat, g.dungeonMans.lastCreatureToTargetMe);
-                Shot(g, "/tmp/jplay_fight.png");
             }));
             // He hits it until it dies.
             steps.Add(g => { if (rat.health <= 0 || rat.bRemove) return true; if (Ready(g)) GameDriver.Press(g, KeyToward(g.dungeonMans.Location, rat.Location)); return false; });
@@ -345,12 +310,10 @@ namespace Game.Tests
             steps.AddRange(Spawn("spawnmonster giant_rat boss", m => rat = m));
             steps.Add(Do(g => loot = ItemsAround(g, rat.Location)));
             steps.Add(g => { if (rat.health <= 0 || rat.bRemove) return true; if (Ready(g)) GameDriver.Press(g, KeyToward(g.dungeonMans.Location, rat.Location)); return false; });
-            // The loot flies out and lands around it.
             // The boss's death plays out, then a word from the game; after the hero's next turn the loot flies out and lands.
             steps.Add(g => g.bDialogBoxMode);
             steps.Add(Until(g => !g.bDialogBoxMode, Keys.Enter));
             steps.Add(Until(g => ItemsAround(g, rat.Location) > loot, Keys.OemPeriod));
-            steps.Add(Do(g => Shot(g, "/tmp/jplay_dead.png")));
             Play("class_fighter", steps.ToArray());
         }
 
@@ -430,13 +393,12 @@ namespace Game.Tests
             {
                 Assert.Equal(0, g.dungeonMans.iUnspentMasteryPoints);
                 Assert.Contains(g.dungeonMans.perks, p => p.ArchetypeName == "perk_weapons_2");
-                Shot(g, "/tmp/jplay_mastery.png");
             }));
             Play("class_fighter", steps.ToArray());
         }
 
         [Fact]
-        public void InventoryEquipsAGivenBladeAndTheDrinkablesMenuHealsWithAPotion()
+        public void InventoryEquipsABladeIdentifiesAnotherAndTheDrinkablesMenuHealsWithAPotion()
         {
             dmItem blade = null;
             int hp = 0, potions = 0;
@@ -454,6 +416,16 @@ namespace Game.Tests
             steps.Add(Later(g => Enumerable.Repeat(Keys.Down, g.displayInventoryList.FindIndex(h => h.myItem == blade)).Concat(new[] { Keys.Enter }).Select(k => Press(k))));
             steps.Add(g => g.dungeonMans.GetItemForSlot(ESlot.ES_RightHand) == blade);
             steps.Add(Do(g => Assert.Contains(g.dungeonMans.GetInventoryList(), i => i.ArchetypeName == "weapon_sword" && !i.bEquipped)));
+            steps.Add(Press(Keys.E));
+            steps.Add(g => !g.bInventoryMode && Ready(g));
+            // An unknown magic blade in the pack: X on it in the panel reads a scroll of identify over it.
+            steps.AddRange(Console("giveitem scroll_identify"));
+            steps.Add(Do(g => { blade = g.dungeonMans.GetInventoryList().First(i => i.ArchetypeName == "weapon_sword"); blade.bIsMagic = true; blade.bIsIdentified = false; }));
+            steps.Add(Press(Keys.E));
+            steps.Add(g => g.bInventoryMode);
+            steps.Add(Later(g => Enumerable.Repeat(Keys.Down, g.displayInventoryList.FindIndex(h => h.myItem == blade)).Concat(new[] { Keys.X }).Select(k => Press(k))));
+            steps.Add(g => blade.bIsIdentified);
+            steps.Add(Do(g => Assert.DoesNotContain(g.dungeonMans.GetInventoryList(), i => i.ArchetypeName == "scroll_identify")));
             steps.Add(Press(Keys.E));
             steps.Add(g => !g.bInventoryMode && Ready(g));
             // Hurt, he drinks a healing potion from the drinkables menu; it costs his turn.
@@ -484,7 +456,9 @@ namespace Game.Tests
         static IEnumerable<Func<dmGame, bool>> RatInSight(Action<dmMonster> got)
         {
             LocValue spot = default(LocValue);
-            yield return Do(g => spot = g.theCurrentLevel.worldTileData.First(t => !t.IsWall() && t.IsEmpty() && t.bHasHeroLOS && t.Location.FlatTileDistanceFrom(g.dungeonMans.Location) == 3).Location);
+            // Some way off in the hero's sight, three steps where the floor allows.
+            yield return Do(g => spot = g.theCurrentLevel.worldTileData.Where(t => !t.IsWall() && t.IsEmpty() && t.bHasHeroLOS && t.Location.FlatTileDistanceFrom(g.dungeonMans.Location) >= 2)
+                .OrderBy(t => Math.Abs(t.Location.FlatTileDistanceFrom(g.dungeonMans.Location) - 3)).First().Location);
             yield return Later(g => Console("spawn giant_rat " + (spot.X - g.dungeonMans.Location.X) + " " + (spot.Y - g.dungeonMans.Location.Y)));
             yield return Do(g => got((dmMonster)g.theCurrentLevel.GetTile(spot).ContainedObjects().First(a => a is dmMonster)));
         }
@@ -505,7 +479,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LookModeAndAShotWithABowAtTheNearestFoe()
+        public void LookModeThenABowShotAimedWithTheIconAndAShotAtHimselfAskedFirst()
         {
             dmMonster rat = null;
             var steps = new List<Func<dmGame, bool>>(IntoADungeon());
@@ -543,7 +517,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AWizardCastsBoltOfFoomFromThePowersMenuAndAgainFromItsHotkey()
+        public void AWizardChambersBoltOfFoomByItsHotkeyAndCastsAScriptedPowerFromTheMenu()
         {
             dmMonster rat = null;
             int mana = 0;
@@ -566,19 +540,17 @@ namespace Game.Tests
             steps.Add(Press(Keys.Escape));
             steps.Add(g => !g.bTargetingMode && g.dungeonMans.chamberedSpecialPower == null);
             steps.Add(Do(g => Assert.Equal(mana, g.dungeonMans.mana)));
-            // From the menu, Enter chambers it and Enter casts it: the mana is paid and the rat is hit at.
+            // Foomsplosion, the next power in the menu, runs its launch script: Enter chambers it, Enter casts it; the mana is
+            // paid and the bursts around the target fall on the rat.
             steps.Add(Press(Keys.P));
             steps.Add(g => g.bSelectPowerMode);
-            steps.Add(Press(Keys.Enter));
+            steps.Add(Press(Keys.Down, Keys.Enter));
             steps.Add(g => g.bTargetingMode);
+            steps.Add(Do(g => Assert.Equal("sp_foomsplosion", g.dungeonMans.chamberedSpecialPower.ArchetypeName)));
             steps.Add(Press(Keys.Enter));
             steps.Add(g => !g.bTargetingMode);
-            steps.Add(Do(g =>
-            {
-                Assert.Equal(mana - 5, g.dungeonMans.mana);
-                Assert.Same(g.dungeonMans, rat.lastCreatureToTargetMe);
-                Assert.Null(g.dungeonMans.chamberedSpecialPower);
-            }));
+            steps.Add(Do(g => { Assert.Equal(mana - 5, g.dungeonMans.mana); Assert.Null(g.dungeonMans.chamberedSpecialPower); }));
+            steps.Add(g => rat.lastCreatureToTargetMe == g.dungeonMans);
             Play("class_wizard", steps.ToArray());
         }
 
@@ -668,87 +640,50 @@ namespace Game.Tests
             Play("class_fighter", steps.ToArray());
         }
 
+        // Each kind of dungeon in the new world, floor after floor down its stairs, made as ChangeMap makes a new level
+        // from the gateway taken: every floor must let the hero walk from where he arrives to all its gateways.
         [Fact]
-        public void AcadExplore()
+        public void EveryKindOfDungeonInTheWorldGeneratesWalkableFloorsDownItsStairs()
         {
+            var kinds = new HashSet<string>();
             Play("class_fighter", Do(g =>
             {
-                var m = g.theCurrentLevel; var h = g.dungeonMans.Location;
-                for (int y = h.Y - 8; y <= h.Y + 8; y++)
-                {
-                    var sb = new System.Text.StringBuilder();
-                    for (int x = h.X - 30; x <= h.X + 30; x++)
+                // Temples only rise in deep forest: one is put on the map as a rumour would put it.
+                dmGazetteer.GenerateRumoredDungeonBasedOnLocation(new LocValue(40, 40), "temple_dungeon_data");
+                foreach (var gde in dmGazetteer.locationDictionary.Values.OfType<GazetteerDungeonEntry>().GroupBy(e => e.dungeonArchetype).Select(e => e.First()))
+                    for (int seed = 1; seed <= 3; seed++)
                     {
-                        var t = m.GetTile(x, y);
-                        char c = t == null ? ' ' : t.IsWall() ? '#' : '.';
-                        if (t != null) { var o = t.ContainedObjects(); if (x == h.X && y == h.Y) c = '@'; else if (o.Any(a => a is dmDoor)) c = 'D'; else if (o.Any(a => a is dmCreature)) c = 'n'; else if (o.Any(a => a.bBlockTileEntry)) c = 'B'; }
-                        sb.Append(c);
-                    }
-                    log.WriteLine(sb.ToString());
-                }
-                foreach (var a in m.GetTile(h.X + 4, h.Y).ContainedObjects()) log.WriteLine(a.ArchetypeName + " " + a.GetType().Name);
-                log.WriteLine(m.GetTile(h.X + 4, h.Y).iTerrain.ToString());
-            }));
-        }
-
-        [Fact]
-        public void GenExplore()
-        {
-            Play("class_fighter", Do(g =>
-            {
-                var fails = new Dictionary<string, int>();
-                bool dumped = false;
-                int ok = 0;
-                for (int seed = 0; seed < 12; seed++)
-                foreach (var gde in dmGazetteer.locationDictionary.Values.OfType<GazetteerDungeonEntry>())
-                for (int floor = 1; floor <= gde.numFloors; floor++)
-                {
-                    var old = g.theCurrentLevel;
-                    var data = (dmAreaData)g.GetGenerationDataArchetype(gde.dungeonArchetype);
-                    try
-                    {
-                        g.allActors.Clear(); g.allObjects.Clear(); g.allUpdateActors.Clear();
-                        var m = (wgWorldData)Activator.CreateInstance(typeof(dmGame).Assembly.GetType("DungeonMans." + data.worldArchetype));
-                        g.theCurrentLevel = m;
-                        var gw = data.worldArchetype == "dmDungeonLevel_Cave" ? new dmCaveGateway { bWestSideEntry = true } : new dmGateway();
+                        string arc = ((dmAreaData)g.GetGenerationDataArchetype(gde.dungeonArchetype)).worldArchetype;
+                        dmGateway gw = arc == "dmDungeonLevel_Cave" ? new dmCaveGateway { bWestSideEntry = true } : new dmGateway();
+                        gw.worldArchetypeToLoad = arc;
+                        gw.areaGenerationData = gde.dungeonArchetype;
+                        gw.levelName = gde.strLocationName;
+                        gw.iDestinationFloor = 1;
+                        gw.nextAreaThreat = gde.baseThreat;
                         gw.direction = GatewayDirection.down;
-                        g.currentActivatedGateway = gw;
-                        m.GenerateWorld(seed * 1000 + floor, g, gde.strLocationName, floor, gde.dungeonArchetype, gde.baseThreat);
-                        var lvl = (dmDungeonLevel)m;
-                        LocValue from = m.GetStartLocation(gw);
-                        var reach = Reachable(m, from);
-                        var stairs = (lvl.stairsUp ?? new List<dmGateway>()).Concat(lvl.stairsDown ?? new List<dmGateway>()).ToList();
-                        if (!stairs.All(d => reach.Contains(m.GetTile(d.Location).iTileID)))
+                        while (gw != null)
                         {
-                            if (!dumped) { dumped = true; Dump(m, reach); }
-                            throw new Exception("stairs unreachable");
+                            string where = gw.worldArchetypeToLoad + " floor " + gw.iDestinationFloor + " seed " + seed;
+                            g.allActors.Clear(); g.allObjects.Clear(); g.allUpdateActors.Clear();
+                            g.currentActivatedGateway = gw;
+                            var m = (dmDungeonLevel)Activator.CreateInstance(typeof(dmGame).Assembly.GetType("DungeonMans." + gw.worldArchetypeToLoad));
+                            g.theCurrentLevel = m;
+                            m.GenerateWorld(seed, g, gw.levelName, gw.iDestinationFloor, gw.areaGenerationData, gw.nextAreaThreat);
+                            kinds.Add(gw.worldArchetypeToLoad);
+                            var reach = Reachable(m, m.GetStartLocation(gw));
+                            var stairs = (m.stairsUp ?? new List<dmGateway>()).Concat(m.stairsDown ?? new List<dmGateway>()).ToList();
+                            Assert.All(stairs, st => Assert.True(reach.Contains(m.GetTile(st.Location).iTileID), where + ": stairs at " + st.Location.X + "," + st.Location.Y));
+                            // A floor without stairs is a boss's: its way out opens where the boss falls.
+                            dmMonster boss = (m.GetRoomFromID(0) as dmRoom_BossArena)?.bossCreature ?? m.worldTileData.SelectMany(t => t.ContainedObjects().OfType<dmMonster>()).FirstOrDefault(b => b.bIsBossMonster);
+                            Assert.True(stairs.Any() || (boss != null && reach.Contains(m.GetTile(boss.Location).iTileID)), where + ": no way on");
+                            if (gw.iDestinationFloor < gde.numFloors) Assert.True(m.stairsDown != null && m.stairsDown.Count > 0, where + ": no way down");
+                            gw = m.stairsDown?.FirstOrDefault();
                         }
-                        if (floor < gde.numFloors && (lvl.stairsDown == null || lvl.stairsDown.Count == 0)) throw new Exception("no stairs down");
-                        ok++;
                     }
-                    catch (Exception e)
-                    {
-                        if (!dumped && data.worldArchetype.Contains("Tower")) { dumped = true; try { Dump(g.theCurrentLevel, new HashSet<int>()); } catch (Exception e2) { log.WriteLine("dump failed " + e2.Message); } }
-                        string k = data.worldArchetype + " F" + floor + " T" + gde.baseThreat + " " + e.GetType().Name + " " + e.Message + " " + string.Join(" | ", e.StackTrace.Split('\n').Take(4));
-                        fails[k] = fails.TryGetValue(k, out int n) ? n + 1 : 1;
-                    }
-                    g.theCurrentLevel = old;
-                }
-                log.WriteLine("ok " + ok);
-                foreach (var kv in fails) log.WriteLine(kv.Value + "x " + kv.Key);
             }));
-        }
-
-        [Fact]
-        public void Explore()
-        {
-            var steps = new List<Func<dmGame, bool>>();
-            steps.Add(Do(g => log.WriteLine(string.Join("\n", g.allActors.OfType<dmGateway>().Select(w => w.Location.X + "," + w.Location.Y + " " + w.worldArchetypeToLoad + " " + w.bSendToOverworld)))));
-            steps.AddRange(LeaveAcademy());
-            steps.Add(Do(g => log.WriteLine(g.theCurrentLevel.GetType().Name + "\n" + string.Join("\n", g.allActors.OfType<dmGateway>().Select(w => w.Location.X + "," + w.Location.Y + " " + w.worldArchetypeToLoad + " " + w.areaGenerationData)))));
-            steps.AddRange(TakeGateway(w => w.areaGenerationData == "standard_dungeon_a"));
-            steps.Add(Do(g => { log.WriteLine(g.theCurrentLevel.GetType().Name); Shot(g, "/tmp/jplay_d.png"); }));
-            Play("class_fighter", steps.ToArray());
+            // All the kinds the shipped data names: the standard dungeons, the temple and the sites every world gets.
+            Assert.Equal(new[] { "Cave", "Crypt", "NaturalStructured", "PurpleSpire", "Structured", "Swamp", "SwampBossLair", "Temple", "Tower" },
+                kinds.Select(k => k.Replace("dmDungeonLevel_", "")).OrderBy(k => k, StringComparer.Ordinal));
         }
     }
 }
