@@ -58,6 +58,30 @@ namespace DungeonMans
 		{
 		}
 
+		// Open, lit and explored ground of the area's first terrain type, with the unseen way back to the overworld at 0,0.
+		protected void FillWithOpenGroundAndHiddenWayOut()
+		{
+			worldTileData = new WorldTile[iMaxTiles];
+			for (int i = 0; i < iMaxTiles; i++)
+			{
+				worldTileData[i] = theGame.CreateTileFromArchetype(genData.terrainTileTypes[0]);
+				worldTileData[i].iTileID = i;
+				worldTileData[i].Location.X = i % iWorldSizeX;
+				worldTileData[i].Location.Y = i / iWorldSizeX;
+				worldTileData[i].bExplored = true;
+				worldTileData[i].bHasHeroLOS = true;
+				worldTileData[i].bIsLit = true;
+				worldTileData[i].fBrightness = 1.0f;
+				worldTileData[i].iXVariance = GetOutdoorWildGrassTileVariance();
+			}
+
+			gatewayOutOfArea = (dmGateway)theGame.SpawnActorFromArchetype("overworld_gateway");
+			gatewayOutOfArea.Location.X = 0;
+			gatewayOutOfArea.Location.Y = 0;
+			gatewayOutOfArea.bDontDrawMe = true;
+			AddObjectToTile(gatewayOutOfArea, 0, 0);
+		}
+
 		public override void PostLoadMapCleanup(dmGame theGame)
 		{
 			base.PostLoadMapCleanup(theGame);

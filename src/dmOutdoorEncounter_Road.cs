@@ -26,31 +26,11 @@ namespace DungeonMans
         {
             DoBaseGenerateWorldFunctionsForDungeon(WorldGenSeed, _theGame, strAreaName, _floorNum, strGenData, iBaseThreat);
 
-            worldTileData = new WorldTile[iMaxTiles];
-            for (int i = 0; i < iMaxTiles; i++)
+            FillWithOpenGroundAndHiddenWayOut();
+            for (int i = kRoadTop * iWorldSizeX; i < (kRoadBottom + 1) * iWorldSizeX; i++)
             {
-                worldTileData[i] = theGame.CreateTileFromArchetype(genData.terrainTileTypes[0]);
-                worldTileData[i].iTileID = i;
-                worldTileData[i].Location.X = i % iWorldSizeX;
-                worldTileData[i].Location.Y = i / iWorldSizeX;
-                worldTileData[i].bExplored = true;
-                worldTileData[i].bHasHeroLOS = true;
-                worldTileData[i].bIsLit = true;
-                worldTileData[i].fBrightness = 1.0f;
-                worldTileData[i].iXVariance = GetOutdoorWildGrassTileVariance();
-
-                int y = i / iWorldSizeX;
-                if (y >= kRoadTop && y <= kRoadBottom)
-                {
-                    ChangeTileToArchetype(i, TerrainType.TT_ROAD, false);
-                }
+                ChangeTileToArchetype(i, TerrainType.TT_ROAD, false);
             }
-
-            gatewayOutOfArea = (dmGateway)theGame.SpawnActorFromArchetype("overworld_gateway");
-            gatewayOutOfArea.Location.X = 0;
-            gatewayOutOfArea.Location.Y = 0;
-            gatewayOutOfArea.bDontDrawMe = true;
-            AddObjectToTile(gatewayOutOfArea, 0, 0);
 
             // A normal start walks in from the west end of the road; any other start is mid-road.
             int iRoadMiddle = (kRoadTop + kRoadBottom) / 2;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
 using DungeonMans;
@@ -34,6 +35,69 @@ namespace Game.Tests
             }
             if (failure != null) throw new Exception("game run failed", failure);
         }
+
+        // A step that does what the title menu's new game does: a fresh world in slot 0 and, once it is made, a hero of the
+        // class, in the record book under the name, begun in the academy. Returns true when gameplay has begun.
+        public static Func<dmGame, bool> NewGame(string world, string heroName, string heroClass)
+        {
+            bool started = false;
+            return game =>
+            {
+                if (!started)
+                {
+                    game.iSaveSlot = 0;
+                    game.DeleteCurrentAcademy();
+                    game.GenerateOverworld(world);
+                    started = true;
+                }
+                if (game.iThreadCompleteNumber != 100) return false;
+                string className = ((dmCharacterClass)game.GetGameSystemDataArchetype(heroClass)).strClassName;
+                game.SaveAllGameData();
+                game.strPlayerName = heroName;
+                dmGazetteer.AddRecordOfPlayerCharacter(new RecordOfPlayerCharacter { strName = heroName, bIsAlive = true, bIsHero = true, strClassName = className });
+                game.SaveGazetteerData();
+                game.selectedStatsFromMenu = new[] { 14, 14, 14, 14, 0 };
+                game.dungeonMans = game.SpawnDungeonmans();
+                game.chosenClassName = className;
+                game.dungeonMans.strCharacterClassArch = heroClass;
+                game.dungeonMans.strFriendlyClassName = className;
+                game.dungeonMans.AssignSprite(game.theRenderer.GetSpriteByName(game.heroSpriteData[0].strSpriteName));
+                game.dungeonMans.heroData = game.heroSpriteData[0];
+                game.mainMenu.InitMainMenu();
+                Assert.True(game.BeginGameplay(true), game.mainMenu.strErrorText);
+                game.bShowMainMenu = false;
+                return true;
+            };
+        }
+
+        // A step that presses the keys one every other game frame, so a repeated key is seen as a new press.
+        public static Func<dmGame, bool> PressEach(params Keys[] keys)
+        {
+            int next = 0, frames = 0;
+            double lastFrame = -1;
+            return game =>
+            {
+                if (game.dTotalGameSeconds != lastFrame) { lastFrame = game.dTotalGameSeconds; frames++; }
+                if (frames < 2) return false;
+                frames = 0;
+                if (next == keys.Length) return true;
+                Press(game, keys[next++]);
+                return false;
+            };
+        }
+
+        // A step that waits for n more game frames.
+        public static Func<dmGame, bool> Frames(int n)
+        {
+            double lastFrame = -1;
+            return game =>
+            {
+                if (game.dTotalGameSeconds != lastFrame) { lastFrame = game.dTotalGameSeconds; n--; }
+                return n < 0;
+            };
+        }
+
+        public static Func<dmGame, bool> Do(Action<dmGame> action) => game => { action(game); return true; };
 
         static readonly MethodInfo onKeyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
         static readonly MethodInfo onKeyUp = typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -14,32 +14,23 @@ namespace Game.Tests
         // Marks that the game is expected to end by itself at this step.
         private static readonly Func<dmGame, bool> GameExits = g => false;
 
-        // Runs the game on the saves left by the last run (GameDriver.Run would start a fresh home), doing the
-        // steps one after another: a step returns true when done; a few frames pass between steps.
+        // Runs the game on the saves left by the last run, doing the steps one after another: a step returns true when
+        // done; a few frames pass between steps.
         private static void Play(int timeoutSeconds, params Func<dmGame, bool>[] steps)
         {
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             int i = 0, ticks = 0;
-            Exception failure = null;
-            DateTime deadline = DateTime.Now.AddSeconds(timeoutSeconds);
-            using (dmGame game = new dmGame())
-            using (Timer timer = new Timer { Interval = 20 })
+            try
             {
-                timer.Tick += (s, e) =>
+                GameDriver.Run(game =>
                 {
-                    if (i == steps.Length || failure != null) return;
-                    try
-                    {
-                        if (game.mainMenu != null && ++ticks > 4 && steps[i](game)) { i++; ticks = 0; }
-                        if (i < steps.Length && DateTime.Now > deadline) throw new TimeoutException("stuck");
-                    }
-                    catch (Exception ex) { failure = new Exception("step " + i + " failed", ex); }
-                    if (i == steps.Length || failure != null) game.Exit();
-                };
-                timer.Start();
-                game.Run();
+                    if (game.mainMenu != null && ++ticks > 4 && steps[i](game)) { i++; ticks = 0; }
+                    return i == steps.Length;
+                }, timeoutSeconds);
             }
-            if (failure != null) throw failure;
+            catch (Exception e)
+            {
+                throw new Exception("step " + i + " failed", e);
+            }
             if (i < steps.Length && steps[i] != GameExits) throw new Exception("the game ended at step " + i);
         }
 

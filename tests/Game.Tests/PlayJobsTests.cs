@@ -5,6 +5,7 @@ using DungeonMans;
 using Xunit;
 using Xunit.Abstractions;
 using Keys = System.Windows.Forms.Keys;
+using static Game.Tests.GameDriver;
 
 namespace Game.Tests
 {
@@ -25,6 +26,7 @@ namespace Game.Tests
         {
             int stage = 0, step = 0, frames = 0;
             dmGame game = null;
+            Func<dmGame, bool> newGame = GameDriver.NewGame("testworld", "tester", heroClass);
             try
             {
                 GameDriver.Run(g =>
@@ -33,9 +35,9 @@ namespace Game.Tests
                     if (stage == 0)
                     {
                         if (g.mainMenu == null || ++frames < 3) return false;
-                        g.iSaveSlot = 0;
                         if (!bNew)
                         {
+                            g.iSaveSlot = 0;
                             g.strPlayerName = "tester";
                             g.strActiveWorldName = "testworld";
                             g.mainMenu.InitMainMenu();
@@ -43,28 +45,11 @@ namespace Game.Tests
                             g.bShowMainMenu = false;
                             stage = 2;
                         }
-                        else
-                        {
-                            g.DeleteCurrentAcademy();
-                            g.GenerateOverworld("testworld");
-                            stage = 1;
-                        }
+                        else stage = 1;
                     }
                     if (stage == 1)
                     {
-                        if (g.iThreadCompleteNumber != 100) return false;
-                        g.SaveAllGameData();
-                        g.strPlayerName = "tester";
-                        dmGazetteer.AddRecordOfPlayerCharacter(new RecordOfPlayerCharacter { strName = "tester", bIsAlive = true, bIsHero = true });
-                        g.SaveGazetteerData();
-                        g.selectedStatsFromMenu = new[] { 14, 14, 14, 14, 0 };
-                        g.dungeonMans = g.SpawnDungeonmans();
-                        g.dungeonMans.strCharacterClassArch = heroClass;
-                        g.dungeonMans.AssignSprite(g.theRenderer.GetSpriteByName(g.heroSpriteData[0].strSpriteName));
-                        g.dungeonMans.heroData = g.heroSpriteData[0];
-                        g.mainMenu.InitMainMenu();
-                        Assert.True(g.BeginGameplay(true), g.mainMenu.strErrorText);
-                        g.bShowMainMenu = false;
+                        if (!newGame(g)) return false;
                         stage = 2;
                     }
                     if (stage == 2)
@@ -87,22 +72,6 @@ namespace Game.Tests
 
         // The hero's turn: the loop waits for him, nothing holds the game (fades, flying shots) and his AP is back.
         static bool Ready(dmGame g) { return g.gamePhase == GameTurnPhase.WaitForHeroAction && !g.theRenderer.bFadeMode && !g.bDelayingUpdate && g.dungeonMans.iCurrentAP >= 100; }
-
-        // Presses the keys one every other game frame, so a repeated key is seen twice.
-        static Func<dmGame, bool> Press(params Keys[] keys)
-        {
-            int next = 0, frames = 0;
-            double last = -1;
-            return g =>
-            {
-                if (g.dTotalGameSeconds != last) { last = g.dTotalGameSeconds; frames++; }
-                if (frames < 2) return false;
-                frames = 0;
-                if (next == keys.Length) return true;
-                GameDriver.Press(g, keys[next++]);
-                return false;
-            };
-        }
 
         // Opens the console, types the line (letters, digits, spaces, underscores) and runs it, then closes the console.
         static Func<dmGame, bool>[] Console(string line)
@@ -154,8 +123,6 @@ namespace Game.Tests
             };
         }
 
-        static Func<dmGame, bool> Do(Action<dmGame> a) { return g => { a(g); return true; }; }
-
         static Keys KeyToward(LocValue from, LocValue to)
         {
             int dx = Math.Sign(to.X - from.X), dy = Math.Sign(to.Y - from.Y);
@@ -185,7 +152,7 @@ namespace Game.Tests
                 Ready,
                 Do(g => { LocValue t = target(g); g.TeleportHeroToLocation(FreeBeside(g, t).Location); key = KeyToward(g.dungeonMans.Location, t); }),
                 Ready,
-                g => (press = press ?? Press(key))(g),
+                g => (press = press ?? PressEach(key))(g),
                 Frames(6),
                 Ready,
             };
@@ -202,12 +169,6 @@ namespace Game.Tests
                 if (g.dTotalGameSeconds != last) { last = g.dTotalGameSeconds; if (frames++ % 10 == 0) GameDriver.Press(g, key); }
                 return false;
             };
-        }
-
-        static Func<dmGame, bool> Frames(int n)
-        {
-            double last = -1;
-            return g => { if (g.dTotalGameSeconds != last) { last = g.dTotalGameSeconds; n--; } return n < 0; };
         }
 
         // Puts the hero on the first gateway that matches and takes it with the EnterArea key.
@@ -230,9 +191,9 @@ namespace Game.Tests
             {
                 Ready,
                 Do(g => g.TeleportHeroToLocation(new LocValue(100, 155))),
-                Press(Keys.Up),
+                PressEach(Keys.Up),
                 g => g.bDialogBoxMode,
-                Press(Keys.Y),
+                PressEach(Keys.Y),
                 g => !Ready(g),
                 Ready,
             };
@@ -292,7 +253,7 @@ namespace Game.Tests
             }));
             steps.AddRange(RatInSight(m => rat = m));
             // He waits; the rat comes at him and attacks.
-            steps.Add(Later(g => Enumerable.Range(0, 6).SelectMany(i => new[] { Press(Keys.OemPeriod), Frames(8), (Func<dmGame, bool>)Ready })));
+            steps.Add(Later(g => Enumerable.Range(0, 6).SelectMany(i => new[] { PressEach(Keys.OemPeriod), Frames(8), (Func<dmGame, bool>)Ready })));
             steps.Add(Do(g =>
             {
                 Assert.True(rat.Location.IsAdjacentTo(g.dungeonMans.Location, true), "the rat came to the hero");
@@ -370,12 +331,12 @@ namespace Game.Tests
             };
             // Without a point to spend, the second perk stays unbought. (The panel takes a press in Update and acts on
             // it in Draw, so a press may pass unseen when the game catches up frames: press a few times.)
-            steps.Add(Press(Keys.K));
+            steps.Add(PressEach(Keys.K));
             steps.Add(g => g.bShowMasteriesMode);
-            steps.Add(Press(Keys.Right, Keys.Right, Keys.Enter, Keys.Enter, Keys.Enter, Keys.Enter));
+            steps.Add(PressEach(Keys.Right, Keys.Right, Keys.Enter, Keys.Enter, Keys.Enter, Keys.Enter));
             steps.Add(Frames(4));
             steps.Add(Do(g => Assert.Equal(1, Weapons(g).iPointsSpentByPlayer)));
-            steps.Add(Press(Keys.K));
+            steps.Add(PressEach(Keys.K));
             steps.Add(g => !g.bShowMasteriesMode);
             // 130 XP reach level 2, which gives a mastery point.
             steps.AddRange(Console("awardxp 130"));
@@ -386,7 +347,7 @@ namespace Game.Tests
                 Assert.Equal(g.dungeonMans.maxHealth, g.dungeonMans.health);
             }));
             steps.Add(Ready);
-            steps.Add(Press(Keys.K));
+            steps.Add(PressEach(Keys.K));
             steps.Add(g => g.bShowMasteriesMode);
             steps.Add(Until(g => Weapons(g).iPointsSpentByPlayer == 2, Keys.Enter));
             steps.Add(Do(g =>
@@ -411,28 +372,28 @@ namespace Game.Tests
                 Assert.Equal("weapon_sword", g.dungeonMans.GetItemForSlot(ESlot.ES_RightHand).ArchetypeName);
             }));
             // The equipment panel: down the list to the blade, Enter wields it.
-            steps.Add(Press(Keys.E));
+            steps.Add(PressEach(Keys.E));
             steps.Add(g => g.bInventoryMode);
-            steps.Add(Later(g => Enumerable.Repeat(Keys.Down, g.displayInventoryList.FindIndex(h => h.myItem == blade)).Concat(new[] { Keys.Enter }).Select(k => Press(k))));
+            steps.Add(Later(g => Enumerable.Repeat(Keys.Down, g.displayInventoryList.FindIndex(h => h.myItem == blade)).Concat(new[] { Keys.Enter }).Select(k => PressEach(k))));
             steps.Add(g => g.dungeonMans.GetItemForSlot(ESlot.ES_RightHand) == blade);
             steps.Add(Do(g => Assert.Contains(g.dungeonMans.GetInventoryList(), i => i.ArchetypeName == "weapon_sword" && !i.bEquipped)));
-            steps.Add(Press(Keys.E));
+            steps.Add(PressEach(Keys.E));
             steps.Add(g => !g.bInventoryMode && Ready(g));
             // An unknown magic blade in the pack: X on it in the panel reads a scroll of identify over it.
             steps.AddRange(Console("giveitem scroll_identify"));
             steps.Add(Do(g => { blade = g.dungeonMans.GetInventoryList().First(i => i.ArchetypeName == "weapon_sword"); blade.bIsMagic = true; blade.bIsIdentified = false; }));
-            steps.Add(Press(Keys.E));
+            steps.Add(PressEach(Keys.E));
             steps.Add(g => g.bInventoryMode);
-            steps.Add(Later(g => Enumerable.Repeat(Keys.Down, g.displayInventoryList.FindIndex(h => h.myItem == blade)).Concat(new[] { Keys.X }).Select(k => Press(k))));
+            steps.Add(Later(g => Enumerable.Repeat(Keys.Down, g.displayInventoryList.FindIndex(h => h.myItem == blade)).Concat(new[] { Keys.X }).Select(k => PressEach(k))));
             steps.Add(g => blade.bIsIdentified);
             steps.Add(Do(g => Assert.DoesNotContain(g.dungeonMans.GetInventoryList(), i => i.ArchetypeName == "scroll_identify")));
-            steps.Add(Press(Keys.E));
+            steps.Add(PressEach(Keys.E));
             steps.Add(g => !g.bInventoryMode && Ready(g));
             // Hurt, he drinks a healing potion from the drinkables menu; it costs his turn.
             steps.Add(Do(g => { g.dungeonMans.health = hp = g.dungeonMans.maxHealth - 10; potions = Potions(g); Assert.True(potions > 0); }));
-            steps.Add(Press(Keys.Q));
+            steps.Add(PressEach(Keys.Q));
             steps.Add(g => g.bDrinkablesMode);
-            steps.Add(Press(Keys.Enter));
+            steps.Add(PressEach(Keys.Enter));
             steps.Add(g => g.dungeonMans.health > hp);
             steps.Add(Do(g =>
             {
@@ -468,12 +429,12 @@ namespace Game.Tests
         {
             dmItem item = null;
             foreach (var st in Console("giveitem " + arc)) yield return st;
-            yield return Press(Keys.E);
+            yield return PressEach(Keys.E);
             yield return g => g.bInventoryMode;
             yield return Later(g =>
             {
                 item = g.dungeonMans.GetInventoryList().First(i => i.ArchetypeName == arc);
-                return Enumerable.Repeat(Keys.Down, g.displayInventoryList.FindIndex(h => h.myItem == item)).Concat(new[] { Keys.Enter, Keys.E }).Select(k => Press(k));
+                return Enumerable.Repeat(Keys.Down, g.displayInventoryList.FindIndex(h => h.myItem == item)).Concat(new[] { Keys.Enter, Keys.E }).Select(k => PressEach(k));
             });
             yield return g => !g.bInventoryMode && item.bEquipped && Ready(g);
         }
@@ -487,16 +448,16 @@ namespace Game.Tests
             // A champion, so one arrow does not kill it.
             steps.AddRange(Spawn("spawnmonster giant_rat champ", m => rat = m));
             // Look: the icon comes up and goes away again.
-            steps.Add(Press(Keys.L));
+            steps.Add(PressEach(Keys.L));
             steps.Add(g => g.bTargetingMode && g.targetingIcon != null);
-            steps.Add(Press(Keys.L));
+            steps.Add(PressEach(Keys.L));
             steps.Add(g => !g.bTargetingMode && g.targetingIcon == null);
             // Ranged: the icon starts on the hero; he moves it onto the rat, and the second press shoots and ends the turn.
-            steps.Add(Press(Keys.F));
+            steps.Add(PressEach(Keys.F));
             steps.Add(g => g.bTargetingMode);
             steps.Add(Do(g => Assert.Equal(g.dungeonMans.Location, g.targetingIcon.Location)));
             steps.Add(MoveIcon(g => rat.Location));
-            steps.Add(Press(Keys.F));
+            steps.Add(PressEach(Keys.F));
             steps.Add(g => !g.bTargetingMode && Ready(g));
             steps.Add(Do(g =>
             {
@@ -504,14 +465,14 @@ namespace Game.Tests
                 Assert.Same(g.dungeonMans, rat.lastCreatureToTargetMe);
             }));
             // The next shot starts on the last target; aimed at himself, he is asked first and No cancels.
-            steps.Add(Press(Keys.F));
+            steps.Add(PressEach(Keys.F));
             steps.Add(g => g.bTargetingMode);
             steps.Add(Do(g => Assert.Equal(rat.Location, g.targetingIcon.Location)));
             steps.Add(MoveIcon(g => g.dungeonMans.Location));
-            steps.Add(Press(Keys.F));
+            steps.Add(PressEach(Keys.F));
             steps.Add(g => g.bDialogBoxMode);
             steps.Add(Do(g => Assert.Equal(HeroDialogReason.HERODR_TryingToShootSelf, g.dungeonMans.dialogReason)));
-            steps.Add(Press(Keys.N));
+            steps.Add(PressEach(Keys.N));
             steps.Add(g => !g.bDialogBoxMode);
             Play("class_fighter", steps.ToArray());
         }
@@ -526,28 +487,28 @@ namespace Game.Tests
             steps.Add(Do(g => mana = g.dungeonMans.mana));
             // The powers menu: F1 puts the bolt on hotkey 1. Key 1 then chambers it, the target on the nearest foe; Escape
             // puts it away unspent.
-            steps.Add(Press(Keys.P));
+            steps.Add(PressEach(Keys.P));
             steps.Add(g => g.bSelectPowerMode);
-            steps.Add(Press(Keys.F1, Keys.P));
+            steps.Add(PressEach(Keys.F1, Keys.P));
             steps.Add(g => !g.bSelectPowerMode && dmGazetteer.PowerHotkeys[0] == "sp_bolt_of_foom");
-            steps.Add(Press(Keys.D1));
+            steps.Add(PressEach(Keys.D1));
             steps.Add(g => g.bTargetingMode);
             steps.Add(Do(g =>
             {
                 Assert.Equal("sp_bolt_of_foom", g.dungeonMans.chamberedSpecialPower.ArchetypeName);
                 Assert.Equal(rat.Location, g.targetingIcon.Location);
             }));
-            steps.Add(Press(Keys.Escape));
+            steps.Add(PressEach(Keys.Escape));
             steps.Add(g => !g.bTargetingMode && g.dungeonMans.chamberedSpecialPower == null);
             steps.Add(Do(g => Assert.Equal(mana, g.dungeonMans.mana)));
             // Foomsplosion, the next power in the menu, runs its launch script: Enter chambers it, Enter casts it; the mana is
             // paid and the bursts around the target fall on the rat.
-            steps.Add(Press(Keys.P));
+            steps.Add(PressEach(Keys.P));
             steps.Add(g => g.bSelectPowerMode);
-            steps.Add(Press(Keys.Down, Keys.Enter));
+            steps.Add(PressEach(Keys.Down, Keys.Enter));
             steps.Add(g => g.bTargetingMode);
             steps.Add(Do(g => Assert.Equal("sp_foomsplosion", g.dungeonMans.chamberedSpecialPower.ArchetypeName)));
-            steps.Add(Press(Keys.Enter));
+            steps.Add(PressEach(Keys.Enter));
             steps.Add(g => !g.bTargetingMode);
             steps.Add(Do(g => { Assert.Equal(mana - 5, g.dungeonMans.mana); Assert.Null(g.dungeonMans.chamberedSpecialPower); }));
             steps.Add(g => rat.lastCreatureToTargetMe == g.dungeonMans);
@@ -615,7 +576,7 @@ namespace Game.Tests
             for (int i = 1; i <= 7; i++)
             {
                 int n = i;
-                steps.Add(Press(Keys.Down));
+                steps.Add(PressEach(Keys.Down));
                 steps.Add(g => { minAP = Math.Min(minAP, g.dungeonMans.iCurrentAP); return g.dungeonMans.Location.Y == start.Y + n && Ready(g) && g.dungeonMans.iCurrentAP >= 100; });
             }
             steps.Add(Do(g =>

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using DungeonMans;
 using Xunit;
+using static Game.Tests.GameDriver;
 
 namespace Game.Tests
 {
@@ -22,6 +23,7 @@ namespace Game.Tests
         {
             int phase = 0, frames = 0, step = 0;
             string status = "";
+            Func<dmGame, bool> startNewGame = NewGame("toolworld", "Toolmans", "class_fighter");
             try
             {
                 Run();
@@ -40,50 +42,18 @@ namespace Game.Tests
                     if (game.mainMenu.eMainMenuState != dmMainMenuInterface.MainMenuState.MMS_MainTitle) return false;
                     if (!newGame) phase = 2;
                     if (!newGame) return false;
-                    game.iSaveSlot = 0;
-                    game.GenerateOverworld("toolworld");
                     phase = 1;
-                    return false;
                 }
-                else if (phase == 1)
+                if (phase == 1)
                 {
-                    status = game.iThreadCompleteNumber + " " + game.WorldGenThread.ThreadState;
-                    if (game.iThreadCompleteNumber != 100) return false;
-                    game.SaveAllGameData();
-                    game.strPlayerName = "Toolmans";
-                    dmGazetteer.AddRecordOfPlayerCharacter(new RecordOfPlayerCharacter { strName = "Toolmans", bIsAlive = true, bIsHero = true, strClassName = "Fightermans" });
-                    game.selectedStatsFromMenu = new[] { 12, 12, 12, 12, 0 };
-                    game.dungeonMans = game.SpawnDungeonmans();
-                    game.chosenClassName = "Fightermans";
-                    game.dungeonMans.strCharacterClassArch = "class_fighter";
-                    game.dungeonMans.strFriendlyClassName = "Fightermans";
-                    game.dungeonMans.heroData = game.heroSpriteData[0];
-                    game.SaveGazetteerData();
-                    game.mainMenu.InitMainMenu();
-                    Assert.True(game.BeginGameplay(true), game.mainMenu.strErrorText);
-                    game.bShowMainMenu = false;
+                    status = game.iThreadCompleteNumber + " " + game.WorldGenThread?.ThreadState;
+                    if (!startNewGame(game)) return false;
                     phase = 2;
                     return false;
                 }
                 while (step < steps.Length && steps[step](game)) step++;
                 return step == steps.Length;
             }, timeoutSeconds);
-        }
-
-        // A step that presses the keys one every other game frame, so a repeated key is seen as a new press.
-        private static Func<dmGame, bool> Keys_(params Keys[] keys)
-        {
-            int next = 0, frames = 0;
-            double lastFrame = -1;
-            return game =>
-            {
-                if (game.dTotalGameSeconds == lastFrame) return false;
-                lastFrame = game.dTotalGameSeconds;
-                if (++frames % 2 == 1) return false;
-                if (next == keys.Length) return true;
-                GameDriver.Press(game, keys[next++]);
-                return false;
-            };
         }
 
         // The keys that type a console line (lower-case letters, digits, spaces, '<' for Backspace) and Enter.
@@ -100,15 +70,6 @@ namespace Game.Tests
             return game.gamePhase == GameTurnPhase.WaitForHeroAction && !game.bDialogBoxMode;
         }
 
-        private static Func<dmGame, bool> Frames(int n)
-        {
-            double lastFrame = -1;
-            return game =>
-            {
-                if (game.dTotalGameSeconds != lastFrame) { lastFrame = game.dTotalGameSeconds; n--; }
-                return n < 0;
-            };
-        }
 
         private static bool ConsoleSaid(dmGame game, string text)
         {
@@ -122,15 +83,15 @@ namespace Game.Tests
             int xp = 0, actors = 0;
             Play(90,
                 Ready,
-                Keys_(Keys.Oemtilde),
+                PressEach(Keys.Oemtilde),
                 g => g.bConsoleMode,
                 g => { money = g.dungeonMans.iMoney; xp = g.dungeonMans.iCurrentXP; actors = g.allActors.Count(a => a.ArchetypeName == "scrobold"); return true; },
-                Keys_(Line("givecoin 2509<")),
-                Keys_(Line("awardxp 5")),
-                Keys_(Line("revealall")),
-                Keys_(Line("spawnmonster scrobold")),
-                Keys_(Line("nosuchword")),
-                Keys_(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter),
+                PressEach(Line("givecoin 2509<")),
+                PressEach(Line("awardxp 5")),
+                PressEach(Line("revealall")),
+                PressEach(Line("spawnmonster scrobold")),
+                PressEach(Line("nosuchword")),
+                PressEach(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter),
                 Frames(3),
                 g =>
                 {
@@ -143,7 +104,7 @@ namespace Game.Tests
                     Assert.Equal(new[] { "givecoin 250", "nosuchword", "spawnmonster scrobold" }, g.consoleCommands.Take(3));
                     return true;
                 },
-                Keys_(Keys.Oemtilde),
+                PressEach(Keys.Oemtilde),
                 g => !g.bConsoleMode);
         }
 
@@ -159,7 +120,7 @@ namespace Game.Tests
                     Assert.Equal("academy", dmAudio.GetCurrentTrackName());
                     return true;
                 },
-                Keys_(elevenEnds), Keys_(Keys.Home), Keys_(elevenDeletes), Keys_(Keys.Insert), Frames(2),
+                PressEach(elevenEnds), PressEach(Keys.Home), PressEach(elevenDeletes), PressEach(Keys.Insert), Frames(2),
                 g =>
                 {
                     Assert.Equal(10, dmAudio.musicVolume);
@@ -168,15 +129,15 @@ namespace Game.Tests
                     Assert.Equal(10f, playing.track.GetVariable("Volume"));
                     return true;
                 },
-                Keys_(Keys.Escape), g => g.bOptionsMode,
-                Keys_(Keys.Right, Keys.Down, Keys.Right, Keys.Right), Frames(2),
+                PressEach(Keys.Escape), g => g.bOptionsMode,
+                PressEach(Keys.Right, Keys.Down, Keys.Right, Keys.Right), Frames(2),
                 g =>
                 {
                     Assert.Equal(20, dmAudio.musicVolume);
                     Assert.Equal(30, dmAudio.sfxVolume);
                     return true;
                 },
-                Keys_(Keys.Escape), Frames(10),
+                PressEach(Keys.Escape), Frames(10),
                 g =>
                 {
                     Assert.False(g.bOptionsMode);
@@ -198,7 +159,7 @@ namespace Game.Tests
             LocValue start = new LocValue(0, 0);
             Play(90,
                 Ready,
-                Keys_(Keys.F11), Frames(3),
+                PressEach(Keys.F11), Frames(3),
                 g =>
                 {
                     Assert.True(g.dungeonMans.bDebugMode);
@@ -209,13 +170,13 @@ namespace Game.Tests
                     start = g.dungeonMans.Location;
                     return true;
                 },
-                Keys_(Keys.Right), g => g.gamePhase == GameTurnPhase.WaitForHeroAction,
+                PressEach(Keys.Right), g => g.gamePhase == GameTurnPhase.WaitForHeroAction,
                 g =>
                 {
                     Assert.Equal(start.X + 1, g.dungeonMans.Location.X);
                     return true;
                 },
-                Keys_(Keys.F11, Keys.Pause), Frames(3),
+                PressEach(Keys.F11, Keys.Pause), Frames(3),
                 g =>
                 {
                     Assert.False(g.dungeonMans.bDebugMode);
@@ -224,14 +185,14 @@ namespace Game.Tests
                     return true;
                 },
                 g => !g.bSongAndDanceMode && Ready(g),
-                Keys_(Keys.Scroll), Frames(5),
+                PressEach(Keys.Scroll), Frames(5),
                 g =>
                 {
                     Assert.True(g.bShopMode);
                     Assert.Equal(g.dungeonMans.GetInventoryList().Count, g.displayInventoryList.Count);
                     return true;
                 },
-                Keys_(Keys.Escape), Frames(3), g => !g.bShopMode);
+                PressEach(Keys.Escape), Frames(3), g => !g.bShopMode);
         }
 
         // A floor tile in the academy with n free floor tiles to its right.
@@ -272,7 +233,7 @@ namespace Game.Tests
                         g.theCurrentLevel.AddObjectToTile(coins, coins.Location.X, coins.Location.Y);
                         return true;
                     },
-                    Keys_(Keys.Right), Ready, Keys_(Keys.Right), Ready,
+                    PressEach(Keys.Right), Ready, PressEach(Keys.Right), Ready,
                     g =>
                     {
                         Assert.Equal(steps + 2, book.stepsTakenPerLevel[lvl]);
@@ -380,8 +341,8 @@ namespace Game.Tests
                         Assert.NotEqual(TerrainType.TT_FENCE, painted.iTerrain);
                         return true;
                     },
-                    Keys_(Keys.D1, Keys.D), g => { Mouse(g, 700, 400, true, false); return true; }, Frames(2), g => { Mouse(g, 700, 400, false, true); return true; },
-                    Keys_(Keys.D2), g => { Mouse(g, 700, 300, true, false); return true; }, Frames(2), g => { Mouse(g, 700, 300, false, true); return true; }, Frames(2),
+                    PressEach(Keys.D1, Keys.D), g => { Mouse(g, 700, 400, true, false); return true; }, Frames(2), g => { Mouse(g, 700, 400, false, true); return true; },
+                    PressEach(Keys.D2), g => { Mouse(g, 700, 300, true, false); return true; }, Frames(2), g => { Mouse(g, 700, 300, false, true); return true; }, Frames(2),
                     g =>
                     {
                         Assert.Equal(1, g.editmode_primaryTerrain);

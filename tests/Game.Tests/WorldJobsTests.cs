@@ -5,6 +5,7 @@ using System.Linq;
 using DungeonMans;
 using Xunit;
 using Keys = System.Windows.Forms.Keys;
+using static Game.Tests.GameDriver;
 
 namespace Game.Tests
 {
@@ -15,6 +16,7 @@ namespace Game.Tests
         private static void PlayFromAcademy(int timeoutSeconds, params Func<dmGame, bool>[] steps)
         {
             int phase = 0, frames = 0, step = 0;
+            Func<dmGame, bool> newGame = NewGame("testworld", "Testmans", "class_fighter");
             try
             {
                 GameDriver.Run(game =>
@@ -25,32 +27,11 @@ namespace Game.Tests
                         if (game.mainMenu.eMainMenuState == dmMainMenuInterface.MainMenuState.MMS_PreviewAlert && ++frames % 25 == 0)
                             GameDriver.Press(game, Keys.Enter);
                         if (game.mainMenu.eMainMenuState != dmMainMenuInterface.MainMenuState.MMS_MainTitle) return false;
-                        game.iSaveSlot = 0;
-                        game.DeleteCurrentAcademy();
-                        game.GenerateOverworld("testworld");
                         phase = 1;
-                        return false;
                     }
                     if (phase == 1)
                     {
-                        if (game.iThreadCompleteNumber != 100)
-                        {
-                            Assert.True(game.WorldGenThread.IsAlive, "world generation stopped at " + game.iThreadCompleteNumber + "%");
-                            return false;
-                        }
-                        game.SaveAllGameData();
-                        game.strPlayerName = "Testmans";
-                        dmGazetteer.AddRecordOfPlayerCharacter(new RecordOfPlayerCharacter { strName = "Testmans", bIsAlive = true, bIsHero = true, strClassName = "Fightermans" });
-                        game.SaveGazetteerData();
-                        game.selectedStatsFromMenu = new[] { 12, 12, 12, 12, 0 };
-                        game.dungeonMans = game.SpawnDungeonmans();
-                        game.chosenClassName = "Fightermans";
-                        game.dungeonMans.strCharacterClassArch = "class_fighter";
-                        game.dungeonMans.strFriendlyClassName = "Fightermans";
-                        game.dungeonMans.heroData = game.heroSpriteData[0];
-                        game.mainMenu.InitMainMenu();
-                        Assert.True(game.BeginGameplay(true), game.mainMenu.strErrorText);
-                        game.bShowMainMenu = false;
+                        if (!newGame(game)) return false;
                         phase = 2;
                         return false;
                     }
@@ -87,8 +68,6 @@ namespace Game.Tests
             int n = 0;
             return g => ++n >= ticks;
         }
-
-        private static Func<dmGame, bool> Do(Action<dmGame> a) => g => { a(g); return true; };
 
         private static bool HeroReady(dmGame g) => g.gamePhase == GameTurnPhase.WaitForHeroAction && !g.theRenderer.bFadeMode && !g.bDialogBoxMode && g.dungeonMans.iCurrentAP >= 100;
 
