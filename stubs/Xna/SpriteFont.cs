@@ -14,6 +14,9 @@ namespace Microsoft.Xna.Framework.Graphics
         internal readonly Font Font;
         private static readonly System.Drawing.Graphics measurer = System.Drawing.Graphics.FromImage(new Bitmap(1, 1));
         internal static readonly StringFormat Format = CreateFormat();
+        // GDI+ on Windows pads every measure by a sixth of an em; libgdiplus does not, so there the pad is added here.
+        private static readonly bool measurePadded = measurer.MeasureString("o", SystemFonts.DefaultFont, PointF.Empty, Format).Width
+            > measurer.MeasureString("o", SystemFonts.DefaultFont, PointF.Empty, StringFormat.GenericTypographic).Width;
 
         public int LineSpacing { get; set; }
         public float Spacing { get; set; }
@@ -61,7 +64,7 @@ namespace Microsoft.Xna.Framework.Graphics
         internal float LineWidth(string line)
         {
             if (line.Length == 0) return 0f;
-            lock (measurer) return measurer.MeasureString(line, Font, PointF.Empty, Format).Width + Spacing * (line.Length - 1);
+            lock (measurer) return measurer.MeasureString(line, Font, PointF.Empty, Format).Width + (measurePadded ? 0f : Font.Size / 6f) + Spacing * (line.Length - 1);
         }
 
         internal float CharWidth(char c) { return LineWidth(c.ToString()); }
