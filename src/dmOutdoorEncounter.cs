@@ -61,6 +61,19 @@ namespace DungeonMans
 		// Open, lit and explored ground of the area's first terrain type, with the unseen way back to the overworld at 0,0.
 		protected void FillWithOpenGroundAndHiddenWayOut()
 		{
+			FillWithOpenGround();
+
+			gatewayOutOfArea = (dmGateway)theGame.SpawnActorFromArchetype("overworld_gateway");
+			gatewayOutOfArea.Location.X = 0;
+			gatewayOutOfArea.Location.Y = 0;
+			gatewayOutOfArea.bDontDrawMe = true;
+			AddObjectToTile(gatewayOutOfArea, 0, 0);
+		}
+
+		// Open, lit and explored ground of the area's first terrain type over the whole area. Tiles are stored row-major:
+		// index 45 is X=5, Y=1 on a 40-wide map.
+		protected void FillWithOpenGround()
+		{
 			worldTileData = new WorldTile[iMaxTiles];
 			for (int i = 0; i < iMaxTiles; i++)
 			{
@@ -74,12 +87,6 @@ namespace DungeonMans
 				worldTileData[i].fBrightness = 1.0f;
 				worldTileData[i].iXVariance = GetOutdoorWildGrassTileVariance();
 			}
-
-			gatewayOutOfArea = (dmGateway)theGame.SpawnActorFromArchetype("overworld_gateway");
-			gatewayOutOfArea.Location.X = 0;
-			gatewayOutOfArea.Location.Y = 0;
-			gatewayOutOfArea.bDontDrawMe = true;
-			AddObjectToTile(gatewayOutOfArea, 0, 0);
 		}
 
 		public override void PostLoadMapCleanup(dmGame theGame)

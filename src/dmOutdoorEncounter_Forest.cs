@@ -43,21 +43,7 @@ namespace DungeonMans
             DoBaseGenerateWorldFunctionsForDungeon(WorldGenSeed, _theGame, strAreaName, _floorNum, strGenData, iBaseThreat);
             
 
-            worldTileData = new WorldTile[iMaxTiles];
-
-            for (int i = 0; i < iMaxTiles; i++)
-            {
-                worldTileData[i] = theGame.CreateTileFromArchetype(genData.terrainTileTypes[0]);
-
-                worldTileData[i].iTileID = i;
-                worldTileData[i].Location.X = i % iWorldSizeX;
-                worldTileData[i].Location.Y = i / iWorldSizeX;
-                worldTileData[i].bExplored = true;
-                worldTileData[i].bHasHeroLOS = true;
-                worldTileData[i].bIsLit = true;
-                worldTileData[i].fBrightness = 1.0f;
-                worldTileData[i].iXVariance = GetOutdoorWildGrassTileVariance();
-            }
+            FillWithOpenGround();
 
 
             gatewayOutOfArea = (dmGateway)theGame.SpawnActorFromArchetype("overworld_gateway");

@@ -32,22 +32,7 @@ namespace DungeonMans
             DoBaseGenerateWorldFunctionsForDungeon(WorldGenSeed, _theGame, strAreaName, _floorNum, strGenData, iBaseThreat);
 
 
-            worldTileData = new WorldTile[iMaxTiles];
-
-            for (int i = 0; i < iMaxTiles; i++)
-            {
-                // Tiles are stored row-major: index 45 is X=5, Y=1 on a 40-wide map.
-                worldTileData[i] = theGame.CreateTileFromArchetype(genData.terrainTileTypes[0]);
-
-                worldTileData[i].iTileID = i;
-                worldTileData[i].Location.X = i % iWorldSizeX;
-                worldTileData[i].Location.Y = i / iWorldSizeX;
-                worldTileData[i].bExplored = true;
-                worldTileData[i].bHasHeroLOS = true;
-                worldTileData[i].bIsLit = true;
-                worldTileData[i].fBrightness = 1.0f;
-                worldTileData[i].iXVariance = GetOutdoorWildGrassTileVariance();
-            }
+            FillWithOpenGround();
 
 
 
