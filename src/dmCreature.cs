@@ -3658,6 +3658,8 @@ namespace DungeonMans
 
             bKilledAndNeedToHandleDeadEvent = false;
             bDead = true;
+            if (bGameWonIfKilled)
+                game.bGameWon = true;
 
             foreach (dmStatusEffect effect in statusEffects)
             {

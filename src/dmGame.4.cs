@@ -510,6 +510,8 @@ namespace DungeonMans {
             dmUtilities.SeedWorldGenerator(rand.Next() * strPlayerName.GetHashCode() * rand.Next() * System.DateTime.Now.Millisecond * System.DateTime.Now.Second);
             dmGazetteer.ClearGazetteer(this);
             bWaitingForPlayerToPressEnterOrSpace = false;
+            bGameWon = false;
+            theRenderer.ui_bEndGameFeedback = false;
             for (int index = 0; index < logMessages.Length && logMessages[index] != null; ++index)
                 logMessages[index] = (logMessageInfo)null;
             if (!LoadGazetteerData())

@@ -28,6 +28,9 @@ namespace DungeonMans
 			if (bSendFeedbackMode)
 			{
 				HandleFeedbackInput();
+				// the victory dialog's feedback form is done: the hero retires into the ending
+				if (bGameWon && !bSendFeedbackMode && !theRenderer.ui_bEndGameFeedback)
+					HandleRetiredHero();
 				return;
 			}
 

@@ -183,6 +183,9 @@ namespace DungeonMans
             dmGame theGame = dmUtilities.theGame;
 
             bBossesCrushed = true;
+            owningLevel.myGDE.status = LocationStatus.cleared;
+            owningLevel.myGDE.bBossDefeated = true;
+            owningLevel.myGDE.bAreaCleared = true;
 
             dmGateway exitGateway = (dmGateway)theGame.SpawnActorFromArchetype("post_boss_portal");
             exitGateway.bSendToOverworld = true;
