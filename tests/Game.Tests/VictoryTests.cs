@@ -34,7 +34,7 @@ namespace Game.Tests
             {
                 NewGame("testworld", "Winmans", "class_fighter"),
                 // the headmaster's greeting comes when the fade-in ends; the console's undying keeps the hero up in the fight
-                g => g.bDialogBoxMode, Until(g => Ready(g), Keys.Escape), Do(g => g.ParseConsoleCommand("undying")),
+                g => g.bDialogBoxMode, Until(Ready, Keys.Escape), Do(g => g.ParseConsoleCommand("undying")),
                 // out of the academy's north gate, onto the spire's gateway, and in
                 Do(g => g.TeleportHeroToLocation(new LocValue(100, 155))), Until(g => g.bDialogBoxMode, Keys.Up), PressEach(Keys.Y), g => g.theCurrentLevel is dmOverworld && Ready(g),
                 Do(g => g.TeleportHeroToLocation(g.allActors.OfType<dmGateway>().First(w => w.areaGenerationData == "purple_spire_data").Location)), Frames(2),
@@ -47,7 +47,7 @@ namespace Game.Tests
                     Assert.True(Directory.Exists(heroDir), heroDir);
                     g.TeleportHeroToLocation(new LocValue(155, 162));
                 }),
-                Until(g => g.bDialogBoxMode, Keys.Up), Until(g => Ready(g), Keys.Enter),
+                Until(g => g.bDialogBoxMode, Keys.Up), Until(Ready, Keys.Enter),
                 Do(g =>
                 {
                     Assert.False(g.bGameWon || spire.bBossDefeated);
