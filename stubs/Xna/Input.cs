@@ -69,9 +69,22 @@ namespace Microsoft.Xna.Framework.Input
             form.KeyUp += (s, e) =>
             {
                 Keys k = Map(e.KeyCode);
-                lock (down) if (unseen.Contains(k)) released.Add(k); else down.Remove(k);
+                lock (down)
+                {
+                    // Under X a keypad key's key-up may carry its other meaning (KP_7 down as NumPad7, up as Home): the key held is the one released.
+                    int pair = Array.IndexOf(keypadPairs, k);
+                    if (!down.Contains(k) && pair >= 0 && down.Contains(keypadPairs[pair ^ 1])) k = keypadPairs[pair ^ 1];
+                    if (unseen.Contains(k)) released.Add(k); else down.Remove(k);
+                }
             };
         }
+
+        // Each keypad key beside the key it stands for with Num Lock off (NumPad5 with Clear).
+        private static readonly Keys[] keypadPairs =
+        {
+            Keys.NumPad0, Keys.Insert, Keys.NumPad1, Keys.End, Keys.NumPad2, Keys.Down, Keys.NumPad3, Keys.PageDown, Keys.NumPad4, Keys.Left,
+            Keys.NumPad5, (Keys)12, Keys.NumPad6, Keys.Right, Keys.NumPad7, Keys.Home, Keys.NumPad8, Keys.Up, Keys.NumPad9, Keys.PageUp, Keys.Decimal, Keys.Delete,
+        };
 
         internal static void Release() { lock (down) { down.Clear(); unseen.Clear(); released.Clear(); } }
 

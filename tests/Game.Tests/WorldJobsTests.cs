@@ -498,7 +498,7 @@ namespace Game.Tests
             dmDoor door = null;
             dmTeleportal portal = null;
             LocValue target = new LocValue();
-            int potions = 0, hp = 0;
+            int potions = 0, attacks = 0;
             PlayFromAcademy(150,
                 // coins and a dropped item are picked up by stepping on them
                 StandBesideNew("coins_gold", used), Do(g => East<dmCoins>(g).iQuantity = 25), Until(HeroReady), Key(Keys.Right), Until(g => g.dungeonMans.iMoney == 25),
@@ -524,9 +524,11 @@ namespace Game.Tests
                     portal.strEntryDialogText = portal.strResponse1 = portal.strResponse2 = "";
                 }),
                 Until(HeroReady), Key(Keys.Right), Until(g => g.bDialogBoxMode), Key(Keys.Y), Until(g => g.dungeonMans.Location == target),
-                // a trap fires its power on whoever steps on it
-                StandBesideNew("dart_trap", used), Until(HeroReady), Do(g => hp = g.dungeonMans.health), Key(Keys.Right), Until(g => g.dungeonMans.health < hp));
+                // a trap fires its power on whoever steps on it: its bolt's roll, hit or miss, goes in the record book as an attack on the hero
+                StandBesideNew("dart_trap", used), Until(HeroReady), Do(g => attacks = AttacksOnHero(g)), Key(Keys.Right), Until(g => AttacksOnHero(g) > attacks));
         }
+
+        private static int AttacksOnHero(dmGame g) => dmRecordBook.theBook.monsterAttackHeroCollection[g.dungeonMans.iLevel].Values.Sum(l => l.Count);
 
         [Fact]
         public void AreaMapInGameMenuHelpAndQuestLogOpenAndClose()
