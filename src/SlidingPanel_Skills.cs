@@ -309,6 +309,8 @@ namespace DungeonMans
 
                               //draw mastery buttons in the selected category.
                               DrawMasteriesInCatergoryOnBanner( (int)vPanelLocation.X, (int)vPanelLocation.Y + 175, iXLoc );
+                              // That Draw has used the press, whether or not a perk was highlighted.
+                              theRenderer.bPerkSelectButtonPressed = false;
 
                               theRenderer.SetActiveFont( theRenderer.fontNyala18 );
                               //draw selected mastery description

@@ -575,7 +575,8 @@ namespace DungeonMans
 
 			if (bShowMasteriesMode)
 			{
-				theRenderer.bPerkSelectButtonPressed = GetMasteriesMenuInput();
+				// Several Updates can run before one Draw: a press waits for the Draw that uses it.
+				theRenderer.bPerkSelectButtonPressed |= GetMasteriesMenuInput();
 				return;
 			}
 

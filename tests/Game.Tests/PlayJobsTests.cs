@@ -315,27 +315,29 @@ namespace Game.Tests
             }));
         }
 
-        static dmMastery Weapons(dmGame g) { return g.dungeonMans.masteries.Single(m => m.ArchetypeName == "mastery_weapons"); }
-
-        [Fact]
-        public void XpLevelsTheHeroUpAndHisPointBuysTheNextPerkInTheMasteriesPanel()
+        [Theory]
+        [InlineData("class_fighter", "mastery_weapons", "perk_weapons_2", 0)]
+        [InlineData("class_wizard", "mastery_basic_wizard", "perk_basic_wizard_2", 3)]
+        public void XpLevelsTheHeroUpAndHisPointBuysTheNextPerkInTheMasteriesPanel(string heroClass, string masteryName, string perkName, int tab)
         {
+            Func<dmGame, dmMastery> mastery = g => g.dungeonMans.masteries.Single(m => m.ArchetypeName == masteryName);
+            // The class's tab is reached with Down from the first; Right goes in to the first perk, Right again to the second.
+            Keys[] toSecondPerk = Enumerable.Repeat(Keys.Down, tab).Concat(new[] { Keys.Right, Keys.Right }).ToArray();
             var steps = new List<Func<dmGame, bool>>
             {
                 Do(g =>
                 {
                     Assert.Equal(1, g.dungeonMans.iLevel);
-                    Assert.Equal(1, Weapons(g).iPointsSpentByPlayer);
-                    Assert.DoesNotContain(g.dungeonMans.perks, p => p.ArchetypeName == "perk_weapons_2");
+                    Assert.Equal(1, mastery(g).iPointsSpentByPlayer);
+                    Assert.DoesNotContain(g.dungeonMans.perks, p => p.ArchetypeName == perkName);
                 }),
             };
-            // Without a point to spend, the second perk stays unbought. (The panel takes a press in Update and acts on
-            // it in Draw, so a press may pass unseen when the game catches up frames: press a few times.)
+            // Without a point to spend, the second perk stays unbought.
             steps.Add(PressEach(Keys.K));
             steps.Add(g => g.bShowMasteriesMode);
-            steps.Add(PressEach(Keys.Right, Keys.Right, Keys.Enter, Keys.Enter, Keys.Enter, Keys.Enter));
+            steps.Add(PressEach(toSecondPerk.Concat(new[] { Keys.Enter, Keys.Enter, Keys.Enter, Keys.Enter }).ToArray()));
             steps.Add(Frames(4));
-            steps.Add(Do(g => Assert.Equal(1, Weapons(g).iPointsSpentByPlayer)));
+            steps.Add(Do(g => Assert.Equal(1, mastery(g).iPointsSpentByPlayer)));
             steps.Add(PressEach(Keys.K));
             steps.Add(g => !g.bShowMasteriesMode);
             // 130 XP reach level 2, which gives a mastery point.
@@ -349,13 +351,15 @@ namespace Game.Tests
             steps.Add(Ready);
             steps.Add(PressEach(Keys.K));
             steps.Add(g => g.bShowMasteriesMode);
-            steps.Add(Until(g => Weapons(g).iPointsSpentByPlayer == 2, Keys.Enter));
+            // One Enter buys it: the panel takes the press in Update and keeps it for the Draw that spends it.
+            steps.Add(PressEach(Keys.Enter));
+            steps.Add(g => mastery(g).iPointsSpentByPlayer == 2);
             steps.Add(Do(g =>
             {
                 Assert.Equal(0, g.dungeonMans.iUnspentMasteryPoints);
-                Assert.Contains(g.dungeonMans.perks, p => p.ArchetypeName == "perk_weapons_2");
+                Assert.Contains(g.dungeonMans.perks, p => p.ArchetypeName == perkName);
             }));
-            Play("class_fighter", steps.ToArray());
+            Play(heroClass, steps.ToArray());
         }
 
         [Fact]
