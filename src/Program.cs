@@ -21,6 +21,7 @@ namespace DungeonMans
             splash = new dmSplashScreen();
             splash.Show();
             splash.Update();
+            Application.DoEvents();
 #endif
 
             // "errors dont really show up in output so here
