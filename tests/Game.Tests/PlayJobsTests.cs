@@ -488,6 +488,8 @@ namespace Game.Tests
             int mana = 0;
             var steps = new List<Func<dmGame, bool>>(IntoADungeon());
             steps.AddRange(Spawn("spawnmonster giant_rat champ", m => rat = m));
+            // The rat ends its moves before the hero acts, so it stands where the target is put.
+            steps.Add(Ready);
             steps.Add(Do(g => mana = g.dungeonMans.mana));
             // The powers menu: F1 puts the bolt on hotkey 1. Key 1 then chambers it, the target on the nearest foe; Escape
             // puts it away unspent.
