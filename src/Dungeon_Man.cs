@@ -547,6 +547,8 @@ namespace DungeonMans
 
         public override void InitializeFromData(dmGame theGame)
         {
+            // The structured base sizes its own world: it goes first, so the lair's size stands.
+            base.InitializeFromData(theGame);
             iRoomCount = 1;
             iWorldSizeX = 200 + 60 * floorNum;
             iWorldSizeY = 200 + 60 * floorNum;
@@ -557,26 +559,29 @@ namespace DungeonMans
             ListOfHalls = new List<dmDungeonHall>();
             SeedTiles = new List<WorldTile>();
 
-            trapTable = menace.strTrapChartBase + "_" + iActualThreat.ToString();
-            trapHallTable = menace.strTrapChartBase + "_H" + iActualThreat.ToString();
+            // No data names a menace, and the lair lays no traps.
+            if (menace != null)
+            {
+                trapTable = menace.strTrapChartBase + "_" + iActualThreat.ToString();
+                trapHallTable = menace.strTrapChartBase + "_H" + iActualThreat.ToString();
+            }
 
             MAX_FLOOR_SECTIONS = 12 + dmUtilities.RollDice((1 + floorNum * 2).ToString() + @"d6");
             MAX_FAILED_EXPANSIONS = 10000;
             bHasWanderingMonsters = true;
-            base.InitializeFromData(theGame);
         }
 
         public override void GenerateWorld(int WorldGenSeed, dmGame _theGame, string strAreaName, 
             int _floorNum, string strGenData, int iBaseThreat)
         {
             dmUtilities.SeedWorldGenerator(WorldGenSeed);
-            dunData = (dmDungeonData)theGame.GetGenerationDataArchetype(strGenData);
+            genData = dunData = (dmDungeonData)_theGame.GetGenerationDataArchetype(strGenData);
             theGame = _theGame;
             floorNum = _floorNum;
 
             SetThreatLevel(iBaseThreat);
-            InitializeFromData(theGame);
             levelName = strAreaName;
+            InitializeFromData(theGame);
             saveName = levelName.Replace(' ', '_'); //don't want any spaces in the file names.
             saveName += "_F_" + floorNum.ToString();
 

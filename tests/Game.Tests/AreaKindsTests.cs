@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DungeonMans;
+using Xunit;
+using Keys = System.Windows.Forms.Keys;
+using static Game.Tests.GameDriver;
+
+namespace Game.Tests
+{
+    public class AreaKindsTests
+    {
+        // A new game whose hero, once his turn comes in the academy (greeting closed), runs the steps in turn.
+        static void Play(int timeoutSeconds, IEnumerable<Func<dmGame, bool>> steps)
+        {
+            var all = steps.ToArray();
+            int stage = 0, step = 0;
+            Func<dmGame, bool> newGame = NewGame("testworld", "tester", "class_fighter");
+            dmGame game = null;
+            try
+            {
+                GameDriver.Run(g =>
+                {
+                    game = g;
+                    if (stage == 0) { if (g.mainMenu == null || !newGame(g)) return false; stage = 1; }
+                    if (stage == 1)
+                    {
+                        if (!Ready(g)) return false;
+                        if (g.bDialogBoxMode) { Press(g, Keys.Escape); return false; }
+                        stage = 2;
+                    }
+                    while (step < all.Length && all[step](g)) step++;
+                    return step == all.Length;
+                }, timeoutSeconds);
+            }
+            catch (Exception e)
+            {
+                throw new Exception("stuck at step " + step + " in " + game?.theCurrentLevel?.GetType().Name, e);
+            }
+        }
+
+        static bool Ready(dmGame g) => g.gamePhase == GameTurnPhase.WaitForHeroAction && !g.theRenderer.bFadeMode && !g.bDelayingUpdate && g.dungeonMans.iCurrentAP >= 100;
+
+        // Presses the key every ten frames until the condition holds.
+        static Func<dmGame, bool> Until(Func<dmGame, bool> done, Keys key)
+        {
+            int frames = 0;
+            double last = -1;
+            return g =>
+            {
+                if (done(g)) return true;
+                if (g.dTotalGameSeconds != last) { last = g.dTotalGameSeconds; if (frames++ % 10 == 0) Press(g, key); }
+                return false;
+            };
+        }
+
+        static readonly Func<dmGame, bool>[] LeaveAcademy =
+        {
+            Do(g => g.TeleportHeroToLocation(new LocValue(100, 155))),
+            Until(g => g.bDialogBoxMode, Keys.Up),
+            Until(g => g.theCurrentLevel is dmOverworld && Ready(g), Keys.Y),
+        };
+
+        // Steps onto the gateway and takes it with the EnterArea key.
+        static Func<dmGame, bool>[] Take(Func<dmGame, LocValue> where) => new[]
+        {
+            Ready, Do(g => g.TeleportHeroToLocation(where(g))), Frames(2), Until(g => !Ready(g), Keys.Oemcomma),
+        };
+
+        // The hero stands on a tile he may stand on, in an area of the kind.
+        static Func<dmGame, bool> InAreaOf(string kind) => g =>
+        {
+            if (g.theCurrentLevel.GetType().Name != kind || !Ready(g)) return false;
+            WorldTile t = g.theCurrentLevel.GetTile(g.dungeonMans.Location);
+            Assert.False(t.IsWall(), kind);
+            Assert.Same(g.dungeonMans, t.ContainedObjects().Single(o => o.bBlockTileEntry));
+            return true;
+        };
+
+        // Outdoor areas are left over their edge: the hero steps from x 2 to x 1 where both are free, and says yes.
+        static Func<dmGame, bool>[] LeaveOverTheWestEdge() => new[]
+        {
+            Do(g =>
+            {
+                wgWorldData m = g.theCurrentLevel;
+                int y = Enumerable.Range(2, m.WorldSizeY - 4).First(r => new[] { 1, 2 }.All(x => !m.GetTile(x, r).IsWall() && m.GetTile(x, r).IsEmpty()));
+                g.TeleportHeroToLocation(new LocValue(2, y));
+            }),
+            Ready, Until(g => g.bDialogBoxMode && g.dungeonMans.dialogReason == HeroDialogReason.HERODR_LeaveArea, Keys.Left),
+            Until(g => g.theCurrentLevel is dmOverworld && Ready(g), Keys.Y),
+        };
+
+        [Fact]
+        public void EveryOutdoorEncounterAndDungeonKindIsMadeEnteredAndLeft()
+        {
+            var steps = new List<Func<dmGame, bool>>(LeaveAcademy);
+            // The overworld's encounter table offers every outdoor kind; the console's soe makes each.
+            steps.Add(Do(g => Assert.Equal(7, dmUtilities.GetNumberOfTableEntries("overworld_encounter_table"))));
+            foreach (var oe in new[] { "outdoor_forest_encounter", "outdoor_camp_encounter", "outdoor_road_encounter", "outdoor_roadblock_encounter", "outdoor_graveyard_encounter", "temple_of_the_stars_encounter" })
+            {
+                string kind = null;
+                steps.Add(Do(g => { kind = ((dmAreaData)g.GetGenerationDataArchetype(oe)).worldArchetype; g.ParseConsoleCommand("soe " + oe); }));
+                steps.Add(g => InAreaOf(kind)(g));
+                steps.AddRange(LeaveOverTheWestEdge());
+            }
+            // The world lays out the warren and the fortress among its sites; sd makes every kind.
+            steps.Add(Do(g => Assert.Superset(new HashSet<string> { "warren_dungeon_data", "enemy_fortress_data" }, new HashSet<string>(dmGazetteer.locationDictionary.Values.OfType<GazetteerDungeonEntry>().Select(e => e.dungeonArchetype)))));
+            foreach (var sd in new[] { "warren_dungeon_data", "boss_lair_dungeon_data", "enemy_fortress_data", "mountain_climb_data" })
+            {
+                string kind = null;
+                // on a tile of its own, off the entrance he came out of
+                steps.Add(Do(g => g.TeleportHeroToLocation(g.theCurrentLevel.worldTileData.First(t => t.IsEmpty() && !t.IsWall() && t.iTerrain != TerrainType.TT_WATER && t.Location.FlatTileDistanceFrom(g.dungeonMans.Location) > 3).Location)));
+                steps.Add(Ready);
+                steps.Add(Do(g => { kind = ((dmAreaData)g.GetGenerationDataArchetype(sd)).worldArchetype; g.ParseConsoleCommand("sd " + sd); }));
+                steps.AddRange(Take(g => g.dungeonMans.Location));
+                steps.Add(g => InAreaOf(kind)(g));
+                steps.AddRange(Take(g => ((dmDungeonLevel)g.theCurrentLevel).stairsUp?.FirstOrDefault()?.Location ?? ((dmDungeonLevel)g.theCurrentLevel).gatewayOutOfArea.Location));
+                steps.Add(g => g.theCurrentLevel is dmOverworld && Ready(g));
+            }
+            Play(240, steps);
+        }
+
+        [Fact]
+        public void AMapChangeStartsTheNewAreasTrack()
+        {
+            Play(90, new List<Func<dmGame, bool>>(LeaveAcademy)
+            {
+                Do(g => Assert.Equal("overworld", dmAudio.GetCurrentTrackName())),
+                Do(g => g.ParseConsoleCommand("soe outdoor_forest_encounter")),
+                InAreaOf("dmOutdoorEncounter_Forest"),
+                Do(g => Assert.Equal("outdoor_battle_02", dmAudio.GetCurrentTrackName())),
+            });
+        }
+    }
+}
