@@ -109,7 +109,7 @@ namespace Game.Tests
             {
                 string kind = null;
                 // on a tile of its own, off the entrance he came out of
-                steps.Add(Do(g => g.TeleportHeroToLocation(g.theCurrentLevel.worldTileData.First(t => t.IsEmpty() && !t.IsWall() && t.iTerrain != TerrainType.TT_WATER && t.Location.FlatTileDistanceFrom(g.dungeonMans.Location) > 3).Location)));
+                steps.Add(Do(g => g.TeleportHeroToLocation(g.theCurrentLevel.worldTileData.First(t => t.IsEmpty() && !t.IsWall() && t.iTerrain != TerrainType.TT_WATER && t.Location.FlatTileDistanceFrom(g.dungeonMans.Location) > 3 && !g.allActors.OfType<dmGateway>().Any(w => w.Location == t.Location)).Location)));
                 steps.Add(Ready);
                 steps.Add(Do(g => { kind = ((dmAreaData)g.GetGenerationDataArchetype(sd)).worldArchetype; g.ParseConsoleCommand("sd " + sd); }));
                 steps.AddRange(Take(g => g.dungeonMans.Location));

@@ -643,7 +643,7 @@ namespace Game.Tests
                     }
             }));
             // All the kinds the shipped data names: the standard dungeons, the temple and the sites every world gets.
-            Assert.Equal(new[] { "Cave", "Crypt", "NaturalStructured", "PurpleSpire", "Structured", "Swamp", "SwampBossLair", "Temple", "Tower" },
+            Assert.Equal(new[] { "Cave", "Crypt", "NaturalStructured", "PurpleSpire", "Structured", "Swamp", "SwampBossLair", "Temple", "Tower", "Warren", "dmEnemyFortress" },
                 kinds.Select(k => k.Replace("dmDungeonLevel_", "")).OrderBy(k => k, StringComparer.Ordinal));
         }
     }

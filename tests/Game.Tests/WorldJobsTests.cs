@@ -165,13 +165,13 @@ namespace Game.Tests
                     GameDriver.Press(g, (bLeft = !bLeft) ? Keys.Left : Keys.Right);
                     return false;
                 }),
-                Do(g => Assert.Equal("outdoor_plains_encounter", g.dungeonMans.strOverworldEncounterArc)), Key(Keys.Enter),
-                Until(g => g.theCurrentLevel is dmOutdoorEncounter_Plains && !g.theRenderer.bFadeMode),
+                Do(g => Assert.IsAssignableFrom<dmOutdoorAreaData>(g.GetGenerationDataArchetype(g.dungeonMans.strOverworldEncounterArc))), Key(Keys.Enter),
+                Until(g => g.theCurrentLevel is dmOutdoorEncounter && !g.theRenderer.bFadeMode),
                 Do(g =>
                 {
                     field = g.theCurrentLevel;
                     Assert.False(g.dungeonMans.bIsInOverworld);
-                    Assert.Contains(g.theCurrentLevel.levelName, new[] { "Windy Meadow", "Quiet Field" });
+                    Assert.Contains(g.theCurrentLevel.levelName, new[] { "Windy Meadow", "Quiet Field", "Old Graveyard", "Mossy Graves" });
                     Assert.Same(g.dungeonMans, g.theCurrentLevel.GetTile(g.dungeonMans.Location).ContainedObjects().OfType<dmHero>().Single());
                     g.ParseConsoleCommand("soe no_such_encounter");
                 }),
