@@ -695,7 +695,8 @@ namespace DungeonMans
         GazetteerVersion_4 = 4, V_04_LOCATION_THREAT = 4,
         GazetteerVersion_6 = 6, GazetteerVersion_7 = 7, GazetteerVersion_9 = 9,
         GazetteerVersion_10 = 10, V_10_RETIREMENT = 10,
-        GazetteerVersion_Grimdark_Darkmans_1_4 = 11
+        GazetteerVersion_Grimdark_Darkmans_1_4 = 11,
+        V_12_QUESTS = 12
     }
 
     // Loaders test >= 4 (room stair flag) and < 5 (temple rumours).

@@ -2078,7 +2078,7 @@ namespace DungeonMans
             epitaph += "\n\nࢡ ^1Ǵ ࣺ " + killer.Name + "^7, ";
 
             //Step 5 - list the previous victories, if there are any.
-            if (myGDE.strDefeatedDungeonmens != null && myGDE.strDefeatedDungeonmens.Count > 0)
+            if (myGDE != null && myGDE.strDefeatedDungeonmens != null && myGDE.strDefeatedDungeonmens.Count > 0)
             {
                 if (killer.Name == myGDE.strNameOfDungeonBoss)
                 {
@@ -2129,6 +2129,13 @@ namespace DungeonMans
             RecordOfPlayerCharacter record = dmGazetteer.GetRecordOfPlayerCharacter(victim.Name);
 
             record.iDeathLocation_Floor = floorNum;
+
+            // A town is registered in the gazetteer as a town entry: its level has no dungeon entry to mark.
+            if (myGDE == null)
+            {
+                theGame.strEpitaph = GenerateEpitaphBasedOnDungeonDeath(victim, killer);
+                return;
+            }
             record.iDeathLocation_GDE_ID = myGDE.id;
 
             myGDE.status = LocationStatus.unavenged;

@@ -25,7 +25,7 @@ namespace DungeonMans
             GameVersion = DungeonmansGameVersions.GameVersion_Steam01;
             ActorVersion = DungeonmansActorVersions.ActorVersion_SteamEarlyAccess_1_2;
             WorldVersion = DungeonmansWorldVersions.WorldVersion_SteamEarlyAccess_1_3;
-            GazetteerVersion = DungeonmansGazetteerVersions.GazetteerVersion_Grimdark_Darkmans_1_4;
+            GazetteerVersion = DungeonmansGazetteerVersions.V_12_QUESTS;
             ArmoryVersion = DungeonmansArmoryVersions.ArmoryVersion_Blueprints;
             MasterBuildVersion = DungeonmansMasterBuildVersion.SteamEarlyAccess1_2_2;
             ItemVersion = DungeonmansItemVersions.ItemVersion_1_2_Hotfix;

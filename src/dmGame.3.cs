@@ -307,6 +307,11 @@ namespace DungeonMans
                                     archetype = new dmPowerModifier();
                                     break;
                                 }
+                            case "dmquestdata":
+                                {
+                                    archetype = new dmQuestData();
+                                    break;
+                                }
                         }// end switch
 
                         archetype.ArchetypeName = m.entityName;

@@ -149,6 +149,12 @@ namespace DungeonMans
 
             xmlStream.WriteElementString("grimdarkunlocked", dmGazetteer.bGrimdarkDarkmansUnlocked.ToString().ToLowerInvariant());
 
+            xmlStream.WriteElementString("numquests", dmGazetteer.questList.Count.ToString());
+            foreach (dmQuest q in dmGazetteer.questList)
+            {
+                q.WriteToSaveGame(xmlStream);
+            }
+
             xmlStream.WriteEndElement();
             // Closing the writer before the stream flushes the buffered XML into the file before
             // it is copied.
@@ -360,6 +366,23 @@ namespace DungeonMans
                 if ((int)fileVersion >= (int)DungeonmansGazetteerVersions.GazetteerVersion_10)
                 {
                     dmGazetteer.bGrimdarkDarkmansUnlocked = r.ReadElementContentAsBoolean();
+                }
+
+                // The towns' quests were first written in version 12. A quest given out and not yet turned in is the
+                // hero's again.
+                if ((int)fileVersion >= (int)DungeonmansGazetteerVersions.V_12_QUESTS)
+                {
+                    int iNumQuests = r.ReadElementContentAsInt();
+                    for (int i = 0; i < iNumQuests; i++)
+                    {
+                        dmQuest q = new dmQuest();
+                        q.ReadFromSaveGame(r, this);
+                        dmGazetteer.questList.Add(q);
+                        if (q.giverState != QuestGiverState.QGS_ReadyToGiveQuest && !q.bQuestCompleted)
+                        {
+                            dmGazetteer.HeroAcceptQuest(q);
+                        }
+                    }
                 }
 
                 r.ReadEndElement();

@@ -1304,6 +1304,7 @@ namespace DungeonMans
                             q.namedMonstersToCrush.Remove(qnmt);
                             qnmt.bCrushed = true;
                             q.namedMonstersToCrush.Add(qnmt);
+                            q.DetermineQuestCompletion();
                             break;
                         }
                     }

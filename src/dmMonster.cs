@@ -373,6 +373,12 @@ namespace DungeonMans
 		public override void DropTreasureAndAwardXP(dmActor killer)
 		{
 			dmGazetteer.AwardKnowledgeForKilledMonster( this );
+			dmTreasure questDrop = dmGazetteer.UpdateQuestsBasedOnDeathOf( this );
+			if(questDrop != null)
+			{
+				questDrop.Location = this.Location;
+				dmUtilities.theGame.theCurrentLevel.AddObjectToTile(questDrop, questDrop.Location.X, questDrop.Location.Y );
+			}
 			if(this.bNoDropNoXP == true) { return; }
 
 			dmGame theGame = dmUtilities.theGame;

@@ -67,6 +67,7 @@ namespace DungeonMans
             theGame.iThreadCompleteNumber = 70;
 
             PlaceDungeons();
+            PlaceQuests();
             theGame.iThreadCompleteNumber = 90;
 
             CreateOokRenderDataForTiles();
@@ -148,6 +149,34 @@ namespace DungeonMans
                     GenerateDungeon(theGame, west, strArc);
                 }
                 sites.Add(west.Location);
+            }
+        }
+
+        // One quest for each town, from a quest definition picked at random, set in the dungeon nearest the town. The
+        // town hands it to a townsman when it is first built (dmTown.SpawnTownsmans).
+        protected virtual void PlaceQuests()
+        {
+            List<dmQuestData> questDefs = theGame.gameSystemArchetypes.OfType<dmQuestData>().ToList();
+            foreach (GazetteerTownEntry gte in dmGazetteer.locationDictionary.Values.OfType<GazetteerTownEntry>().Where(t => t.townArchetype == kTownData).ToList())
+            {
+                GazetteerDungeonEntry gde = dmGazetteer.GetClosestDungeonToTown(gte);
+                dmQuest quest = new dmQuest();
+                quest.InitFromArchetype(questDefs[dmUtilities.RandomInt() % questDefs.Count]);
+                quest.questGiverAreaName = gte.strLocationName;
+                quest.areaName = gde.strLocationName;
+                quest.iFirstDungeonFloor = 1;
+                quest.iLastDungeonFloor = gde.numFloors;
+                if (quest.qtType == QuestType.QT_KILL_SPECIFIC_MONSTER)
+                {
+                    quest.namedMonstersToCrush.Add(new QuestNamedMonsterTarget { monsterArc = quest.targetMonster, monsterName = quest.targetNPCName, strDungeonToSpawnIn = gde.strLocationName, iFloorToSpawnIn = gde.numFloors });
+                }
+
+                // [s1] town, [s2] dungeon, [s3] how many, [s4] monster, [s5] item, [s6] named monster
+                string[] seeds = { gte.strLocationName, gde.strLocationName, quest.iGoalQuantity.ToString(), quest.targetMonster, quest.targetItem, quest.targetNPCName };
+                quest.questName = quest.GenerateQuestName(theGame, seeds);
+                quest.questPetition = quest.GenerateQuestPetition(theGame, seeds);
+                quest.questCompletion = quest.GenerateQuestCompletion(theGame, seeds);
+                dmGazetteer.questList.Add(quest);
             }
         }
 

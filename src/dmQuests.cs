@@ -87,10 +87,62 @@ namespace DungeonMans
             questCompletionFormula = arc.questCompletionFormula;
             targetMonster = arc.targetMonster;
             targetItem = arc.targetItem;
+            targetItemArc = arc.targetItemArc;
             targetNPCName = arc.targetNPCName;
             iGoalQuantity = arc.iGoalQuantity;
+            iXPAward = arc.iXPAward;
+            iCoinAward = arc.iCoinAward;
 
             base.InitFromArchetype( _arc );
+        }
+
+        // A quest definition (Content/GameSystemData) uses the keys its save uses.
+        public override void BuildFromEntityDef( dvDefInfo def )
+        {
+            string key = null;
+            string val = null;
+            def.ResetCounter();
+            while ( def.GetKeyAndValue( ref key, ref val ) )
+            {
+                switch ( key.ToLowerInvariant() )
+                {
+                    case "questtype":
+                        qtType = (QuestType)Enum.Parse( typeof( QuestType ), val );
+                        break;
+                    case "nameformula":
+                        questNameFormula = val;
+                        break;
+                    case "petitionformula":
+                        questPetitionFormula = val;
+                        break;
+                    case "completionformula":
+                        questCompletionFormula = val;
+                        break;
+                    case "targetmonster":
+                        targetMonster = val;
+                        break;
+                    case "targetitem":
+                        targetItem = val;
+                        break;
+                    case "targetitemarc":
+                        targetItemArc = val;
+                        break;
+                    case "targetnpc":
+                        targetNPCName = val;
+                        break;
+                    case "goalquantity":
+                        iGoalQuantity = Int32.Parse( val );
+                        break;
+                    case "xpaward":
+                        iXPAward = Int32.Parse( val );
+                        break;
+                    case "coinaward":
+                        iCoinAward = Int32.Parse( val );
+                        break;
+                }
+                def.Advance();
+            }
+            base.BuildFromEntityDef( def );
         }
 
         public override void WriteToSaveGame( XmlWriter writer )
@@ -239,6 +291,10 @@ namespace DungeonMans
                 string strSpriteName = reader.ReadElementContentAsString();
                 this.questGiverSprite = theGame.theRenderer.GetSpriteByName( strSpriteName );
                 this.questGiver = reader.ReadElementContentAsString();
+                if ( this.questGiver == "" )
+                {
+                    this.questGiver = null;
+                }
                 this.giverState = (QuestGiverState)reader.ReadElementContentAsInt();
                 this.iFirstDungeonFloor = reader.ReadElementContentAsInt();
                 this.iLastDungeonFloor = reader.ReadElementContentAsInt();

@@ -944,6 +944,15 @@ namespace DungeonMans
             GetTile(location).AddObjectToContainedList(newTownsman);
             newTownsman.Location = location;
             if (anchorRange >= 0) newTownsman.SetAnchorLocation(location, anchorRange);
+
+            // The town's quest (made with the world) goes to the first townsman who can give one.
+            dmQuest quest = dmGazetteer.GetUnassignedQuestForTown(levelName);
+            if (quest != null && newTownsman.bCanGiveQuest)
+            {
+                quest.questGiver = newTownsman.Name;
+                quest.questGiverSprite = newTownsman.sprite;
+                newTownsman.questToGive = quest.questName;
+            }
             return newTownsman;
         }
 
