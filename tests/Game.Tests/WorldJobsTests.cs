@@ -13,7 +13,7 @@ namespace Game.Tests
     {
         // Starts the game, does what the menu does for a new game (slot 0, world, hero, BeginGameplay), closes the
         // headmaster's greeting, then runs the steps one a tick (a step returns true when done).
-        private static void PlayFromAcademy(int timeoutSeconds, params Func<dmGame, bool>[] steps)
+        internal static void PlayFromAcademy(int timeoutSeconds, params Func<dmGame, bool>[] steps)
         {
             int phase = 0, frames = 0, step = 0;
             Func<dmGame, bool> newGame = NewGame("testworld", "Testmans", "class_fighter");
@@ -59,23 +59,23 @@ namespace Game.Tests
         }
 
         // One tick per step: a key press, then the frames that follow see it.
-        private static Func<dmGame, bool> Key(Keys k) => g => { GameDriver.Press(g, k); return true; };
+        internal static Func<dmGame, bool> Key(Keys k) => g => { GameDriver.Press(g, k); return true; };
 
-        private static Func<dmGame, bool> Until(Func<dmGame, bool> condition) => condition;
+        internal static Func<dmGame, bool> Until(Func<dmGame, bool> condition) => condition;
 
-        private static Func<dmGame, bool> Wait(int ticks)
+        internal static Func<dmGame, bool> Wait(int ticks)
         {
             int n = 0;
             return g => ++n >= ticks;
         }
 
-        private static bool HeroReady(dmGame g) => g.gamePhase == GameTurnPhase.WaitForHeroAction && !g.theRenderer.bFadeMode && !g.bDialogBoxMode && g.dungeonMans.iCurrentAP >= 100;
+        internal static bool HeroReady(dmGame g) => g.gamePhase == GameTurnPhase.WaitForHeroAction && !g.theRenderer.bFadeMode && !g.bDialogBoxMode && g.dungeonMans.iCurrentAP >= 100;
 
-        private static readonly Keys[] dirKeys = { Keys.NumPad7, Keys.NumPad8, Keys.NumPad9, Keys.NumPad4, Keys.NumPad5, Keys.NumPad6, Keys.NumPad1, Keys.NumPad2, Keys.NumPad3 };
+        internal static readonly Keys[] dirKeys = { Keys.NumPad7, Keys.NumPad8, Keys.NumPad9, Keys.NumPad4, Keys.NumPad5, Keys.NumPad6, Keys.NumPad1, Keys.NumPad2, Keys.NumPad3 };
 
         // Stands the hero next to the first actor picked (with the console's tp, again while it wanders off) and
         // steps into it.
-        private static Func<dmGame, bool> Bump(Func<dmActor, bool> pick) => g =>
+        internal static Func<dmGame, bool> Bump(Func<dmActor, bool> pick) => g =>
         {
             dmActor a = g.allActors.First(pick);
             int dx = a.Location.X - g.dungeonMans.Location.X, dy = a.Location.Y - g.dungeonMans.Location.Y;
@@ -98,7 +98,7 @@ namespace Game.Tests
         };
 
         // Out of the academy's north gate (its leave dialog answered yes) onto the overworld.
-        private static Func<dmGame, bool>[] LeaveAcademy() => new[]
+        internal static Func<dmGame, bool>[] LeaveAcademy() => new[]
         {
             Do(g => g.ParseConsoleCommand("tp 100 155")), Until(HeroReady), Key(Keys.Up),
             Until(g => g.bDialogBoxMode && g.dungeonMans.dialogReason == HeroDialogReason.HERODR_LeaveArea), Key(Keys.Y),
@@ -106,7 +106,7 @@ namespace Game.Tests
         };
 
         // From the overworld through the gateway of the first town (tp onto it, Enter).
-        private static Func<dmGame, bool>[] EnterTown() => new[]
+        internal static Func<dmGame, bool>[] EnterTown() => new[]
         {
             Do(g =>
             {
@@ -144,7 +144,7 @@ namespace Game.Tests
         private static T East<T>(dmGame g) where T : dmActor =>
             g.theCurrentLevel.GetTile(g.dungeonMans.Location.X + 1, g.dungeonMans.Location.Y).ContainedObjects().OfType<T>().First();
 
-        private static Func<dmGame, bool>[] Steps(params object[] parts) =>
+        internal static Func<dmGame, bool>[] Steps(params object[] parts) =>
             parts.SelectMany(p => p is Func<dmGame, bool>[] a ? a : new[] { (Func<dmGame, bool>)p }).ToArray();
 
         [Fact]
