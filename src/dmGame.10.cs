@@ -452,6 +452,7 @@ namespace DungeonMans
                     {
                         dmGateway generatedHouse = (dmGateway)SpawnActorFromArchetype("overworld_hermit_house");
                         generatedHouse.levelName = "ܺ ݈ ৮ ̵ Ι ή ";
+                        generatedHouse.saveName = generatedHouse.levelName.Replace(' ', '_') + "_F_0";
                         generatedHouse.areaGenerationData = "hermit_merchant";
                         currentActivatedGateway = generatedHouse;
                         generatedHouse.Location = dungeonMans.Location;

@@ -51,6 +51,8 @@ namespace DungeonMans
             // Seeding first makes every roll below repeat for the same seed.
             dmUtilities.SeedWorldGenerator(WorldGenSeed);
             genData = (dmDungeonData)theGame.GetGenerationDataArchetype(strGenData);
+            dunData = (dmDungeonData)genData;
+            strTownName = strAreaName;
 
             InitializeFromData(theGame);
 

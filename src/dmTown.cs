@@ -15,7 +15,7 @@ namespace DungeonMans
         public int iTownSizeY;      //maximum
         public LocValue townNWCorner;
         public LocValue townCenter;
-        private string strTownName;
+        protected string strTownName;
         public List<dmTownsmans> ListOfNPCs;
         public List<TownBuildingAnchor> buildingAnchors;
         public int[] townGates;
