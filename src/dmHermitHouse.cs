@@ -136,6 +136,8 @@ namespace DungeonMans
                     tile.AddObjectToContainedList(trash);
                 }
             }
+
+            PostLoadMapCleanup(theGame);
         }
         /// <summary>
         /// Every frame the whole map is marked explored, lit and in view.
@@ -147,7 +149,9 @@ namespace DungeonMans
                 worldTileData[i].bExplored = true;
                 worldTileData[i].bHasHeroLOS = true;
                 worldTileData[i].bIsLit = true;
+                worldTileData[i].fBrightness = 1.0f;
             }
+            base.Update(gameTime, theGame);
         }
     }
 }
