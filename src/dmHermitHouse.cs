@@ -51,6 +51,8 @@ namespace DungeonMans
             // Seeding first makes every roll below repeat for the same seed.
             dmUtilities.SeedWorldGenerator(WorldGenSeed);
             genData = (dmDungeonData)theGame.GetGenerationDataArchetype(strGenData);
+            dunData = (dmDungeonData)genData;
+            strTownName = strAreaName;
 
             InitializeFromData(theGame);
 
@@ -134,6 +136,8 @@ namespace DungeonMans
                     tile.AddObjectToContainedList(trash);
                 }
             }
+
+            PostLoadMapCleanup(theGame);
         }
         /// <summary>
         /// Every frame the whole map is marked explored, lit and in view.
@@ -145,7 +149,9 @@ namespace DungeonMans
                 worldTileData[i].bExplored = true;
                 worldTileData[i].bHasHeroLOS = true;
                 worldTileData[i].bIsLit = true;
+                worldTileData[i].fBrightness = 1.0f;
             }
+            base.Update(gameTime, theGame);
         }
     }
 }
