@@ -4,15 +4,12 @@ using DungeonMans;
 using Xunit;
 using Keys = System.Windows.Forms.Keys;
 using static Game.Tests.GameDriver;
+using static Game.Tests.WorldJobsTests;
 
 namespace Game.Tests
 {
     public class HermitHouseTests
     {
-        private static bool HeroReady(dmGame g) => g.gamePhase == GameTurnPhase.WaitForHeroAction && !g.theRenderer.bFadeMode && !g.bDialogBoxMode && g.dungeonMans.iCurrentAP >= 100;
-
-        private static Func<dmGame, bool> Key(Keys k) => g => { GameDriver.Press(g, k); return true; };
-
         [Fact]
         public void TheWorldsHermitHouseIsEnteredWalkedAndLeft()
         {

@@ -6,6 +6,7 @@ using DungeonMans;
 using Xunit;
 using Keys = System.Windows.Forms.Keys;
 using static Game.Tests.GameDriver;
+using static Game.Tests.WorldJobsTests;
 
 namespace Game.Tests
 {
@@ -28,14 +29,6 @@ namespace Game.Tests
                 while (step < steps.Length && steps[step](g)) step++;
                 return step == steps.Length;
             }, 90);
-        }
-
-        private static Func<dmGame, bool> Key(Keys k) => g => { GameDriver.Press(g, k); return true; };
-
-        private static Func<dmGame, bool> Wait(int ticks)
-        {
-            int n = 0;
-            return g => ++n >= ticks;
         }
 
         [Fact]
