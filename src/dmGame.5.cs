@@ -590,6 +590,16 @@ namespace DungeonMans
                                                    myAreaThreat); // create a new level of the given level
                             theCurrentLevel = newMap;
 
+                            // the named monsters of the quests sent to this floor wait on it from its making
+                            foreach (QuestNamedMonsterTarget target in dmGazetteer.questList.SelectMany(q => q.namedMonstersToCrush))
+                            {
+                                if (!target.bCrushed && target.strDungeonToSpawnIn == newMap.levelName && target.iFloorToSpawnIn == currentActivatedGateway.iDestinationFloor)
+                                {
+                                    dmDungeonLevel floor = (dmDungeonLevel)newMap;
+                                    floor.SpawnCreature(floor.GetFreeSpaceInLevel(), target.monsterArc).Name = target.monsterName;
+                                }
+                            }
+
                             if (bWorthyAreaTransition && newMap.genData.trackBGM != dmAudio.GetCurrentTrackName())
                                 dmAudio.EnterArea(newMap.genData.trackBGM, newMap.genData.trackEntryStinger, 6.75f);
                             break;

@@ -131,6 +131,48 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AcceptedQuestsNamedMonsterWaitsOnItsDungeonFloorAndItsDeathCompletesTheQuest()
+        {
+            dmQuest quest = null;
+            dmMonster foe = null;
+            PlayFromAcademy(150, Steps(LeaveAcademy(),
+                // the first quest made the named-monster kind, its monster sent to the first floor of its dungeon, and accepted
+                Do(g =>
+                {
+                    dmQuestData def = g.gameSystemArchetypes.OfType<dmQuestData>().First(d => d.qtType == QuestType.QT_KILL_SPECIFIC_MONSTER);
+                    quest = dmGazetteer.questList[0];
+                    quest.InitFromArchetype(def);
+                    quest.namedMonstersToCrush.Clear();
+                    quest.namedMonstersToCrush.Add(new QuestNamedMonsterTarget { monsterArc = def.targetMonster, monsterName = def.targetNPCName, strDungeonToSpawnIn = quest.areaName, iFloorToSpawnIn = 1 });
+                    dmGazetteer.HeroAcceptQuest(quest);
+                    dmGateway gw = g.allActors.OfType<dmGateway>().First(a => a.levelName == quest.areaName);
+                    g.ParseConsoleCommand("tp " + gw.Location.X + " " + gw.Location.Y);
+                }),
+                Until(g => HeroReady(g) && g.currentActivatedGateway?.levelName == quest.areaName), Key(Keys.Enter),
+                Until(g => g.theCurrentLevel is dmDungeonLevel && HeroReady(g)),
+                // the floor was made with the monster on it, named
+                Do(g =>
+                {
+                    foe = g.allActors.OfType<dmMonster>().Single(m => m.Name == quest.targetNPCName);
+                    Assert.Equal(quest.targetMonster, foe.ArchetypeName);
+                    Assert.Contains(foe, g.theCurrentLevel.GetTile(foe.Location).ContainedObjects());
+                    foe.health = 1;
+                }),
+                // struck down, it is crushed and the quest is ready to turn in
+                Until(g =>
+                {
+                    g.dungeonMans.health = g.dungeonMans.maxHealth;
+                    if (!foe.bRemove) Bump(a => a == foe)(g);
+                    return foe.bRemove;
+                }),
+                Do(g =>
+                {
+                    Assert.True(quest.namedMonstersToCrush.Single().bCrushed);
+                    Assert.True(quest.bReadyToTurnIn);
+                })));
+        }
+
+        [Fact]
         public void MuseumCuratorSpeaksHisLinesFromTheStrings()
         {
             PlayFromAcademy(90,
