@@ -596,7 +596,13 @@ namespace DungeonMans
                                 if (!target.bCrushed && target.strDungeonToSpawnIn == newMap.levelName && target.iFloorToSpawnIn == currentActivatedGateway.iDestinationFloor)
                                 {
                                     dmDungeonLevel floor = (dmDungeonLevel)newMap;
-                                    floor.SpawnCreature(floor.GetFreeSpaceInLevel(), target.monsterArc).Name = target.monsterName;
+                                    LocValue spot = floor.GetFreeSpaceInLevel();
+                                    if (!spot.IsValid())
+                                    {
+                                        // some floors (a boss arena's) have no free space of that kind: beside the way in, then
+                                        spot = floor.FindClearSpaceAdjacentTo(floor.GetStartLocation(currentActivatedGateway), false, false);
+                                    }
+                                    floor.SpawnCreature(spot, target.monsterArc).Name = target.monsterName;
                                 }
                             }
 
