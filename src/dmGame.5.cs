@@ -590,6 +590,22 @@ namespace DungeonMans
                                                    myAreaThreat); // create a new level of the given level
                             theCurrentLevel = newMap;
 
+                            // the named monsters of the quests sent to this floor wait on it from its making
+                            foreach (QuestNamedMonsterTarget target in dmGazetteer.questList.SelectMany(q => q.namedMonstersToCrush))
+                            {
+                                if (!target.bCrushed && target.strDungeonToSpawnIn == newMap.levelName && target.iFloorToSpawnIn == currentActivatedGateway.iDestinationFloor)
+                                {
+                                    dmDungeonLevel floor = (dmDungeonLevel)newMap;
+                                    LocValue spot = floor.GetFreeSpaceInLevel();
+                                    if (!spot.IsValid())
+                                    {
+                                        // some floors (a boss arena's) have no free space of that kind: beside the way in, then
+                                        spot = floor.FindClearSpaceAdjacentTo(floor.GetStartLocation(currentActivatedGateway), false, false);
+                                    }
+                                    floor.SpawnCreature(spot, target.monsterArc).Name = target.monsterName;
+                                }
+                            }
+
                             if (bWorthyAreaTransition && newMap.genData.trackBGM != dmAudio.GetCurrentTrackName())
                                 dmAudio.EnterArea(newMap.genData.trackBGM, newMap.genData.trackEntryStinger, 6.75f);
                             break;
