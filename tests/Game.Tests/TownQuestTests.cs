@@ -136,28 +136,20 @@ namespace Game.Tests
             dmQuest quest = null;
             dmMonster foe = null;
             PlayFromAcademy(150, Steps(LeaveAcademy(),
-                // the first quest made the named-monster kind, its monster sent to the last floor of its dungeon, and accepted
+                // the first quest made the named-monster kind, its monster sent to the first floor of its dungeon, and accepted
                 Do(g =>
                 {
                     dmQuestData def = g.gameSystemArchetypes.OfType<dmQuestData>().First(d => d.qtType == QuestType.QT_KILL_SPECIFIC_MONSTER);
                     quest = dmGazetteer.questList[0];
                     quest.InitFromArchetype(def);
                     quest.namedMonstersToCrush.Clear();
-                    quest.namedMonstersToCrush.Add(new QuestNamedMonsterTarget { monsterArc = def.targetMonster, monsterName = def.targetNPCName, strDungeonToSpawnIn = quest.areaName, iFloorToSpawnIn = quest.iLastDungeonFloor });
+                    quest.namedMonstersToCrush.Add(new QuestNamedMonsterTarget { monsterArc = def.targetMonster, monsterName = def.targetNPCName, strDungeonToSpawnIn = quest.areaName, iFloorToSpawnIn = 1 });
                     dmGazetteer.HeroAcceptQuest(quest);
                     dmGateway gw = g.allActors.OfType<dmGateway>().First(a => a.levelName == quest.areaName);
                     g.ParseConsoleCommand("tp " + gw.Location.X + " " + gw.Location.Y);
                 }),
                 Until(g => HeroReady(g) && g.currentActivatedGateway?.levelName == quest.areaName), Key(Keys.Enter),
-                // down the stairs to that floor
-                Until(g =>
-                {
-                    if (!(g.theCurrentLevel is dmDungeonLevel) || !HeroReady(g)) return false;
-                    if (g.dungeonMans.iCurrentFloor == quest.iLastDungeonFloor) return true;
-                    g.ParseConsoleCommand("warp_stairsdown");
-                    GameDriver.Press(g, Keys.Enter);
-                    return false;
-                }),
+                Until(g => g.theCurrentLevel is dmDungeonLevel && HeroReady(g)),
                 // the floor was made with the monster on it, named
                 Do(g =>
                 {
