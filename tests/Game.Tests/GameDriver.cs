@@ -97,6 +97,20 @@ namespace Game.Tests
             };
         }
 
+        // A step that presses the key every ten frames until the condition holds (a key pressed while the game is busy is
+        // dropped).
+        public static Func<dmGame, bool> Until(Func<dmGame, bool> done, Keys key)
+        {
+            int frames = 0;
+            double last = -1;
+            return g =>
+            {
+                if (done(g)) return true;
+                if (g.dTotalGameSeconds != last) { last = g.dTotalGameSeconds; if (frames++ % 10 == 0) Press(g, key); }
+                return false;
+            };
+        }
+
         public static Func<dmGame, bool> Do(Action<dmGame> action) => game => { action(game); return true; };
 
         static readonly MethodInfo onKeyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -158,18 +158,6 @@ namespace Game.Tests
             };
         }
 
-        // Presses the key every ten frames until the condition holds (a key pressed while the game is busy is dropped).
-        static Func<dmGame, bool> Until(Func<dmGame, bool> done, Keys key)
-        {
-            int frames = 0;
-            double last = -1;
-            return g =>
-            {
-                if (done(g)) return true;
-                if (g.dTotalGameSeconds != last) { last = g.dTotalGameSeconds; if (frames++ % 10 == 0) GameDriver.Press(g, key); }
-                return false;
-            };
-        }
 
         // Puts the hero on the first gateway that matches and takes it with the EnterArea key.
         static Func<dmGame, bool>[] TakeGateway(Func<dmGateway, bool> which)

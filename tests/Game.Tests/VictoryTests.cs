@@ -12,18 +12,6 @@ namespace Game.Tests
     {
         static bool Ready(dmGame g) => g.gamePhase == GameTurnPhase.WaitForHeroAction && !g.theRenderer.bFadeMode && !g.bDelayingUpdate && !g.bDialogBoxMode && g.dungeonMans.iCurrentAP >= 100;
 
-        // Presses the key every ten frames until the condition holds (a key pressed while the game is busy is dropped).
-        static Func<dmGame, bool> Until(Func<dmGame, bool> done, Keys key)
-        {
-            int frames = 0;
-            double last = -1;
-            return g =>
-            {
-                if (done(g)) return true;
-                if (g.dTotalGameSeconds != last) { last = g.dTotalGameSeconds; if (frames++ % 10 == 0) Press(g, key); }
-                return false;
-            };
-        }
 
         [Fact]
         public void KillingTheSpiresBossesWinsTheVictoryDialogAndFeedbackFormRetireTheHeroAndTheEndingLeadsToTheTitleMenu()
