@@ -580,8 +580,10 @@ namespace DungeonMans
             floorNum = _floorNum;
 
             SetThreatLevel(iBaseThreat);
+            // The structured base sizes its world under levelName; the lair's own InitializeWorld then names it "dungeon".
             levelName = strAreaName;
             InitializeFromData(theGame);
+            levelName = strAreaName;
             saveName = levelName.Replace(' ', '_'); //don't want any spaces in the file names.
             saveName += "_F_" + floorNum.ToString();
 
@@ -591,6 +593,7 @@ namespace DungeonMans
             for (i = 0; i < iMaxTiles; i++)
             {
                 worldTileData[i] = theGame.CreateTileFromArchetype(genData.terrainTileTypes[(int)TerrainType.TT_ROCK]);
+                worldTileData[i].bIsLit = true;
 
                 //this is very bad. allow an archetype to simply have the location, for now, because we're never moving anyone
                 worldTileData[i].iTileID = i;

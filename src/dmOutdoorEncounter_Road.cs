@@ -76,6 +76,14 @@ namespace DungeonMans
             CreateOokRenderDataForTiles();
         }
 
+        public override void PlaceEncountersInField()
+        {
+            // Groups wait at the east end of the road, past the columns (10..49) where a roadblock lays its barricades.
+            dmUtilities.PlaceEncounterInArea(dunData.strEncounterTable, GetTile(iWorldSizeX - 7, kRoadTop + 1), 2, 2, this);
+            dmUtilities.PlaceEncounterInArea(dunData.strEncounterTable, GetTile(iWorldSizeX - 7, kRoadBottom - 1), 2, 2, this);
+            base.PlaceEncountersInField();
+        }
+
         public override LocValue GetStartLocation(dmGateway stairwell)
         {
             return startLocation;

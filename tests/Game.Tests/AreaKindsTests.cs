@@ -89,6 +89,7 @@ namespace Game.Tests
                 string kind = null;
                 steps.Add(Do(g => { kind = ((dmAreaData)g.GetGenerationDataArchetype(oe)).worldArchetype; g.ParseConsoleCommand("soe " + oe); }));
                 steps.Add(g => InAreaOf(kind)(g));
+                if (oe == "outdoor_road_encounter") steps.Add(Do(g => Assert.NotEmpty(g.allActors.OfType<dmMonster>())));
                 steps.AddRange(LeaveOverTheWestEdge());
             }
             // The world lays out the warren and the fortress among its sites; sd makes every kind.
@@ -96,14 +97,42 @@ namespace Game.Tests
             foreach (var sd in new[] { "warren_dungeon_data", "boss_lair_dungeon_data", "enemy_fortress_data", "mountain_climb_data" })
             {
                 string kind = null;
+                dmGateway gate = null;
+                int cobras = 0;
                 // on a tile of its own, off the entrance he came out of
                 steps.Add(Do(g => g.TeleportHeroToLocation(g.theCurrentLevel.worldTileData.First(t => t.IsEmpty() && !t.IsWall() && t.iTerrain != TerrainType.TT_WATER && t.Location.FlatTileDistanceFrom(g.dungeonMans.Location) > 3 && !g.allActors.OfType<dmGateway>().Any(w => w.Location == t.Location)).Location)));
                 steps.Add(Ready);
-                steps.Add(Do(g => { kind = ((dmAreaData)g.GetGenerationDataArchetype(sd)).worldArchetype; g.ParseConsoleCommand("sd " + sd); }));
+                steps.Add(Do(g => { kind = ((dmAreaData)g.GetGenerationDataArchetype(sd)).worldArchetype; g.ParseConsoleCommand("sd " + sd); gate = g.allActors.OfType<dmGateway>().Last(w => w.areaGenerationData == sd); }));
                 steps.AddRange(Take(g => g.dungeonMans.Location));
                 steps.Add(g => InAreaOf(kind)(g));
+                if (sd == "boss_lair_dungeon_data")
+                {
+                    // the lair is lit around the hero, saved under its own name, and a cobra killed there dies as the game's deaths go
+                    steps.Add(Do(g =>
+                    {
+                        Assert.Equal(gate.saveName, g.theCurrentLevel.saveName);
+                        foreach (int d in Enumerable.Range(0, 9)) Assert.True(g.theCurrentLevel.GetTile(g.dungeonMans.Location.X + d % 3 - 1, g.dungeonMans.Location.Y + d / 3 - 1).bIsLit, "lit " + d);
+                        var all = g.allActors.OfType<dmMonster>().Where(m => m.ArchetypeName == "royal_cobra").ToList();
+                        cobras = all.Count;
+                        all[0].TakeDamage(all[0].health + 100, g.dungeonMans);
+                    }));
+                    steps.Add(Until(g => g.allActors.OfType<dmMonster>().Count(m => m.ArchetypeName == "royal_cobra") == cobras - 1 && Ready(g), Keys.OemPeriod));
+                }
                 steps.AddRange(Take(g => ((dmDungeonLevel)g.theCurrentLevel).stairsUp?.FirstOrDefault()?.Location ?? ((dmDungeonLevel)g.theCurrentLevel).gatewayOutOfArea.Location));
                 steps.Add(g => g.theCurrentLevel is dmOverworld && Ready(g));
+                if (sd == "boss_lair_dungeon_data")
+                {
+                    // entered again, it is the same saved floor: the cobra stays dead
+                    steps.AddRange(Take(g => gate.Location));
+                    steps.Add(g => InAreaOf(kind)(g));
+                    steps.Add(Do(g =>
+                    {
+                        Assert.Equal(gate.saveName, g.theCurrentLevel.saveName);
+                        Assert.Equal(cobras - 1, g.allActors.OfType<dmMonster>().Count(m => m.ArchetypeName == "royal_cobra"));
+                    }));
+                    steps.AddRange(Take(g => ((dmDungeonLevel)g.theCurrentLevel).stairsUp[0].Location));
+                    steps.Add(g => g.theCurrentLevel is dmOverworld && Ready(g));
+                }
             }
             Play(240, steps);
         }
