@@ -124,7 +124,8 @@ namespace DungeonMans
 
             Bind(Keys.D1, ActionButton.Editor_1);
             Bind(Keys.D2, ActionButton.Editor_2);
-            Bind(Keys.A, ActionButton.Editor_A);
+            Bind(Keys.A, ActionButton.Editor_A, ActionButton.DialogA);
+            Bind(Keys.B, ActionButton.DialogB);
             Bind(Keys.D, ActionButton.Editor_D);
 
             // Digits 1..9,0 use the ten power hotkeys; F1..F10 assign them.

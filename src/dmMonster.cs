@@ -257,7 +257,7 @@ namespace DungeonMans
 					this.strDamageRoll = val.ToLowerInvariant();
 					break;
 				case "nodrop":
-					this.bNoDropNoXP = true;
+					this.bNoDropNoXP = dmUtilities.ParseBoolean(val);
 					break;
 				case "scale_min":
 					this.iLevelScaleMin = dmUtilities.GetIntValue( val.ToLowerInvariant() );

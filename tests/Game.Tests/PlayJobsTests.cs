@@ -304,9 +304,9 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData("class_fighter", "mastery_weapons", "perk_weapons_2", 0)]
-        [InlineData("class_wizard", "mastery_basic_wizard", "perk_basic_wizard_2", 3)]
-        public void XpLevelsTheHeroUpAndHisPointBuysTheNextPerkInTheMasteriesPanel(string heroClass, string masteryName, string perkName, int tab)
+        [InlineData("class_fighter", "mastery_weapons", "perk_weapons_2", "sp_mighty_whack", 0)]
+        [InlineData("class_wizard", "mastery_basic_wizard", "perk_basic_wizard_2", "sp_bolt_of_foom", 3)]
+        public void XpLevelsTheHeroUpAndHisPointBuysTheNextPerkInTheMasteriesPanel(string heroClass, string masteryName, string perkName, string firstPerksPower, int tab)
         {
             Func<dmGame, dmMastery> mastery = g => g.dungeonMans.masteries.Single(m => m.ArchetypeName == masteryName);
             // The class's tab is reached with Down from the first; Right goes in to the first perk, Right again to the second.
@@ -346,6 +346,8 @@ namespace Game.Tests
             {
                 Assert.Equal(0, g.dungeonMans.iUnspentMasteryPoints);
                 Assert.Contains(g.dungeonMans.perks, p => p.ArchetypeName == perkName);
+                // the next perk carries what the first gave
+                Assert.Contains(g.dungeonMans.specialPowers, p => p.ArchetypeName == firstPerksPower);
             }));
             Play(heroClass, steps.ToArray());
         }

@@ -375,6 +375,8 @@ namespace Game.Tests
         public void MonsterForgeListsSortedMonstersShowsStatsAndWritesALoadableDataFile()
         {
             string copy = Path.Combine(Path.GetTempPath(), "forge_" + Guid.NewGuid().ToString("N"));
+            dmMonster victim = null;
+            int xp = 0;
             Directory.CreateDirectory(Path.Combine(copy, "Content", "ActorData", "MonsterData"));
             try
             {
@@ -411,8 +413,25 @@ namespace Game.Tests
                         Assert.Equal(names.OrderBy(n => n), defs.Keys.OrderBy(n => n));
                         Assert.Equal(names.Length, g.actorArchetypes.OfType<dmMonster>().Count());
                         forge.Close();
+                        // read back through the game's loader, as the next start does: a saved monster (nodrop False) still gives XP
+                        Assert.Contains("nodrop False", File.ReadAllText(Path.Combine(copy, "Content", "ActorData", "MonsterData", "monsterdata.txt")));
+                        var shipped = g.entityDefs;
+                        g.entityDefs = defs;
+                        g.actorArchetypes.RemoveAll(a => a is dmMonster);
+                        g.BuildActorFromLoadedEntityDefs();
+                        g.entityDefs = shipped;
+                        WorldTile spot = OpenRow(g, 1);
+                        Assert.True(g.MoveActorToTile(g.dungeonMans, spot.Location.X, spot.Location.Y, false));
+                        victim = (dmMonster)g.SpawnActorFromArchetype("scrobold");
+                        victim.Location = new LocValue(spot.Location.X + 1, spot.Location.Y);
+                        g.theCurrentLevel.AddObjectToTile(victim, victim.Location.X, victim.Location.Y);
+                        xp = g.dungeonMans.iCurrentXP;
+                        victim.TakeDamage(victim.health + 100, g.dungeonMans);
                         return true;
-                    });
+                    },
+                    g => victim.health <= 0 && Ready(g),
+                    Frames(3),
+                    g => { Assert.True(g.dungeonMans.iCurrentXP > xp, "xp"); return true; });
             }
             finally
             {

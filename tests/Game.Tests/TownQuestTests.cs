@@ -95,10 +95,10 @@ namespace Game.Tests
                     Assert.False(string.IsNullOrEmpty(quest.questPetition) || string.IsNullOrEmpty(quest.questCompletion) || string.IsNullOrEmpty(quest.areaName));
                     Assert.True(quest.iXPAward > 0 && quest.iCoinAward > 0);
                 }),
-                // bumped, he offers it: declined once, then accepted
+                // bumped, he offers it: declined once, then accepted with its a) key
                 Bump(a => a == giver), Until(g => g.bQuestAcceptDialogMode), Key(Keys.N), Until(g => !g.bQuestAcceptDialogMode),
                 Do(g => Assert.DoesNotContain(quest, dmGazetteer.heroCurrentQuestList)),
-                Bump(a => a == giver), Until(g => g.bQuestAcceptDialogMode), Key(Keys.Y), Until(g => !g.bQuestAcceptDialogMode),
+                Bump(a => a == giver), Until(g => g.bQuestAcceptDialogMode), Key(Keys.A), Until(g => !g.bQuestAcceptDialogMode),
                 Do(g =>
                 {
                     Assert.Contains(quest, dmGazetteer.heroCurrentQuestList);
