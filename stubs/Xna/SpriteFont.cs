@@ -18,6 +18,10 @@ namespace Microsoft.Xna.Framework.Graphics
         private static readonly bool measurePadded = measurer.MeasureString("o", SystemFonts.DefaultFont, PointF.Empty, Format).Width
             > measurer.MeasureString("o", SystemFonts.DefaultFont, PointF.Empty, StringFormat.GenericTypographic).Width;
 
+        // Room each glyph's cell carries beyond the glyph, across and down (pixels): the placeholder description's GlyphPadding,
+        // which leaves the game's spacing adjustment (taken off twice for each character it draws and line it wraps) a gap.
+        private readonly float glyphPadding;
+
         public int LineSpacing { get; set; }
         public float Spacing { get; set; }
         public ReadOnlyCollection<char> Characters { get; private set; }
@@ -42,7 +46,8 @@ namespace Microsoft.Xna.Framework.Graphics
             float pixels = size * 96f / 72f;
             try { Font = new Font(get("FontName") ?? "Sans", pixels, style, GraphicsUnit.Pixel); }
             catch (ArgumentException) { Font = new Font(FontFamily.GenericSansSerif, pixels, style, GraphicsUnit.Pixel); }
-            LineSpacing = (int)Math.Ceiling(Font.GetHeight(96f));
+            glyphPadding = get("GlyphPadding") == null ? (measurePadded ? 0f : Font.Size / 6f) : float.Parse(get("GlyphPadding"), CultureInfo.InvariantCulture);
+            LineSpacing = (int)Math.Ceiling(Font.GetHeight(96f) + glyphPadding);
             List<char> chars = new List<char>();
             foreach (XElement region in asset.Descendants("CharacterRegion"))
                 for (int c = ((string)region.Element("Start"))[0]; c <= ((string)region.Element("End"))[0]; c++) chars.Add((char)c);
@@ -61,12 +66,16 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public Vector2 MeasureString(System.Text.StringBuilder text) { return MeasureString(text.ToString()); }
 
+        // As XNA's: the sum of the glyphs' cells, with Spacing between them.
         internal float LineWidth(string line)
         {
             if (line.Length == 0) return 0f;
-            lock (measurer) return measurer.MeasureString(line, Font, PointF.Empty, Format).Width + (measurePadded ? 0f : Font.Size / 6f) + Spacing * (line.Length - 1);
+            return line.Sum(c => CharWidth(c)) + Spacing * (line.Length - 1);
         }
 
-        internal float CharWidth(char c) { return LineWidth(c.ToString()); }
+        internal float CharWidth(char c)
+        {
+            lock (measurer) return measurer.MeasureString(c.ToString(), Font, PointF.Empty, Format).Width + glyphPadding;
+        }
     }
 }
