@@ -21,6 +21,8 @@ namespace Microsoft.Xna.Framework.Graphics
         // Room each glyph's cell carries beyond the glyph, across and down (pixels): the placeholder description's GlyphPadding,
         // which leaves the game's spacing adjustment (taken off twice for each character it draws and line it wraps) a gap.
         private readonly float glyphPadding;
+        // Each glyph's cell, measured once: the game measures every character it draws, each frame.
+        private readonly Dictionary<char, float> cellWidths = new Dictionary<char, float>();
 
         public int LineSpacing { get; set; }
         public float Spacing { get; set; }
@@ -46,7 +48,8 @@ namespace Microsoft.Xna.Framework.Graphics
             float pixels = size * 96f / 72f;
             try { Font = new Font(get("FontName") ?? "Sans", pixels, style, GraphicsUnit.Pixel); }
             catch (ArgumentException) { Font = new Font(FontFamily.GenericSansSerif, pixels, style, GraphicsUnit.Pixel); }
-            glyphPadding = get("GlyphPadding") == null ? (measurePadded ? 0f : Font.Size / 6f) : float.Parse(get("GlyphPadding"), CultureInfo.InvariantCulture);
+            string padding = get("GlyphPadding");
+            glyphPadding = padding == null ? (measurePadded ? 0f : Font.Size / 6f) : float.Parse(padding, CultureInfo.InvariantCulture);
             LineSpacing = (int)Math.Ceiling(Font.GetHeight(96f) + glyphPadding);
             List<char> chars = new List<char>();
             foreach (XElement region in asset.Descendants("CharacterRegion"))
@@ -75,7 +78,13 @@ namespace Microsoft.Xna.Framework.Graphics
 
         internal float CharWidth(char c)
         {
-            lock (measurer) return measurer.MeasureString(c.ToString(), Font, PointF.Empty, Format).Width + glyphPadding;
+            lock (measurer)
+            {
+                float width;
+                if (!cellWidths.TryGetValue(c, out width))
+                    cellWidths[c] = width = measurer.MeasureString(c.ToString(), Font, PointF.Empty, Format).Width + glyphPadding;
+                return width;
+            }
         }
     }
 }
