@@ -83,14 +83,14 @@ namespace DungeonMans
             startLocation = new LocValue(20, 35);
 
             // 1000 random draws, not 1000 trees: only plain floor tiles with nothing on them get a
-            // tree, so paved tiles and props stay clear.
+            // tree, so paved tiles, props and the hero's start tile stay clear.
             for (int r = 0; r < 1000; r++)
             {
                 int r2 = dmUtilities.RandomInt() % iMaxTiles;
 
                 WorldTile w2 = GetTile(r2);
 
-                if (w2.iTerrain == TerrainType.TT_FLOOR && w2.IsEmpty())
+                if (w2.iTerrain == TerrainType.TT_FLOOR && w2.IsEmpty() && w2.Location != startLocation)
                 {
                     AddTree(w2);
                 }
