@@ -50,6 +50,11 @@ public class dmCue
         {
             // A new cue is fetched here because a cue that has been stopped cannot be played
             // again.
+            if (track != null)
+            {
+                track.Stop(AudioStopOptions.Immediate);
+                track.Dispose();
+            }
             track = dmAudio.musicCues.GetCue(strTrackName);
             track.SetVariable("Volume", (float)dmAudio.musicVolume);
             track.Play();
@@ -157,8 +162,8 @@ public class dmCue
 
         fFadeGoal = fActualVolume;
         fFadeDelta = fActualVolume - fVolume;
-        // Dividing by a zero fTime gives an infinite or NaN delta. DuckMusic sets the volume
-        // directly when the time is zero, but UnDuckMusic and other callers do not.
+        // Dividing by a zero fTime gives an infinite or NaN delta. DuckMusic and UnDuckMusic set
+        // the volume directly when the time is zero, but other callers do not.
         fFadeDelta /= (fTime);
         nextEvent = dmansSoundEvent.FADE_TO_GOAL;
         bActive = true;
@@ -200,10 +205,12 @@ public class dmCue
                     fVolume = track.GetVariable("Volume");
                     fVolume += fFadeDelta * fDeltaTime;
                     // The 0.05 snap absorbs the last partial step so the fade ends on the goal
-                    // exactly; a fade that would go below zero also snaps to the goal. Example:
-                    // goal 80, volume 79.97, within 0.05, so the volume becomes 80 and the cue
-                    // goes back to PLAY and stops ticking.
-                    if (Math.Abs(fVolume - fFadeGoal) < 0.05 || (fVolume) < 0.0f)
+                    // exactly; a fade that passes the goal or would go below zero also snaps to
+                    // the goal. Example: goal 80, volume 79.97, within 0.05, so the volume becomes
+                    // 80 and the cue goes back to PLAY and stops ticking.
+                    if (Math.Abs(fVolume - fFadeGoal) < 0.05 || (fVolume) < 0.0f
+                        || (fFadeDelta > 0.0f && fVolume > fFadeGoal)
+                        || (fFadeDelta < 0.0f && fVolume < fFadeGoal))
                     {
                         fVolume = fFadeGoal;
                         nextEvent = dmansSoundEvent.PLAY;
@@ -533,6 +540,7 @@ public static class dmAudio
         {
             return;
         }
+        engine.Update();
         // Update the music playback timer.
         for (int i = 0; i < tracks.Length; i++ )
         {
@@ -576,9 +584,12 @@ public static class dmAudio
         {
             return;
         }
-        // fMaxCount is the divisor in the fade-out ratio, so fFadeTime must be above zero. Unlike
-        // FadeOutAndStop, nothing guards this value here.
-        tracks[(int)TrackListing.OVERWORLD].fMaxCount = fFadeTime;
+        // fMaxCount is the divisor in the fade-out ratio, so, as in FadeOutAndStop, a zero or
+        // negative fFadeTime keeps the previous value.
+        if (fFadeTime > 0)
+        {
+            tracks[(int)TrackListing.OVERWORLD].fMaxCount = fFadeTime;
+        }
         tracks[(int)TrackListing.OVERWORLD].FadeOutAndPause();
     }
     /// <summary>
@@ -677,7 +688,14 @@ public static class dmAudio
         }
         if (currentMusic != null)
         {
-            currentMusic.FadeTo(100, fDuckTime);
+            if (fDuckTime == 0.0f)
+            {
+                currentMusic.track.SetVariable("Volume", 100.0f * (musicVolume / 100.0f));
+            }
+            else
+            {
+                currentMusic.FadeTo(100, fDuckTime);
+            }
         }
     }
     /// <summary>
