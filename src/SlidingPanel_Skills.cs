@@ -380,10 +380,12 @@ namespace DungeonMans
                                         iFirstMasteryIdx = 0;
 
                               // The first visible index is clamped so that eight tabs fit; with
-                              // fewer than eight tabs this gives a negative value, which the
-                              // loop's start index then uses.
+                              // fewer than eight tabs this gives a negative value, which is
+                              // raised back to zero.
                               if ( iFirstMasteryIdx > theRenderer.masteryColumnTabs.Length - 8 )
                                         iFirstMasteryIdx = theRenderer.masteryColumnTabs.Length - 8;
+                              if ( iFirstMasteryIdx < 0 )
+                                        iFirstMasteryIdx = 0;
 
                               int iBtnSlide = 0;
                               int j_end = iFirstMasteryIdx + 8;
