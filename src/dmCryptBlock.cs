@@ -31,7 +31,7 @@ namespace DungeonMans
             openedExits = 0;
 
             nwCorner = corner;
-            iBlockID = -id;
+            iBlockID = id;
             bAwake = false;
 
             bClaimedAndUnchangeable = false;
