@@ -263,14 +263,21 @@ namespace DungeonMans
                 }
 
                 direction = targetTile.Location - currentPos;
-                direction.Normalize();
-                currentPos += direction;
-
-                // This keeps stepping until the truncated position reaches a new tile, so each
-                // pass carves a different column.
-                while ((int)currentPos.X == currentLoc.X && (int)currentPos.Y == currentLoc.Y)
+                if (direction.Length() <= 1f)
                 {
+                    currentPos = targetTile.Location;
+                }
+                else
+                {
+                    direction.Normalize();
                     currentPos += direction;
+
+                    // This keeps stepping until the truncated position reaches a new tile or comes
+                    // within one step of the target.
+                    while ((int)currentPos.X == currentLoc.X && (int)currentPos.Y == currentLoc.Y && Vector2.Distance(currentPos, targetTile.Location) > 1f)
+                    {
+                        currentPos += direction;
+                    }
                 }
 
                 currentLoc = currentPos;
