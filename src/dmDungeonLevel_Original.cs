@@ -324,14 +324,16 @@ namespace DungeonMans
 
                     for (; iChestToGenerate > 0; iChestToGenerate--)
                     {
+                        roomCenter = d.GetFreeSpaceInRoom(this);
+                        if (!roomCenter.IsValid())
+                            break;
+
                         dmTreasure newChest = theGame.SpawnActorFromArchetype("standard_treasure") as dmTreasure;
 
                         int iItemToGenerate = dmUtilities.RandomInt() % theGame.itemArchetypes.Count;
                         dmItem it = theGame.SpawnItemFromArchetype(theGame.itemArchetypes[iItemToGenerate].ArchetypeName);
-                        // The item gets the previous free spot, but the chest is placed at a newly
-                        // fetched one.
+                        // The item and the chest share the same newly fetched free spot.
                         newChest.AssignItem(it, roomCenter);
-                        roomCenter = d.GetFreeSpaceInRoom(this);
 
                         AddObjectToTile(newChest, GetTile(roomCenter));
                         theGame.allActors.Add(newChest);
