@@ -403,10 +403,9 @@ namespace DungeonMans
 				bLevelUpSongAndDanceStarted = false;
 				return;
 			}
-			// The 0.1s window hands control back to the turn loop once, around 2.8s, while the
-			// banner keeps drawing until 5.5s; if a frame's timer step jumps past the window, the
-			// phase stays paused until something else changes it.
-			if (fSongAndDanceTimer > 2.8f && fSongAndDanceTimer < 2.9f)
+			// On the frame whose time step crosses 2.8s, however long, control is handed back to
+			// the turn loop once, while the banner keeps drawing until 5.5s.
+			if (fSongAndDanceTimer > 2.8f && fSongAndDanceTimer - (float)frameDeltaTime <= 2.8f)
 			{
 				if (gamePhase == GameTurnPhase.PauseGamePhase)
 				{
