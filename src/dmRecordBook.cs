@@ -302,7 +302,7 @@ namespace DungeonMans
                     strReportString += kvp.Key + ", " + kvp.Value.ToString() + "\n";
 
             }
-            GetGamedataFromHero(m_game.dungeonMans);
+            strReportString += GetGamedataFromHero(m_game.dungeonMans);
           }
         
         /// <summary>
@@ -312,7 +312,7 @@ namespace DungeonMans
         public static string GetGamedataFromHero(dmHero dman)
         {
             string theString = "Gamedata\n";
-            theString = "money, " + theBook.iTotalMoneyEarned.ToString() + ",";
+            theString += "money, " + theBook.iTotalMoneyEarned.ToString() + ",";
             theString += "\n\n";
 
             dmCharacterClass charClass = (dmCharacterClass)(m_game.GetGameSystemDataArchetype(dman.strCharacterClassArch));
@@ -354,7 +354,6 @@ namespace DungeonMans
             strFileName = strFileName.Replace('/', '_');
             strFileName = strFileName.Replace(':', '_');
             strFileName = strFileName.ToLowerInvariant();
-            strFileName = "hurfy_test.txt";
 
             FileStream logFileStream 
                 = new FileStream(strFileName, FileMode.Create);
@@ -462,7 +461,6 @@ namespace DungeonMans
                     if (!bHeroAttacking && nextString == "kills")
                     {
                         bFoundNextLevel = true;
-                        nextString = ReadTillCommaOrNewLine(sr);
                     }
                     else
                     {

@@ -207,7 +207,9 @@ namespace Game.Tests
         [Fact]
         public void RecordBookCountsStepsMoneyAttacksAndKillsAndDeathPhonesHomeInTheBackground()
         {
-            string phr = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "phr.dmf"), report = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "hurfy_test.txt");
+            string baseDir = AppDomain.CurrentDomain.BaseDirectory, phr = Path.Combine(baseDir, "phr.dmf");
+            Func<string[]> reports = () => Directory.GetFiles(baseDir, "dungeonmans_report_toolmans_*.drb");
+            Array.ForEach(reports(), File.Delete);
             File.WriteAllText(phr, "yes");
             try
             {
@@ -260,7 +262,7 @@ namespace Game.Tests
                     g =>
                     {
                         Assert.True(g.bPhoneHomeSent);
-                        string text = File.ReadAllText(report);
+                        string text = File.ReadAllText(reports().Single());
                         Assert.StartsWith("money, " + book.iTotalMoneyEarned + ",", text);
                         Assert.Contains("scrobold, " + (kills + 1), text);
                         return true;
@@ -269,7 +271,7 @@ namespace Game.Tests
             finally
             {
                 File.Delete(phr);
-                File.Delete(report);
+                Array.ForEach(reports(), File.Delete);
             }
         }
 

@@ -53,8 +53,12 @@ namespace Game.Tests
                 // Consent: the death uploads the record book's report; the kill screen's feedback form sends the hero's message.
                 File.WriteAllText(phr, "yes");
                 Play("Uploadmans",
-                    Do(g => g.ParseConsoleCommand("takedamage 1000")), g => arrived("*_hurfy_test.txt").Length == 1, Do(g =>
-                        Assert.StartsWith("money, " + dmRecordBook.theBook.iTotalMoneyEarned + ",", arrived("*_hurfy_test.txt")[0])),
+                    Do(g => g.ParseConsoleCommand("takedamage 1000")), g => arrived("*_dungeonmans_report_uploadmans_*.drb").Length == 1, Do(g =>
+                    {
+                        string report = arrived("*_dungeonmans_report_uploadmans_*.drb")[0];
+                        Assert.StartsWith("money, " + dmRecordBook.theBook.iTotalMoneyEarned + ",", report);
+                        Assert.Contains("\nGamedata\nmoney, " + dmRecordBook.theBook.iTotalMoneyEarned + ",", report);
+                    }),
                     g => g.bWaitingForPlayerToPressEnterOrSpace, Key(Keys.Enter), g => g.bHideGameUI, Wait(5), Key(Keys.Enter),
                     g => g.bSendFeedbackMode && g.theRenderer.ui_bEndGameFeedback, Key(Keys.H), Wait(3), Key(Keys.I), g => g.mainMenu.strFeedbackMessage == "hi",
                     Key(Keys.Escape), g => arrived("*_dungeonmans_feedback_*").Length == 1, Do(g =>
@@ -70,7 +74,7 @@ namespace Game.Tests
                 WebRequest.DefaultWebProxy = proxy;
                 server.Stop();
                 File.Delete(phr);
-                File.Delete(Path.Combine(baseDir, "hurfy_test.txt"));
+                foreach (string report in Directory.GetFiles(baseDir, "dungeonmans_report_uploadmans_*.drb")) File.Delete(report);
                 Directory.Delete(folder, true);
             }
         }
