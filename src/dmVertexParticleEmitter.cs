@@ -148,6 +148,8 @@ namespace DungeonMans
             if (parentActor != null && parentActor.bRemove == true)
             {
                 parentActor = null;
+
+                Location = (LocValue)(currentPosition - anchorOffset);
             }
 
             if (parentActor != null)
@@ -167,8 +169,6 @@ namespace DungeonMans
                 currentPosition = GetWorldPosition();
 
                 currentPosition += anchorOffset;
-
-                Location = (LocValue)currentPosition;
 
             }
 
