@@ -390,6 +390,10 @@ namespace DungeonMans
         /// </summary>
         void FreeRetiredParticles()
         {
+            // RemoveMeFromGame sets settings and particleVerts to null.
+            if (settings == null || particleVerts == null)
+                return;
+
             while (firstRetiredParticle != firstActiveParticle)
             {
                 int age = drawCounter - (int)particleVerts[firstRetiredParticle * 4].creationTime;
