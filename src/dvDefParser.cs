@@ -463,7 +463,7 @@ namespace DungeonMans
                 }
                 else
                 {
-                    StoreToken(ref sValue, sToken);
+                    sValue = sToken;
                     newInfo.SetKey(sKey, sValue);
                 }
             }
