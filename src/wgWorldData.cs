@@ -210,8 +210,8 @@ namespace DungeonMans
             }
             else
             {
-                wallTile.leftWallHalf = DetermineWallHalf(wallTile, CompassDirection.CD_W, CompassDirection.CD_SW);
-                wallTile.rightWallHalf = DetermineWallHalf(wallTile, CompassDirection.CD_E, CompassDirection.CD_SE);
+                wallTile.leftWallHalf = bActuallyDeterminePathData ? DeterminePathHalf(wallTile, CompassDirection.CD_W, CompassDirection.CD_SW) : DetermineWallHalf(wallTile, CompassDirection.CD_W, CompassDirection.CD_SW);
+                wallTile.rightWallHalf = bActuallyDeterminePathData ? DeterminePathHalf(wallTile, CompassDirection.CD_E, CompassDirection.CD_SE) : DetermineWallHalf(wallTile, CompassDirection.CD_E, CompassDirection.CD_SE);
 
             }
 
@@ -2061,12 +2061,12 @@ namespace DungeonMans
             WorldTile newTile = theGame.CreateTileFromArchetype(roadTileType);
             foreach (dmObject destroyPerson in changeTile.ContainedObjects())
             {
-                // Trees, walls and mountains are removed from the game but still copied onto the
-                // road tile's list.
+                // Trees, walls and mountains are removed from the game; everything else is copied
+                // onto the road tile's list.
                 if (destroyPerson.ArchetypeName == "overworld_tree" || destroyPerson.ArchetypeName == "simple_wall" || destroyPerson.ArchetypeName == "simple_mountain" || destroyPerson.ArchetypeName == "simple_tree" || destroyPerson.ArchetypeName == "palm_tree")
                 {
                     destroyPerson.RemoveMeFromGame(theGame);
-                    
+                    continue;
                 }
                 newTile.AddObjectToContainedList(destroyPerson);
             }
@@ -2356,8 +2356,8 @@ namespace DungeonMans
             Vector2 vMainDir = dmUtilities.GetVectorFromCompassDirection(mainDirection);
             Vector2 vSubDir = dmUtilities.GetVectorFromCompassDirection(subDirection);
             int inputConst = 50; 
-            // Shadow intervals are stored in fixed arrays of 50. The k < inputConst guard only
-            // limits the reads; each recorded shadow still advances occupied.
+            // Shadow intervals are stored in fixed arrays of 50. Shadows beyond that count are
+            // not stored; each recorded shadow advances occupied.
             float[] vUpper = new float[inputConst];
             float[] vLower = new float[inputConst];
             int occupied = 0;
@@ -2459,7 +2459,7 @@ namespace DungeonMans
                         {                                 
                             bottom = occluded;
                         }
-                        else if (!blocked)
+                        else if (!blocked && occupied < inputConst)
                         {
                             
                             // The stored shadow is widened by 5% on each side, so tiles that only
