@@ -428,9 +428,9 @@ namespace DungeonMans
 
 
     //////////////////////////////
-    // Enums written from their callers (issue "Missing enums, world and item classes")
+    // Enums written from their callers
 
-    // Up..DownRight must stay 0..7: dmGame.6 queues movement by casting 0..7. Power_0_Hotkey + 1..10,
+    // Up..DownRight must stay 0..7: dmGame.ControllerInput.cs queues movement by casting 0..7. Power_0_Hotkey + 1..10,
     // UsePower1 + 0..9 and Hotkey1 + 0..9 are reached by adding to the first of each run.
     public enum ActionButton
     {

@@ -10,7 +10,7 @@ namespace DungeonMans
     /// <summary>
     /// Game-wide helpers: the global game, random numbers and dice, def-value parsing, strings and
     /// colours, tables and loot, geometry and directions. Combat, movement and area queries are
-    /// in dmUtilities.2.cs.
+    /// in dmUtilities.Combat.cs.
     /// </summary>
     public static partial class dmUtilities
     {
