@@ -75,9 +75,9 @@ public class dmBakedRoomInfo : dmCryptAreaInfo
             }
         }
 
-        LocValue foo = new LocValue();
-        foo.Invalidate();
-        return foo;
+        LocValue notFound = new LocValue();
+        notFound.Invalidate();
+        return notFound;
     }
 
     // -------------------------------------------------------------
