@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using DungeonMans;
 using Xunit;
 using Keys = System.Windows.Forms.Keys;
@@ -146,6 +147,15 @@ namespace Game.Tests
                 Do(g => g.ParseConsoleCommand("soe outdoor_forest_encounter")),
                 InAreaOf("dmOutdoorEncounter_Forest"),
                 Do(g => Assert.Equal("outdoor_battle_02", dmAudio.GetCurrentTrackName())),
+                Do(g =>
+                {
+                    // the area's track entered again while it plays starts on a new cue, and the cue that played stops
+                    var currentMusic = typeof(dmAudio).GetField("currentMusic", BindingFlags.NonPublic | BindingFlags.Static);
+                    var playing = ((dmCue)currentMusic.GetValue(null)).track;
+                    dmAudio.EnterArea(TrackListing.OUTDOOR_BATTLE_2, 1f);
+                    Assert.True(playing.IsStopped);
+                    Assert.True(((dmCue)currentMusic.GetValue(null)).track.IsPlaying);
+                }),
             });
         }
     }
