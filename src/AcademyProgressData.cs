@@ -72,9 +72,9 @@ namespace DungeonMans
                 uniqueAcademyTreasuresList[i] = tempTable.GetCopy();
             }
 
-            uniqueAcademyTreasuresList[4] = dmUtilities.GetTableIfExists("unique_academy_treasure_crypt");
+            uniqueAcademyTreasuresList[4] = dmUtilities.GetTableIfExists("unique_academy_treasure_crypt").GetCopy();
 
-            uniqueAcademyTreasuresList[5] = dmUtilities.GetTableIfExists("unique_academy_treasure_warren");
+            uniqueAcademyTreasuresList[5] = dmUtilities.GetTableIfExists("unique_academy_treasure_warren").GetCopy();
         }
 
         #endregion

@@ -142,7 +142,7 @@ namespace DungeonMans
                 default:
                     break;
                 case "offer training":
-                    if (iResponseNum == 1)
+                    if (iResponseNum == 0)
                     {
                         dmGazetteer.IdentifyRankOfConsumable("scroll", dmGazetteer.academyProgress.GetLibraryRank());
                         textToSpawn = "I've skimmed it with you! If you use the item identificatin scroll enough times this training will get you more!";
@@ -152,6 +152,7 @@ namespace DungeonMans
                         theToSpawn.dialogResponses[0] = textAgree;
                         theGame.SpawnDialog(theToSpawn);
                         bAlreadyTrainedHero = true;
+                        strCurrentConversation = "";
                     }
                     break;
             }

@@ -340,8 +340,9 @@ namespace DungeonMans
             switch ( strCurrentConversation )
             {
             case "confirm ability":
-                if ( iResponseNum == 1 )
+                if ( iResponseNum == 1 && theGame.dungeonMans.iMoney >= 100 )
                 {
+                    theGame.dungeonMans.iMoney -= 100;
                     dmGazetteer.IdentifyRankOfConsumable( "potion", dmGazetteer.academyProgress.GetUnlockCount( AcademyProgressData.AcademyUnlocksEnum.ALCHEMIST ) );
                 }
                 break;

@@ -120,6 +120,7 @@ namespace DungeonMans
             trackBGM = arc.trackBGM;
             trackEntryStinger = arc.trackEntryStinger;
             masterAreaTreasureTable = arc.masterAreaTreasureTable;
+            iAreaTreasureChance = arc.iAreaTreasureChance;
             strOverworldGatewaySprite = arc.strOverworldGatewaySprite;
             strNamingTable = arc.strNamingTable;
             dmGame theGame = dmUtilities.theGame;

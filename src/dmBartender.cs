@@ -202,6 +202,11 @@ namespace DungeonMans
                     switch (iResponseNum)
                     {
                         case 0:
+                            if (theGame.dungeonMans.iMoney < vectorCheck * 10 * (vectorCheck * 10) + 1500)
+                            {
+                                this.StartBartenderDialog();
+                                break;
+                            }
                             theGame.dungeonMans.iMoney -= vectorCheck * 10 * (vectorCheck * 10) + 1500;
                             theGame.StartHeroRestAtInn();
                             break;

@@ -236,7 +236,7 @@ namespace DungeonMans
 
             for (int i = 0; i < 4; i++)
             {
-                string strRamsman = ramsmens[i] != null ? ramsmens[i].m_id.ToString() : "-1";
+                string strRamsman = ramsmens != null && ramsmens[i] != null ? ramsmens[i].m_id.ToString() : "-1";
                 writer.WriteElementString("r" + i, strRamsman);
             }
 

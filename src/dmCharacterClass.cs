@@ -67,6 +67,7 @@ namespace DungeonMans
             this.strRangedStart = ac.strRangedStart;
             this.strCloakStart = ac.strCloakStart;
             this.strPantsStart = ac.strPantsStart;
+            this.strShouldersStart = ac.strShouldersStart;
 
             this.strProtips = ac.strProtips;
 

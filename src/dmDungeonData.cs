@@ -30,7 +30,7 @@ namespace DungeonMans
 
         // The boss of the area, maybe guardian?
         public string bossArchetype;
-        public bool bAllowBossClaiming;
+        public bool bAllowBossClaiming = true;
 
         public dmDungeonData()
         {
@@ -118,7 +118,6 @@ namespace DungeonMans
             bossArchetype = arc.bossArchetype;
             worldArchetype = arc.worldArchetype;
             this.bAllowBossClaiming = arc.bAllowBossClaiming;
-            bAllowBossClaiming = true;
             overworldGatewayArchetype = arc.overworldGatewayArchetype;
             // Copy clutter descriptions
             foreach (string entry in arc.clutterType)

@@ -667,7 +667,7 @@ namespace DungeonMans
                     dbox.strDialogText = "The big purple door!\n\nAs soon as I approach, I hear a sound like rolling thunder - then a deep voice speaking an eldritch language.\n\nAt the same time, I'm drawn backward until I stand in the middle of the chamber.\n\nIt seems like I'm going to have to take care of " + iNumGuardians + " more of the Vessel's minions before I can try again.";
                     if (iDifference != 0)
                         dbox.strDialogText += "\n\nAs I take care of minions, maybe I'll be able to open shortcuts... they've been following me, but don't know the Cube's inherent color-shifting ability.  But they seem capable of moving between tiles verrrrry quickly... " + iDifference + "";
-                    else
+                    else if (iNumGuardians == 0)
                         dbox.strDialogText += "\n\nJK, looks like I'm finished! Now I should be able to break through to the next part.";
                 }
 

@@ -142,8 +142,25 @@ namespace DungeonMans
             base.ApplyWallAndFloorVariants();
         }
 
+        public override void WriteToBinaryFile(ref System.IO.BinaryWriter w)
+        {
+            w.Write(bossCreature != null ? bossCreature.m_id : 0);
+            base.WriteToBinaryFile(ref w);
+        }
+
+        public override void ReadFromBinaryFile(ref System.IO.BinaryReader r, dmGame _theGame, DungeonmansWorldVersions SavedVersion)
+        {
+            id_bossCreature = r.ReadInt32();
+            base.ReadFromBinaryFile(ref r, _theGame, SavedVersion);
+        }
+
         public override void PostLoadMapCleanup(dmGame theGame)
         {
+            if (id_bossCreature != 0)
+            {
+                bossCreature = (dmMonster)dmUtilities.GetGameActorByID(id_bossCreature);
+            }
+
             // After a load, swamp tiles are rebuilt as path tiles with the swamp label set again,
             // then render tiles are regenerated.
             for (int i = 0; i < iMaxTiles; i++)
@@ -182,7 +199,7 @@ namespace DungeonMans
             base.Update(gameTime, theGame);
 
             // bossCreature is cleared after the portal is spawned, so it appears only once. After
-            // a load the field is null and no portal spawns.
+            // a load it is found again by the id saved with the level.
             if (bossCreature != null)
             {
                 if (bossCreature.health <= 0)

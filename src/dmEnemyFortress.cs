@@ -479,19 +479,18 @@ namespace DungeonMans
 		}
 		public override void PostLoadMapCleanup(dmGame theGame)
 		{
+			wallSoldiers = new List<dmCreature>();
 			if ( null != id_wallSoldiers && 0 < id_wallSoldiers.Count )
 			{
-				wallSoldiers = new List<dmCreature>();
-				
 				foreach ( int id_soldier in id_wallSoldiers )
 				{
 					wallSoldiers.Add( (dmCreature)dmUtilities.GetGameActorByID( id_soldier ) );
 				}
+			}
 
-				if ( 0 < id_commander )
-				{
-					commander = (dmMonster)dmUtilities.GetGameActorByID( id_commander );
-				}
+			if ( 0 < id_commander )
+			{
+				commander = (dmMonster)dmUtilities.GetGameActorByID( id_commander );
 			}
 
 			base.PostLoadMapCleanup(theGame);

@@ -239,7 +239,7 @@ namespace DungeonMans {
                 };
                 try
                 {
-                    string[] strArray = streamReader.ReadToEnd().Split(separator, System.StringSplitOptions.RemoveEmptyEntries);
+                    string[] strArray = streamReader.ReadToEnd().TrimEnd().Split(separator, System.StringSplitOptions.None);
                     System.Collections.Generic.Dictionary<string, string> dictionary = new System.Collections.Generic.Dictionary<string, string>();
                     for (int index = 0; index < strArray.Length; index += 2)
                         dictionary.Add(strArray[index], strArray[index + 1]);

@@ -865,7 +865,7 @@ namespace DungeonMans
             iRequired = dmGazetteer.RequiredExperienceToLevel[dungeonMans.iLevel];
 
             int iRangeStart = 0;
-            if (dungeonMans.iLevel <= 1)
+            if (dungeonMans.iLevel >= 1)
             {
                 iRangeStart = dmGazetteer.RequiredExperienceToLevel[dungeonMans.iLevel - 1];
             }

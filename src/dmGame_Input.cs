@@ -1022,6 +1022,7 @@ namespace DungeonMans
             {
                 this.AddStringToLog("");
                 dmAudio.PlayUIFX("ui_failure"); 
+                return false;
             }
 
             //check to see if hero can afford to use the power

@@ -185,8 +185,8 @@ namespace DungeonMans
         {
             writer.WriteStartElement("dmHazard");
             writer.WriteElementString("cDir", ((int)cDir).ToString());
-            writer.WriteElementString("velocity", fVelocity.ToString());
-            writer.WriteElementString("accumulator", fMoveAccumulator.ToString());
+            writer.WriteElementString("velocity", XmlConvert.ToString(fVelocity));
+            writer.WriteElementString("accumulator", XmlConvert.ToString(fMoveAccumulator));
             writer.WriteElementString("lifetime", iLifeTime.ToString());
             writer.WriteElementString("expandcount", iExpandCount.ToString());
 

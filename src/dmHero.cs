@@ -943,7 +943,7 @@ namespace DungeonMans
                 bool foundPower = false;
                 foreach (dmSpecialPower d in usablePowers)
                 {
-                    if (d.ArchetypeName == chamberedSpecialPower.ArchetypeName)
+                    if (chamberedSpecialPower != null && d.ArchetypeName == chamberedSpecialPower.ArchetypeName)
                     {
                         foundPower = true;
                     }

@@ -632,7 +632,7 @@ namespace DungeonMans
 				iFullItemValue /= 2;
 			}
 
-			return (int)(iValue * .2f);
+			return iFullItemValue;
 		}
 
 		public virtual int GetBuyFromVendorPrice()

@@ -101,7 +101,7 @@ namespace DungeonMans
 
 					theDialog.strDialogText = displayStrings [0];
 					theDialog.iNumResponses = 1;
-					theDialog.dialogResponses [0] = displayStrings [1];
+					theDialog.dialogResponses [0] = displayStrings.Length > 1 ? displayStrings [1] : "";
 				} else if (numKeys == 0) {
 					theDialog.strDialogText = "" + keyName + "";
 					theDialog.iNumResponses = 1;

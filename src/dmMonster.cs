@@ -1028,6 +1028,7 @@ namespace DungeonMans
 
 						int iTurnsItWillTake = 0;
 						bFromList = this.TryUseChamberedSpecialPower( theGame, chosenCreat.Location, chosenCreat, out iTurnsItWillTake );
+						if(bFromList) { break; }
 					}
 					if(this.powerImCasting != null) 
 					{ if(this.powerImCasting.iCastingTime > 1) 

@@ -201,14 +201,14 @@ namespace DungeonMans
         }
         public void AddEmitterOnEnd(string strEmitterName, dmActor optionalActorTarget, int iOptionalSlotNumber = 0)
         {
-            if (iOptionalSlotNumber == 0)
+            if (iOptionalSlotNumber <= 0)
             {
-                iOptionalSlotNumber = iNumEmittersOnEnd;
+                iOptionalSlotNumber = iNumEmittersOnEnd++;
             }
             if (iOptionalSlotNumber >= emittersOnEnd.Length)
                 return;
-            emittersOnEnd[iNumEmittersOnEnd] = strEmitterName;
-            actorTargetsForEmittersOnEnd[iNumEmittersOnEnd] = optionalActorTarget;
+            emittersOnEnd[iOptionalSlotNumber] = strEmitterName;
+            actorTargetsForEmittersOnEnd[iOptionalSlotNumber] = optionalActorTarget;
         }
         public void ClearEmittersOnEnd()
         {
@@ -595,7 +595,8 @@ namespace DungeonMans
             this.bDrawInExploredAreaOnly = p.bDrawInExploredAreaOnly;
             this.animOnStart = p.animOnStart;
 
-            this.emittersOnEnd = p.emittersOnEnd;
+            this.emittersOnEnd = (string[])p.emittersOnEnd.Clone();
+            this.iNumEmittersOnEnd = p.iNumEmittersOnEnd;
 
             this.vfxEmitterArch = p.vfxEmitterArch;
             this.bUseVfxOnly = p.bUseVfxOnly;

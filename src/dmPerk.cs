@@ -335,7 +335,7 @@ namespace DungeonMans
 					this.DamageDealtModifiers.Add(new dmDamageModifier(val.ToLowerInvariant()));
 					def.Advance();
 				}
-				else if (key.Length >= 12 && key.Substring(0, 11) == "damagetaken")
+				else if (key.Length >= 12 && key.Substring(0, 11) == "damagetaken" && key != "damagetakenmod")
 				{
 					this.DamageTakenModifiers.Add(new dmDamageModifier(val.ToLowerInvariant()));
 					def.Advance();

@@ -40,7 +40,7 @@ namespace DungeonMans
         {
             // this room, mercifully, is pre-made
             int iLeftEdge = 10 + (dmUtilities.RandomInt() % (iWorldSizeX - 35));
-            int iTopEdge = 5 + (dmUtilities.RandomInt() % (iWorldSizeX - 30));
+            int iTopEdge = 5 + (dmUtilities.RandomInt() % (iWorldSizeY - 30));
             int iRightEdge = iLeftEdge + 24;
             int iBottomEdge = iTopEdge + 10;
 

@@ -33,6 +33,7 @@ namespace DungeonMans
 			return new dmTable
 			{
 				ArchetypeName = this.ArchetypeName,
+				Name = this.Name,
 				iTotalWeight = this.iTotalWeight,
 				members = new List<TableMember>(this.members),
 				ListOfTables = (string[])ListOfTables.Clone(),

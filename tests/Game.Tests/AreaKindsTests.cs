@@ -79,6 +79,9 @@ namespace Game.Tests
             Until(g => g.theCurrentLevel is dmOverworld && Ready(g), Keys.Y),
         };
 
+        static List<dmCreature> WallSoldiers(dmGame g) =>
+            (List<dmCreature>)typeof(dmEnemyFortress).GetField("wallSoldiers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g.theCurrentLevel);
+
         [Fact]
         public void EveryOutdoorEncounterAndDungeonKindIsMadeEnteredAndLeft()
         {
@@ -132,6 +135,22 @@ namespace Game.Tests
                         Assert.Equal(cobras - 1, g.allActors.OfType<dmMonster>().Count(m => m.ArchetypeName == "royal_cobra"));
                     }));
                     steps.AddRange(Take(g => ((dmDungeonLevel)g.theCurrentLevel).stairsUp[0].Location));
+                    steps.Add(g => g.theCurrentLevel is dmOverworld && Ready(g));
+                }
+                if (sd == "enemy_fortress_data")
+                {
+                    // its wall archers all fall; entered again, the fortress saved without them goes on
+                    steps.AddRange(Take(g => gate.Location));
+                    steps.Add(g => InAreaOf(kind)(g));
+                    steps.Add(Do(g => { foreach (dmCreature c in WallSoldiers(g).ToList()) c.TakeDamage(c.health + 100, g.dungeonMans); }));
+                    steps.Add(Until(g => WallSoldiers(g).Count == 0 && Ready(g), Keys.OemPeriod));
+                    steps.AddRange(Take(g => ((dmDungeonLevel)g.theCurrentLevel).stairsUp?.FirstOrDefault()?.Location ?? ((dmDungeonLevel)g.theCurrentLevel).gatewayOutOfArea.Location));
+                    steps.Add(g => g.theCurrentLevel is dmOverworld && Ready(g));
+                    steps.AddRange(Take(g => gate.Location));
+                    steps.Add(g => InAreaOf(kind)(g));
+                    steps.Add(Frames(5));
+                    steps.Add(Do(g => Assert.Empty(WallSoldiers(g))));
+                    steps.AddRange(Take(g => ((dmDungeonLevel)g.theCurrentLevel).stairsUp?.FirstOrDefault()?.Location ?? ((dmDungeonLevel)g.theCurrentLevel).gatewayOutOfArea.Location));
                     steps.Add(g => g.theCurrentLevel is dmOverworld && Ready(g));
                 }
             }

@@ -25,5 +25,16 @@ namespace Game.Tests
             Assert.Equal(alpha.Length + beta.Length + 4, decoded.Length);
             Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public void APerkDefinitionReadsItsUniversalDamageTakenModifierAsANumber()
+        {
+            var defs = new System.Collections.Generic.Dictionary<string, dvDefInfo>();
+            new dvDefParser().ParseDefString("entityDef perk_thick_skin { class dmPerk name \"Thick Skin\" damagetakenmod -0.25 damagetaken_1 fire,0,-0.5 }", ref defs);
+            dmPerk perk = new dmPerk();
+            perk.BuildFromEntityDef(defs["perk_thick_skin"]);
+            Assert.Equal(-0.25f, perk.fUniversalDamageTakenModifier);
+            Assert.Equal(-0.5f, Assert.Single(perk.DamageTakenModifiers).fDamageMultiplier);
+        }
     }
 }

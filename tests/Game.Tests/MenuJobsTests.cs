@@ -127,6 +127,13 @@ namespace Game.Tests
                 Assert.False(g.mainMenu.bCanLoadGame);
             }));
             Assert.Contains("version=SteamEarlyAccess1_2_2", File.ReadAllLines(ini));
+            // the wiped world leaves an empty lastworld line: read again, it stays empty and the lines after it keep their keys
+            Assert.Contains("lastworld=", File.ReadAllLines(ini));
+            Play(30, Check(g =>
+            {
+                Assert.Equal("", g.strActiveWorldName);
+                Assert.Equal(30, dmAudio.musicVolume);
+            }));
         }
 
         [Fact]
@@ -148,6 +155,8 @@ namespace Game.Tests
             Fresh();
             Play(120, NewGame("bob",
                 Check(g => Assert.All(g.mainMenu.statRolls, v => Assert.InRange(v, 7, 18))),
+                // a class whose definition names shoulder gear starts with it worn
+                Check(g => { foreach (dmCharacterClass c in g.gameSystemArchetypes.OfType<dmCharacterClass>()) c.strShouldersStart = "helm_cap"; }),
                 // The sixth row rejects the candidate; the name stays taken.
                 Key(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Right, Keys.Enter), At(MMS.MMS_CharacterRejected),
                 Key(Keys.Enter), At(MMS.MMS_EnterName),
@@ -158,6 +167,7 @@ namespace Game.Tests
                 Check(g =>
                 {
                     Assert.Equal("tom", g.dungeonMans.Name);
+                    Assert.Equal("helm_cap", g.dungeonMans.GetItemForSlot(ESlot.ES_Shoulders)?.ArchetypeName);
                     Assert.IsType<dmAcademy>(g.theCurrentLevel);
                     Assert.Equal(new LocValue(100, 171), g.dungeonMans.Location);
                     Assert.True(g.bDialogBoxMode);

@@ -282,6 +282,8 @@ namespace Game.Tests
                 files = new[] { dir + "tester/tester_save.xml", dir + "tester/tester_hero.xml", dir + "tester/" + level.ToLowerInvariant() + ".map", dir + level.ToLowerInvariant() + "_actors.xml", dir + "testworld_gazetteer.xml" };
                 foreach (string f in files) System.IO.File.Delete(f);
             }));
+            // a battering ram with no crew yet is saved with the floor
+            steps.AddRange(Console("spawn battering_ram 2 0"));
             steps.Add(Until(g => System.IO.File.Exists(files[0]), Keys.F12));
             steps.Add(Do(g =>
             {
@@ -301,6 +303,25 @@ namespace Game.Tests
                 Assert.Equal(items, g.dungeonMans.GetInventoryList().Count);
                 Assert.Equal(monsters, g.allActors.OfType<dmMonster>().Count());
             }));
+        }
+
+        [Fact]
+        public void TheSwampBossLairSavedAndContinuedOpensItsPortalWhenTheBossFalls()
+        {
+            var steps = new List<Func<dmGame, bool>>(LeaveAcademy());
+            steps.Add(Do(g => g.ParseConsoleCommand("sd swamp_boss_dungeon_data")));
+            steps.AddRange(TakeGateway(w => w.areaGenerationData == "swamp_boss_dungeon_data"));
+            steps.Add(Do(g => Assert.IsType<dmDungeonLevel_SwampBossLair>(g.theCurrentLevel)));
+            steps.Add(PressEach(Keys.F12));
+            steps.Add(Frames(5));
+            Play("class_fighter", steps.ToArray());
+            Play("class_fighter", false, Do(g =>
+            {
+                Assert.IsType<dmDungeonLevel_SwampBossLair>(g.theCurrentLevel);
+                dmMonster boss = g.allActors.OfType<dmMonster>().Single(m => m.ArchetypeName == "lizardmans_pope");
+                boss.TakeDamage(boss.health + 100, g.dungeonMans);
+            }),
+            g => g.allActors.OfType<dmGateway>().Any(w => w.ArchetypeName == "post_boss_portal"));
         }
 
         [Theory]
@@ -335,6 +356,11 @@ namespace Game.Tests
                 Assert.Equal(2, g.dungeonMans.iLevel);
                 Assert.Equal(1, g.dungeonMans.iUnspentMasteryPoints);
                 Assert.Equal(g.dungeonMans.maxHealth, g.dungeonMans.health);
+                // the XP bar runs from the XP that reached level 2 to the XP level 3 needs
+                int current, required;
+                float percent = g.GetPercentXPTowardNextLevel(out current, out required);
+                Assert.Equal(425, required);
+                Assert.Equal((current - 120) / (float)(425 - 120), percent);
             }));
             steps.Add(Ready);
             steps.Add(PressEach(Keys.K));
@@ -497,6 +523,14 @@ namespace Game.Tests
             steps.Add(PressEach(Keys.Escape));
             steps.Add(g => !g.bTargetingMode && g.dungeonMans.chamberedSpecialPower == null);
             steps.Add(Do(g => Assert.Equal(mana, g.dungeonMans.mana)));
+            // a power he has not got is refused, and preparing it chambers nothing
+            steps.Add(Do(g =>
+            {
+                Assert.False(g.TryUsingHeroPower("sp_mighty_whack"));
+                g.dungeonMans.PrepareSpecialAttack(g, "sp_mighty_whack", null);
+                Assert.Null(g.dungeonMans.chamberedSpecialPower);
+                Assert.False(g.bTargetingMode);
+            }));
             // Foomsplosion, the next power in the menu, runs its launch script: Enter chambers it, Enter casts it; the mana is
             // paid and the bursts around the target fall on the rat.
             steps.Add(PressEach(Keys.P));

@@ -311,6 +311,8 @@ namespace Game.Tests
                     vfx = dmUtilities.iVFXSystemCount;
                     g.ParseConsoleCommand("spawnparticle particle_on_fire");
                     fire = (dmParticleEffect)g.allActors.Last(a => a is dmParticleEffect);
+                    fire.AddEmitterOnEnd("summoning_poof", null);
+                    fire.AddEmitterOnEnd("heal_burst_emitter", null);
                     return true;
                 },
                 g => (emitter = fire.boundVertexEmitter) != null,
@@ -320,7 +322,17 @@ namespace Game.Tests
                     Assert.Contains(emitter, g.allUpdateActors);
                     return true;
                 },
-                g => !g.allActors.Contains(fire) && dmUtilities.iVFXSystemCount == vfx,
+                g => !g.allActors.Contains(fire),
+                g =>
+                {
+                    // each emitter added to the effect starts where it ends; the next effect of its kind has none of them
+                    Assert.Contains(g.allActors, a => a is dmEmitter && a.ArchetypeName == "summoning_poof");
+                    Assert.Contains(g.allActors, a => a is dmEmitter && a.ArchetypeName == "heal_burst_emitter");
+                    var next = (string[])typeof(dmParticleEffect).GetField("emittersOnEnd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g.SpawnParticleEffectFromArchetype("particle_on_fire"));
+                    Assert.All(next, e => Assert.True(string.IsNullOrEmpty(e)));
+                    return true;
+                },
+                g => dmUtilities.iVFXSystemCount == vfx,
                 g => !g.allActors.Contains(emitter));
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DungeonMans;
 using Xunit;
 using Keys = System.Windows.Forms.Keys;
@@ -27,6 +28,14 @@ namespace Game.Tests
                 Do(g => g.TeleportHeroToLocation(new LocValue(100, 155))), Until(g => g.bDialogBoxMode, Keys.Up), PressEach(Keys.Y), g => g.theCurrentLevel is dmOverworld && Ready(g),
                 Do(g => g.TeleportHeroToLocation(g.allActors.OfType<dmGateway>().First(w => w.areaGenerationData == "purple_spire_data").Location)), Frames(2),
                 Until(g => g.theCurrentLevel is dmDungeonLevel_PurpleSpire && Ready(g), Keys.Oemcomma),
+                // the sealed door, reached while all four of its guardians stand, stays shut and says none has fallen
+                Do(g =>
+                {
+                    var level = (dmDungeonLevel_PurpleSpire)g.theCurrentLevel;
+                    Assert.Equal(4, level.doorGuardians.Count);
+                    g.TeleportHeroToLocation((LocValue)typeof(dmDungeonLevel_PurpleSpire).GetField("doorAlertLocation", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(level));
+                }),
+                g => g.bDialogBoxMode, Do(g => Assert.DoesNotContain("finished", g.currentDialogBox.strDialogText)), Until(Ready, Keys.Escape),
                 // into the final room (its bosses speak), then both fall to the hero's blows as the game's deaths go
                 Do(g =>
                 {

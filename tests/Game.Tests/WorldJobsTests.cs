@@ -202,10 +202,11 @@ namespace Game.Tests
                 }),
                 // ... and sells it back (second answer of the keeper's greeting)
                 Key(Keys.Escape), Until(g => !g.bShopMode), Bump(a => a == keeper), Until(g => g.bDialogBoxMode), Key(Keys.B), Until(g => g.bShopMode && !g.bDialogBoxMode),
-                Do(g => { g.iSelectedInventoryItemIndex = g.displayInventoryList.FindIndex(h => h.myItem == ware); money = g.dungeonMans.iMoney; }),
+                // an enchanted ware sells for a fifth of its value with the enchantment
+                Do(g => { g.iSelectedInventoryItemIndex = g.displayInventoryList.FindIndex(h => h.myItem == ware); money = g.dungeonMans.iMoney; ware.iMagicPlusToItem = 1; }),
                 Key(Keys.Enter), Until(g => g.bDialogBoxMode), Key(Keys.Y), Until(g => !g.bDialogBoxMode), Do(g =>
                 {
-                    Assert.Equal(money + keeper.ModifyItemBuyFromPlayerPrice(ware.GetSellToVendorPrice()), g.dungeonMans.iMoney);
+                    Assert.Equal(money + keeper.ModifyItemBuyFromPlayerPrice((int)(ware.GetItemBaseValue() * .2f)), g.dungeonMans.iMoney);
                     Assert.DoesNotContain(ware, g.dungeonMans.GetInventoryList());
                     Assert.Contains(ware, keeper.GetInventoryList());
                 }),
@@ -234,7 +235,11 @@ namespace Game.Tests
                     Assert.Equal(places + 1, dmGazetteer.locationDictionary.Count);
                     Assert.Equal(LocationStatus.rumored, dmGazetteer.locationDictionary.Values.Last().status);
                 }),
-                Key(Keys.Enter), Wait(5), Key(Keys.C), Wait(5), Do(g => money = g.dungeonMans.iMoney), Key(Keys.A),
+                Key(Keys.Enter), Wait(5), Key(Keys.C), Wait(5),
+                // short of the room's price, accepting brings back the innkeeper's greeting and the purse stays as it was
+                Do(g => { money = g.dungeonMans.iMoney; g.dungeonMans.iMoney = 10; }), Key(Keys.A), Until(g => g.bDialogBoxMode && g.currentDialogBox.iNumResponses == 4),
+                Do(g => { Assert.Equal(10, g.dungeonMans.iMoney); Assert.False(g.theRenderer.bFadeMode); g.dungeonMans.iMoney = money; }), Key(Keys.C), Wait(5),
+                Do(g => money = g.dungeonMans.iMoney), Key(Keys.A),
                 Until(g => g.theRenderer.bFadeMode), Until(g => HeroReady(g) && g.dungeonMans.HasStatusEffect("buff_well_rested")),
                 Do(g => Assert.True(g.dungeonMans.iMoney < money))));
         }
@@ -433,6 +438,7 @@ namespace Game.Tests
         {
             int stremf = 0;
             dmItem prize = null;
+            dmUnidentifiedItemDescriptor potion = null;
             wgWorldData academy = null;
             PlayFromAcademy(150,
                 // drill sergeant: a proof of stremf is two points to spend on base stats
@@ -466,6 +472,29 @@ namespace Game.Tests
                     Assert.Empty(dmGazetteer.itemsInAwardChest);
                 }),
                 Key(Keys.Enter), Until(g => !g.bDialogBoxMode),
+                // the crypt's unique treasure, once fetched, comes back when the unique treasures are reset
+                Do(g =>
+                {
+                    Assert.Equal("weapon_1h_legendary", dmGazetteer.academyProgress.GetAndRemoveUniqueTreasureFromRank(5));
+                    Assert.Null(dmGazetteer.academyProgress.GetAndRemoveUniqueTreasureFromRank(5));
+                    dmGazetteer.academyProgress.ResetUniqueAcademyTreasureList();
+                    Assert.Equal("weapon_1h_legendary", dmGazetteer.academyProgress.GetAndRemoveUniqueTreasureFromRank(5));
+                }),
+                // alchemist: his training, the second answer, costs 100 gold; an empty purse gets nothing
+                Do(g =>
+                {
+                    dmGazetteer.academyProgress.SetUnlockCountDuringGazetteerLoad(AcademyProgressData.AcademyUnlocksEnum.ALCHEMIST, 1);
+                    potion = dmGazetteer.allRandomItemIDs.Single(d => d.itemType == "potion");
+                    g.dungeonMans.iMoney = 0;
+                }),
+                Bump(a => a is NPCAcademyAlchemist), Until(g => g.bDialogBoxMode && g.currentDialogBox.iNumResponses == 2), Key(Keys.B), Until(g => !g.bDialogBoxMode),
+                Do(g => { Assert.False(potion.bIdentified); Assert.Equal(0, g.dungeonMans.iMoney); g.dungeonMans.iMoney = 150; }),
+                Bump(a => a is NPCAcademyAlchemist), Until(g => g.bDialogBoxMode && g.currentDialogBox.iNumResponses == 2), Key(Keys.B), Until(g => !g.bDialogBoxMode),
+                Do(g => { Assert.True(potion.bIdentified); Assert.Equal(50, g.dungeonMans.iMoney); }),
+                // librarian: with the library unlocked, the first answer takes her training and she says so
+                Do(g => dmGazetteer.academyProgress.SetUnlockCountDuringGazetteerLoad(AcademyProgressData.AcademyUnlocksEnum.LIBRARY, 1)),
+                Bump(a => a is NPCAcademyLibrarian), Until(g => g.bDialogBoxMode && g.currentDialogBox.iNumResponses == 2), Key(Keys.A),
+                Until(g => g.bDialogBoxMode && g.currentDialogBox.iNumResponses == 1), Key(Keys.Enter), Until(g => !g.bDialogBoxMode),
                 // gravedigger: after three necromansy unlocks he teaches it and the academy is rebuilt
                 // (the rebuilt academy also gets a museum and a ghost teacher's room)
                 Do(g =>
