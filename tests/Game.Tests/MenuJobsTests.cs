@@ -134,6 +134,7 @@ namespace Game.Tests
                 Assert.Equal("", g.strActiveWorldName);
                 Assert.Equal(30, dmAudio.musicVolume);
             }));
+            Assert.Contains("music=30", File.ReadAllLines(ini));
         }
 
         [Fact]

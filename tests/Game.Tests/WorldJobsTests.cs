@@ -472,9 +472,10 @@ namespace Game.Tests
                     Assert.Empty(dmGazetteer.itemsInAwardChest);
                 }),
                 Key(Keys.Enter), Until(g => !g.bDialogBoxMode),
-                // the crypt's unique treasure, once fetched, comes back when the unique treasures are reset
+                // the crypt's unique treasure, once fetched, comes back each time the unique treasures are reset
                 Do(g =>
                 {
+                    dmGazetteer.academyProgress.ResetUniqueAcademyTreasureList();
                     Assert.Equal("weapon_1h_legendary", dmGazetteer.academyProgress.GetAndRemoveUniqueTreasureFromRank(5));
                     Assert.Null(dmGazetteer.academyProgress.GetAndRemoveUniqueTreasureFromRank(5));
                     dmGazetteer.academyProgress.ResetUniqueAcademyTreasureList();
