@@ -79,6 +79,23 @@ namespace Game.Tests
             Until(g => g.theCurrentLevel is dmOverworld && Ready(g), Keys.Y),
         };
 
+        // Onto its way out, then the EnterArea key on each of his turns there until he is out (a press that the guards'
+        // turns take is dropped).
+        static Func<dmGame, bool>[] OutOfTheFortress()
+        {
+            int frames = 0;
+            return new[]
+            {
+                Ready, Do(g => g.TeleportHeroToLocation(((dmDungeonLevel)g.theCurrentLevel).stairsUp?.FirstOrDefault()?.Location ?? ((dmDungeonLevel)g.theCurrentLevel).gatewayOutOfArea.Location)), Frames(2),
+                g =>
+                {
+                    if (g.theCurrentLevel is dmOverworld) return Ready(g);
+                    if (Ready(g) && frames++ % 10 == 0) Press(g, Keys.Oemcomma);
+                    return false;
+                },
+            };
+        }
+
         static List<dmCreature> WallSoldiers(dmGame g) =>
             (List<dmCreature>)typeof(dmEnemyFortress).GetField("wallSoldiers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g.theCurrentLevel);
 
@@ -139,19 +156,22 @@ namespace Game.Tests
                 }
                 if (sd == "enemy_fortress_data")
                 {
-                    // its wall archers all fall; entered again, the fortress saved without them goes on
+                    // its wall archers all fall (the hero, undying, waits out the guards); entered again, the fortress saved
+                    // without them goes on
                     steps.AddRange(Take(g => gate.Location));
                     steps.Add(g => InAreaOf(kind)(g));
-                    steps.Add(Do(g => { foreach (dmCreature c in WallSoldiers(g).ToList()) c.TakeDamage(c.health + 100, g.dungeonMans); }));
+                    steps.Add(Do(g =>
+                    {
+                        g.dungeonMans.bUndying = true;
+                        foreach (dmCreature c in WallSoldiers(g).ToList()) c.TakeDamage(c.health + 100, g.dungeonMans);
+                    }));
                     steps.Add(Until(g => WallSoldiers(g).Count == 0 && Ready(g), Keys.OemPeriod));
-                    steps.AddRange(Take(g => ((dmDungeonLevel)g.theCurrentLevel).stairsUp?.FirstOrDefault()?.Location ?? ((dmDungeonLevel)g.theCurrentLevel).gatewayOutOfArea.Location));
-                    steps.Add(g => g.theCurrentLevel is dmOverworld && Ready(g));
+                    steps.AddRange(OutOfTheFortress());
                     steps.AddRange(Take(g => gate.Location));
                     steps.Add(g => InAreaOf(kind)(g));
                     steps.Add(Frames(5));
                     steps.Add(Do(g => Assert.Empty(WallSoldiers(g))));
-                    steps.AddRange(Take(g => ((dmDungeonLevel)g.theCurrentLevel).stairsUp?.FirstOrDefault()?.Location ?? ((dmDungeonLevel)g.theCurrentLevel).gatewayOutOfArea.Location));
-                    steps.Add(g => g.theCurrentLevel is dmOverworld && Ready(g));
+                    steps.AddRange(OutOfTheFortress());
                 }
             }
             Play(240, steps);
