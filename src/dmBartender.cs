@@ -202,12 +202,13 @@ namespace DungeonMans
                     switch (iResponseNum)
                     {
                         case 0:
-                            if (theGame.dungeonMans.iMoney < vectorCheck * 10 * (vectorCheck * 10) + 1500)
+                            int iRoomCost = vectorCheck * 10 * (vectorCheck * 10) + 1500;
+                            if (theGame.dungeonMans.iMoney < iRoomCost)
                             {
                                 this.StartBartenderDialog();
                                 break;
                             }
-                            theGame.dungeonMans.iMoney -= vectorCheck * 10 * (vectorCheck * 10) + 1500;
+                            theGame.dungeonMans.iMoney -= iRoomCost;
                             theGame.StartHeroRestAtInn();
                             break;
                         case 1:

@@ -79,6 +79,9 @@ namespace Game.Tests
             Until(g => g.theCurrentLevel is dmOverworld && Ready(g), Keys.Y),
         };
 
+        // A dungeon's way up and out: its first up stair, else its way out of the area.
+        static LocValue WayOut(dmGame g) => ((dmDungeonLevel)g.theCurrentLevel).stairsUp?.FirstOrDefault()?.Location ?? ((dmDungeonLevel)g.theCurrentLevel).gatewayOutOfArea.Location;
+
         // Onto its way out, then the EnterArea key on each of his turns there until he is out (a press that the guards'
         // turns take is dropped).
         static Func<dmGame, bool>[] OutOfTheFortress()
@@ -86,7 +89,7 @@ namespace Game.Tests
             int frames = 0;
             return new[]
             {
-                Ready, Do(g => g.TeleportHeroToLocation(((dmDungeonLevel)g.theCurrentLevel).stairsUp?.FirstOrDefault()?.Location ?? ((dmDungeonLevel)g.theCurrentLevel).gatewayOutOfArea.Location)), Frames(2),
+                Ready, Do(g => g.TeleportHeroToLocation(WayOut(g))), Frames(2),
                 g =>
                 {
                     if (g.theCurrentLevel is dmOverworld) return Ready(g);
@@ -139,7 +142,7 @@ namespace Game.Tests
                     }));
                     steps.Add(Until(g => g.allActors.OfType<dmMonster>().Count(m => m.ArchetypeName == "royal_cobra") == cobras - 1 && Ready(g), Keys.OemPeriod));
                 }
-                steps.AddRange(Take(g => ((dmDungeonLevel)g.theCurrentLevel).stairsUp?.FirstOrDefault()?.Location ?? ((dmDungeonLevel)g.theCurrentLevel).gatewayOutOfArea.Location));
+                steps.AddRange(Take(WayOut));
                 steps.Add(g => g.theCurrentLevel is dmOverworld && Ready(g));
                 if (sd == "boss_lair_dungeon_data")
                 {
