@@ -35,6 +35,7 @@ namespace DungeonMans
                 reader.Read();
                 this.bInDungeonAfterBossVictory = reader.ReadElementContentAsBoolean();
                 this.Name = reader.ReadElementContentAsString(); // forcibly reset name, overrides archetype.
+                this.myRecord = dmGazetteer.GetRecordOfPlayerCharacter(this.Name);
                 string strSpriteName = reader.ReadElementContentAsString();
                 this.sprite = theGame.theRenderer.GetSpriteByName(strSpriteName);
                 this.sprite.xLoc += 320;

@@ -120,7 +120,8 @@ namespace DungeonMans
                 float fTime = 0.0f;
                 for (int i = (Contents.Count - 1); i >= 0; i--) //must be negative to go backwards through InventoryList AND IN CASE WE'RE FULL AND RISK LOSING AN ITEM.
                 {
-                    if (bSpawnContentsOnLocation == true)
+                    //a character opening it grabs everything; what nobody picks up is tossed out
+                    if (bSpawnContentsOnLocation == true || user == null || user.TryPickupItem(Contents[i]) == false)
                     {
                         WorldTile tileForLoot = dmUtilities.GetSuitableNearbyTileForLootToss(Location);
 
@@ -129,15 +130,8 @@ namespace DungeonMans
                     }
                     else
                     {
-                        //we must be a character opening it in combat. Grab everything!
-                        if (user != null)
-                        {
-                            if (user.TryPickupItem(Contents[i]))
-                            {
-                                theGame.AddStringToLog(user.Name + " finds ^3" + Contents[i].GetName() + "^7 in " + Name);
-                                Contents.RemoveAt(i);
-                            }
-                        }
+                        theGame.AddStringToLog(user.Name + " finds ^3" + Contents[i].GetName() + "^7 in " + Name);
+                        Contents.RemoveAt(i);
                     }
                 }
             }

@@ -4277,6 +4277,7 @@ namespace DungeonMans
                 {
                     theGame.AddStringToLog("^1" + chamberedSpecialPower.strPowerName + "");
                     chamberedSpecialPower = null;
+                    powerImCasting = null;
                     return false;
                 }
             }

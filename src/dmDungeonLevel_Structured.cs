@@ -1310,7 +1310,7 @@ namespace DungeonMans
             {
                 loc += dmUtilities.GetVectorFromCompassDirection(dir);
                 WorldTile wt = GetTile(loc);
-                if (wt.bPreventDungeonExpansion) return false;
+                if (wt == null || wt.bPreventDungeonExpansion) return false;
 
                 // Handle the tiny case where we just need to stick a room seed or wall next to a door
                 if (bProbationaryPeriod)

@@ -377,7 +377,7 @@ namespace DungeonMans
                 // increment fire count
                 m_iTargetShotsFired++;
 
-                if (m_iTargetShotsFired >= iMaxShotsToFire || targetList.Count == 0)
+                if ((iMaxShotsToFire >= 0 && m_iTargetShotsFired >= iMaxShotsToFire) || targetList.Count == 0)
                 {
                     RemoveMeFromGame(theGame);
                 }

@@ -168,6 +168,8 @@ namespace DungeonMans
 			this.fSightModifier = perk.fSightModifier;
 			this.fGadgetModifier = perk.fGadgetModifier;
 			this.fMoneyDropModifier = perk.fMoneyDropModifier;
+			this.fUniversalDamageModifier = perk.fUniversalDamageModifier;
+			this.fUniversalDamageTakenModifier = perk.fUniversalDamageTakenModifier;
 			this.fXPBonus = perk.fXPBonus;
 			this.extraTreasureTable = perk.extraTreasureTable;
 			this.iMagicFind = perk.iMagicFind;

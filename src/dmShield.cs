@@ -63,8 +63,8 @@ namespace DungeonMans
 
 			if (comparisonItem != null && comparisonItem is dmShield)
 			{
-				int iComparisonItemBlockValue = ((dmShield)comparisonItem).iBlockValue;
-				int blockValueComparison = iBlockValue - iComparisonItemBlockValue;
+				int iComparisonItemBlockValue = ((dmShield)comparisonItem).iBlockValue + comparisonItem.iMagicPlusToItem;
+				int blockValueComparison = iBlockValue + iMagicPlusToItem - iComparisonItemBlockValue;
 				if (blockValueComparison > 0)
 				{
 					strBigNumber += " ^5(+" + blockValueComparison + ")^7";

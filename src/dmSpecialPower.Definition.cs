@@ -795,7 +795,9 @@ namespace DungeonMans
         {
             if (iRepeatOnKill > 0)
             {
-                var power = (dmSpecialPower)dmUtilities.theGame.GetGenerationDataArchetype(ArchetypeName);
+                var power = new dmSpecialPower();
+                power.InitFromArchetype(this);
+                power.ArchetypeName = ArchetypeName;
                 power.iRepeatOnKill--;
 
                 dmUtilities.theGame.AddStringToLog("^1" + killer.Name + "");

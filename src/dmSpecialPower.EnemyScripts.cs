@@ -866,7 +866,14 @@ namespace DungeonMans
             dmParticleEffect effect = dmUtilities.CreatureSpecialMovement(dasher, world.GetTile(endingLocation), 12.0f, game, SpecialMovementType.Dash, true, true);
             foreach (dmAttackRecord record in slashes)
             {
-                effect.AddPayloadToDeliver(record);
+                if (effect != null)
+                {
+                    effect.AddPayloadToDeliver(record);
+                }
+                else
+                {
+                    record.DeliverPayload(game);
+                }
             }
             return true;
         }

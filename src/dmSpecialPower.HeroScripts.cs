@@ -556,9 +556,9 @@ namespace DungeonMans
             for (int i = 0; i < 8; ++i)
             {
                 WorldTile tile = level.GetTileNeighbor(startTile, dir);
-                newStartLoc = tile.Location;
                 if (tile != null && tile.IsWall() == false)
                 {
+                    newStartLoc = tile.Location;
                     break;
                 }
 

@@ -141,7 +141,7 @@ namespace DungeonMans
                     else
                     {
                         // Fire damage on enemies.
-                        dmDamageModifier mod = new dmDamageModifier(DamageTypes.DMG_FIRE | DamageTypes.DMG_ICE);
+                        dmDamageModifier mod = new dmDamageModifier(DamageTypes.DMG_FIRE);
                         mod.strAddedDamage = caster.iLevel.ToString(); // User level
                         mod.strAddedDamage += "+" + caster.GetBonusStatusEffectDamageFromStats();
 
@@ -1209,10 +1209,12 @@ namespace DungeonMans
                     break;
                 }
 
+                bool bBlocked = false;
                 foreach (dmActor act in nextTile.ContainedObjects())
                 {
                     if (act.bBlockLOS && act.bBlockTileEntry)
                     {
+                        bBlocked = true;
                         break;
                     } 
                     else if (act is dmDoor)
@@ -1220,6 +1222,10 @@ namespace DungeonMans
                         dmDoor door = (dmDoor)act;
                         door.MarkForCrushing(victim);
                     }
+                }
+                if (bBlocked)
+                {
+                    break;
                 }
 
                 furthestReachableTile = nextTile;

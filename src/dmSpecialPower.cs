@@ -630,6 +630,7 @@ namespace DungeonMans
                 for (CompassDirection dir = CompassDirection.CD_N; dir < CompassDirection.CD_MAX; dir++)
                 {
                     WorldTile neighbor = world.GetTileNeighbor(tile, dir);
+                    if (neighbor == null) continue;
 
                     foreach (dmActor act in neighbor.ContainedObjects())
                     {

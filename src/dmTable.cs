@@ -80,7 +80,7 @@ namespace DungeonMans
 			w.WriteElementString("nummembers", members.Count.ToString());
 			foreach (TableMember member in members)
 			{
-				w.WriteElementString(member.value, member.weight.ToString());
+				w.WriteElementString(XmlConvert.EncodeName(member.value), member.weight.ToString());
 			}
 
 			for (int i = 0; ListOfTables[i] != null && i < 32; i++)
@@ -106,7 +106,7 @@ namespace DungeonMans
 				{
 					tm = new TableMember();
 
-					tm.value = r.Name;
+					tm.value = XmlConvert.DecodeName(r.Name);
 					r.Read();
 
 					tm.weight = Int32.Parse(r.Value);

@@ -115,7 +115,7 @@ namespace DungeonMans
 			}
 
 
-			if (bShowBossTooStrongMessage)
+			if (bShowBossTooStrongMessage && attachedBoss != null)
 			{
 				dmStatusEffect se = null;
 				foreach(dmStatusEffect see in attachedBoss.statusEffects)

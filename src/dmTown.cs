@@ -706,14 +706,17 @@ namespace DungeonMans
                     }
                 }
             }
-            room.roomHeight = iHeight;
-            room.roomWidth = iWidth;
-            room.NWCorner.X = iXCorner;
-            room.NWCorner.Y = iYCorner;
-            room.SECorner.X = iXCorner + iWidth;
-            room.SECorner.Y = iYCorner + iHeight;
-            room.roomCenter.X = iXCorner + iWidth / 2;
-            room.roomCenter.Y = iYCorner + iHeight / 2;
+            if (room != null)
+            {
+                room.roomHeight = iHeight;
+                room.roomWidth = iWidth;
+                room.NWCorner.X = iXCorner;
+                room.NWCorner.Y = iYCorner;
+                room.SECorner.X = iXCorner + iWidth;
+                room.SECorner.Y = iYCorner + iHeight;
+                room.roomCenter.X = iXCorner + iWidth / 2;
+                room.roomCenter.Y = iYCorner + iHeight / 2;
+            }
             int xStart = iXCorner, xEnd = iXCorner + iWidth, yStart = iYCorner, yEnd = iYCorner + iHeight;
             for (int i = xStart; i <= xEnd; i++)
             {

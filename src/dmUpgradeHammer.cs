@@ -34,6 +34,7 @@ namespace DungeonMans
             writer.WriteElementString("arc",              strMagicModifierArcToApply);
             writer.WriteElementString("upgradetype",(( int) upgradeType).ToString());
             writer.WriteElementString("friendlyname",     strFriendlyNameOfEnchant);
+            writer.WriteElementString("bonus",            iBonusToWeapon.ToString());
 
             writer.WriteEndElement();
 
@@ -47,6 +48,7 @@ namespace DungeonMans
                 strMagicModifierArcToApply      = reader.ReadElementContentAsString();
                 upgradeType                     = (UpgradeHammerType) reader.ReadElementContentAsInt();
                 strFriendlyNameOfEnchant        = reader.ReadElementContentAsString();
+                iBonusToWeapon                  = reader.ReadElementContentAsInt();
                 reader.ReadEndElement();
             }
 

@@ -478,7 +478,7 @@ namespace DungeonMans
 					    }
 					    
 					    WriteIfNotNull("attacker_sfx", m.strAttackSfx, sw);
-					    WriteIfNotNull("die_sfx", m.strAttackSfx, sw);
+					    WriteIfNotNull("die_sfx", m.strDieSfx, sw);
 
                         
 					    sw.WriteLine("base_defeatarmor "+m.baseDefeatArmor);

@@ -48,6 +48,7 @@ namespace DungeonMans
             iStartingItemInHeroInventory = giver.GetItemQuantity(strItemArchetype);
             // Current number of items in inventory (to adjust as we trade)
             iCurrentItemInHeroInventory = iStartingItemInHeroInventory;           
+            iGiveAmount = 0;
         }
 
         // Increment Give Count

@@ -162,7 +162,7 @@ namespace DungeonMans
                 && !theInput.bMouseHoldingGhostHotbarItem) //Swap ordinary items on hotbar
             {
                 bool bReplaceIsSpecialPower = false;
-                if (!this.bHotbarButtonContainsItem && this.strHeldArchetypeOrID != null && this.strHeldArchetypeOrID == "")
+                if (!this.bHotbarButtonContainsItem && this.strHeldArchetypeOrID != null && this.strHeldArchetypeOrID != "")
                     bReplaceIsSpecialPower = true;
 
                 this.bHotbarButtonContainsItem = false; //Replaced with non-item(s)

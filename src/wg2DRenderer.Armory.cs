@@ -248,7 +248,7 @@ namespace DungeonMans
             statBarSrc.X = vitalSprite.xLoc;
             statBarSrc.Y = vitalSprite.yLoc;
             statBarSrc.Width = (int)(vitalSprite.Width * fPercentage);
-            spriteBatch.Draw(m_ListOfTextures[vitalSprite.iTextureID].Texture, drawRect, statBarSrc, Color.White);
+            spriteBatch.Draw(m_ListOfTextures[vitalSprite.iTextureID].Texture, new Rectangle(drawRect.X, drawRect.Y, (int)(drawRect.Width * fPercentage), drawRect.Height), statBarSrc, Color.White);
             string s = iCurrent.ToString() + "/" + iMax.ToString();
             DrawStringCentered(s, new Vector2(drawRect.X + drawRect.Width / 2, drawRect.Y + drawRect.Height / 2), Color.White);
         }

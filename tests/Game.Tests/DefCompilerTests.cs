@@ -30,11 +30,35 @@ namespace Game.Tests
         public void APerkDefinitionReadsItsUniversalDamageTakenModifierAsANumber()
         {
             var defs = new System.Collections.Generic.Dictionary<string, dvDefInfo>();
-            new dvDefParser().ParseDefString("entityDef perk_thick_skin { class dmPerk name \"Thick Skin\" damagetakenmod -0.25 damagetaken_1 fire,0,-0.5 }", ref defs);
+            new dvDefParser().ParseDefString("entityDef perk_thick_skin { class dmPerk name \"Thick Skin\" damagetakenmod -0.25 damagemod 0.5 damagetaken_1 fire,0,-0.5 }", ref defs);
             dmPerk perk = new dmPerk();
             perk.BuildFromEntityDef(defs["perk_thick_skin"]);
             Assert.Equal(-0.25f, perk.fUniversalDamageTakenModifier);
             Assert.Equal(-0.5f, Assert.Single(perk.DamageTakenModifiers).fDamageMultiplier);
+            // the perk a hero is given is a copy of it, both universal modifiers with it
+            dmPerk given = dmGazetteer.GetPerk(perk);
+            Assert.Equal(0.5f, given.fUniversalDamageModifier);
+            Assert.Equal(-0.25f, given.fUniversalDamageTakenModifier);
+        }
+
+        [Fact]
+        public void ATableWhoseEntryNamesAnotherTableIsSavedAndReadBack()
+        {
+            var defs = new System.Collections.Generic.Dictionary<string, dvDefInfo>();
+            new dvDefParser().ParseDefString("entityDef unique_academy_treasure_rank1 { \"table tt_hats\" 1 weapon_bow 2 }", ref defs);
+            var table = new dmTable();
+            table.BuildFromEntityDef(defs["unique_academy_treasure_rank1"]);
+            var text = new System.Text.StringBuilder();
+            var fragment = System.Xml.ConformanceLevel.Fragment;
+            using (var w = System.Xml.XmlWriter.Create(text, new System.Xml.XmlWriterSettings { ConformanceLevel = fragment }))
+                table.WriteToSaveGame(w);
+            var r = System.Xml.XmlReader.Create(new StringReader(text.ToString()), new System.Xml.XmlReaderSettings { ConformanceLevel = fragment });
+            r.MoveToContent();
+            var loaded = new dmTable();
+            loaded.ReadFromSaveGame(r, null);
+            Assert.True(loaded.RemoveEntry("table tt_hats"));
+            Assert.True(loaded.RemoveEntry("weapon_bow"));
+            Assert.True(loaded.IsEmpty());
         }
     }
 }

@@ -399,6 +399,15 @@ namespace Game.Tests
             steps.Add(Do(g => Assert.Contains(g.dungeonMans.GetInventoryList(), i => i.ArchetypeName == "weapon_sword" && !i.bEquipped)));
             steps.Add(PressEach(Keys.E));
             steps.Add(g => !g.bInventoryMode && Ready(g));
+            // An item card compares two bucklers by the block it shows, their magic bonus with it.
+            steps.Add(Do(g =>
+            {
+                dmItem plain = g.SpawnItemFromArchetype("armor_shield"), better = g.SpawnItemFromArchetype("armor_shield");
+                better.iMagicPlusToItem = 2;
+                string[] card = new string[24];
+                better.FillItemInfoStrings(ref card, plain);
+                Assert.Equal("12 ^5(+2)^7", card[1]);
+            }));
             // An unknown magic blade in the pack: X on it in the panel reads a scroll of identify over it.
             steps.AddRange(Console("giveitem scroll_identify"));
             steps.Add(Do(g => { blade = g.dungeonMans.GetInventoryList().First(i => i.ArchetypeName == "weapon_sword"); blade.bIsMagic = true; blade.bIsIdentified = false; }));

@@ -409,6 +409,8 @@ namespace Game.Tests
                         Assert.Equal(dummy.Name, forge.Controls.Find("txtBoxMonsterName", true)[0].Text);
                         Assert.Equal(dummy.iLevel.ToString(), forge.Controls.Find("txtBoxLevel", true)[0].Text);
                         Assert.NotNull(((PictureBox)forge.Controls.Find("pboxMonsterSprite", true)[0]).Image);
+                        dummy.strAttackSfx = "dummy_swing";
+                        dummy.strDieSfx = "dummy_fall";
 
                         string cwd = Environment.CurrentDirectory;
                         Environment.CurrentDirectory = copy;
@@ -429,6 +431,7 @@ namespace Game.Tests
                         forge.Close();
                         // read back through the game's loader, as the next start does: a saved monster (nodrop False) still gives XP
                         Assert.Contains("nodrop False", File.ReadAllText(Path.Combine(copy, "Content", "ActorData", "MonsterData", "monsterdata.txt")));
+                        Assert.Equal("dummy_fall", defs["training_dummy"].GetKey("die_sfx"));
                         var shipped = g.entityDefs;
                         g.entityDefs = defs;
                         g.actorArchetypes.RemoveAll(a => a is dmMonster);

@@ -141,6 +141,17 @@ namespace Game.Tests
             throw new Exception("no free spot for " + arch);
         };
 
+        // Writes the actor as a save does and hands back a reader standing on what was written.
+        private static System.Xml.XmlReader SavedAndReread(dmActor actor)
+        {
+            var text = new System.Text.StringBuilder();
+            using (var w = System.Xml.XmlWriter.Create(text, new System.Xml.XmlWriterSettings { ConformanceLevel = System.Xml.ConformanceLevel.Fragment }))
+                actor.WriteToSaveGame(w);
+            var r = System.Xml.XmlReader.Create(new StringReader(text.ToString()), new System.Xml.XmlReaderSettings { ConformanceLevel = System.Xml.ConformanceLevel.Fragment });
+            r.MoveToContent();
+            return r;
+        }
+
         private static T East<T>(dmGame g) where T : dmActor =>
             g.theCurrentLevel.GetTile(g.dungeonMans.Location.X + 1, g.dungeonMans.Location.Y).ContainedObjects().OfType<T>().First();
 
@@ -512,6 +523,15 @@ namespace Game.Tests
                 Bump(a => a is NPCAcademyGhostTeacher), Until(g => g.bDialogBoxMode && g.currentDialogBox.iNumResponses == 2), Key(Keys.A), Until(g => g.currentDialogBox.iNumResponses == 1),
                 Do(g => Assert.Equal(2, g.dungeonMans.GetMasteryOrUseDefault((dmMastery)g.GetGameSystemDataArchetype("mastery_weapons")).iPointsSpentByPlayer)),
                 Key(Keys.Enter), Until(g => !g.bDialogBoxMode),
+                // saved and read back, he still knows whose ghost he is, and saves again
+                Do(g =>
+                {
+                    var ghost = g.allActors.OfType<NPCAcademyGhostTeacher>().Single();
+                    var loaded = new NPCAcademyGhostTeacher();
+                    loaded.ReadFromSaveGame(SavedAndReread(ghost), g);
+                    Assert.Same(ghost.myRecord, loaded.myRecord);
+                    SavedAndReread(loaded);
+                }),
                 // curator: a mysterious item of rank one is identified into an academy treasure
                 Do(g => dmGazetteer.museumIdentifiedItemsCount[0] = 1), Bump(a => a is NPCAcademyCurator), Until(g => g.bDialogBoxMode && g.currentDialogBox.iNumResponses == 4),
                 Key(Keys.C), Until(g => g.bMuseumItemMode), Key(Keys.Enter), Until(g => dmGazetteer.museumIdentifiedItemsCount[0] == 0), Do(g =>
@@ -540,6 +560,12 @@ namespace Game.Tests
                 Until(HeroReady), Key(Keys.Down), Until(g => g.dungeonMans.GetItemQuantity("potion_healing") == potions + 1), Key(Keys.Up), Until(HeroReady),
                 // a chest opens once
                 Do(g => chest = East<dmContainer>(g)), Key(Keys.Right), Until(g => chest.bExhausted),
+                // a chest broken with no one to pick its loot up tosses the loot out beside it
+                StandBesideNew("chest_fancy", used), Do(g =>
+                {
+                    East<dmContainer>(g).TakeDamage(1000, null);
+                    Assert.Contains(g.delayedGameEvents, e => e.treasureToDrop != null);
+                }),
                 // a magic pool asks first, then its water takes effect and it is empty
                 StandBesideNew("mysterious_pool", used), Until(HeroReady), Do(g => pool = East<dmMagicPool>(g)), Key(Keys.Right),
                 Until(g => g.bDialogBoxMode), Key(Keys.Y), Until(g => pool.bEmpty), Do(g => Assert.True(g.dungeonMans.HasStatusEffect("se_pool_blessing") || g.dungeonMans.HasStatusEffect("se_pool_curse"))),
