@@ -294,8 +294,31 @@ namespace Game.Tests
             dmParticleEffect fire = null;
             dmVertexParticleEmitter emitter = null;
             int vfx = 0;
+            Func<dmGame, string, dmSpecialPower> power = (g, name) => (dmSpecialPower)g.GetGenerationDataArchetype(name);
+            Func<int, bool, bool, Func<dmGame, bool>> slot = (i, down, up) => g =>
+            {
+                var r = g.theUIFrames.hotbar1[i].rect;
+                Mouse(g, r.X + r.Width / 2, r.Y + r.Height / 2, down, up);
+                return true;
+            };
             Play(90,
                 Ready,
+                // the hotbar: a power dragged onto another swaps with it, and the one handed back is still a power where it is put
+                g =>
+                {
+                    dmGazetteer.SetPowerHotkey(1, power(g, "sp_mighty_whack"));
+                    dmGazetteer.SetPowerHotkey(2, power(g, "sp_bolt_of_foom"));
+                    return true;
+                },
+                slot(0, false, false), Frames(2), slot(0, true, false), Frames(2), slot(1, false, false), Frames(2), slot(1, false, true), Frames(2),
+                slot(0, false, false), Frames(2), slot(0, true, true), Frames(2),
+                g =>
+                {
+                    Assert.Equal(new[] { "sp_bolt_of_foom", "sp_mighty_whack" }, g.theUIFrames.hotbar1.Take(2).Select(b => b.strHeldArchetypeOrID));
+                    Assert.Equal("sp_bolt_of_foom", dmGazetteer.PowerHotkeys[0]);
+                    Assert.True(g.theUIFrames.hotbar1[0].bDrawPowerIcon);
+                    return true;
+                },
                 g => { Mouse(g, 1200, 700, false, false); return true; }, Frames(2),
                 g =>
                 {
