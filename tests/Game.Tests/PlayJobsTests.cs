@@ -512,6 +512,8 @@ namespace Game.Tests
             dmMonster rat = null;
             int mana = 0;
             var steps = new List<Func<dmGame, bool>>(IntoADungeon());
+            // The dungeon's own creatures are sent away, so the rat is the only foe about.
+            steps.Add(Do(g => g.allActors.OfType<dmCreature>().Where(c => c != g.dungeonMans).ToList().ForEach(c => c.RemoveMeFromGame(g))));
             steps.AddRange(Spawn("spawnmonster giant_rat champ", m => rat = m));
             // The rat ends its moves before the hero acts, so it stands where the target is put.
             steps.Add(Ready);
