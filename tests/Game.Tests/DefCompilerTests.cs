@@ -48,14 +48,8 @@ namespace Game.Tests
             new dvDefParser().ParseDefString("entityDef unique_academy_treasure_rank1 { \"table tt_hats\" 1 weapon_bow 2 }", ref defs);
             var table = new dmTable();
             table.BuildFromEntityDef(defs["unique_academy_treasure_rank1"]);
-            var text = new System.Text.StringBuilder();
-            var fragment = System.Xml.ConformanceLevel.Fragment;
-            using (var w = System.Xml.XmlWriter.Create(text, new System.Xml.XmlWriterSettings { ConformanceLevel = fragment }))
-                table.WriteToSaveGame(w);
-            var r = System.Xml.XmlReader.Create(new StringReader(text.ToString()), new System.Xml.XmlReaderSettings { ConformanceLevel = fragment });
-            r.MoveToContent();
             var loaded = new dmTable();
-            loaded.ReadFromSaveGame(r, null);
+            loaded.ReadFromSaveGame(GameDriver.SavedAndReread(table), null);
             Assert.True(loaded.RemoveEntry("table tt_hats"));
             Assert.True(loaded.RemoveEntry("weapon_bow"));
             Assert.True(loaded.IsEmpty());

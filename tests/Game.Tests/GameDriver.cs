@@ -113,6 +113,17 @@ namespace Game.Tests
 
         public static Func<dmGame, bool> Do(Action<dmGame> action) => game => { action(game); return true; };
 
+        // Writes the object as a save does and hands back a reader standing on what was written.
+        public static System.Xml.XmlReader SavedAndReread(dmObject saved)
+        {
+            var text = new System.Text.StringBuilder();
+            using (var w = System.Xml.XmlWriter.Create(text, new System.Xml.XmlWriterSettings { ConformanceLevel = System.Xml.ConformanceLevel.Fragment }))
+                saved.WriteToSaveGame(w);
+            var r = System.Xml.XmlReader.Create(new System.IO.StringReader(text.ToString()), new System.Xml.XmlReaderSettings { ConformanceLevel = System.Xml.ConformanceLevel.Fragment });
+            r.MoveToContent();
+            return r;
+        }
+
         static readonly MethodInfo onKeyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
         static readonly MethodInfo onKeyUp = typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance);
 

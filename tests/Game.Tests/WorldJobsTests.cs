@@ -141,17 +141,6 @@ namespace Game.Tests
             throw new Exception("no free spot for " + arch);
         };
 
-        // Writes the actor as a save does and hands back a reader standing on what was written.
-        private static System.Xml.XmlReader SavedAndReread(dmActor actor)
-        {
-            var text = new System.Text.StringBuilder();
-            using (var w = System.Xml.XmlWriter.Create(text, new System.Xml.XmlWriterSettings { ConformanceLevel = System.Xml.ConformanceLevel.Fragment }))
-                actor.WriteToSaveGame(w);
-            var r = System.Xml.XmlReader.Create(new StringReader(text.ToString()), new System.Xml.XmlReaderSettings { ConformanceLevel = System.Xml.ConformanceLevel.Fragment });
-            r.MoveToContent();
-            return r;
-        }
-
         private static T East<T>(dmGame g) where T : dmActor =>
             g.theCurrentLevel.GetTile(g.dungeonMans.Location.X + 1, g.dungeonMans.Location.Y).ContainedObjects().OfType<T>().First();
 
