@@ -144,6 +144,8 @@ public class dmCue
     {
         nextEvent = dmansSoundEvent.PLAY_THEN_NEXT_TRACK;
         nextTrackID = nextTrack;
+        // No stinger time here: the next track waits for this one to stop.
+        fTimerToPlayNextTrack = float.MaxValue;
         bCheckForStopping = true;
         bActive = true;
     }

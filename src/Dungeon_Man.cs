@@ -493,7 +493,7 @@ namespace DungeonMans
 
         public override LocValue GetAmbushPlayerStart()
         {
-             return new LocValue(40, 15);
+             return new LocValue(20, 15);
         }
 
         bool IsClear4x4ForDecal(int targetSpace, List<int> alreadyTurned)
@@ -614,7 +614,7 @@ namespace DungeonMans
             CraftWallSection(9, 19, 9, 25, theGame);
             CraftWallSection(22, 19, 22, 25, theGame);
 
-            BuildUpStairway(new LocValue(11, 12));
+            BuildUpStairway(new LocValue(11, 22));
             theTile = GetTile(22, 22);
             CreateDoorAtLocation(theTile, theGame);
 

@@ -36,6 +36,7 @@ namespace DungeonMans
 
             bExhausted = container.bExhausted;
             treasureTable = container.treasureTable;
+            bBlockWhenOpen = container.bBlockWhenOpen;
             strEmitterOnOpen = container.strEmitterOnOpen;
             strExhaustAnim = container.strExhaustAnim;
             bSpawnContentsOnLocation = container.bSpawnContentsOnLocation;

@@ -4830,8 +4830,8 @@ namespace DungeonMans
             ulong[] armorItems = new ulong[4];
             armorItems[0] = GetItemInfoForEquippedItem(ESlot.ES_Shoulders);
             armorItems[1] = GetItemInfoForEquippedItem(ESlot.ES_Chest);
-            armorItems[2] = GetItemInfoForEquippedItem(ESlot.ES_Shoulders);
-            armorItems[3] = GetItemInfoForEquippedItem(ESlot.ES_Shoulders);
+            armorItems[2] = GetItemInfoForEquippedItem(ESlot.ES_Pants);
+            armorItems[3] = GetItemInfoForEquippedItem(ESlot.ES_Boots);
             bCanUseArmorPowersOfThisType = (armorItems[1] & (ulong)armorType) != 0;
             for (int i = 0; i < 4; ++i)
             {

@@ -797,6 +797,7 @@ namespace DungeonMans
         {
 			System.IO.FileStream theStream = null;
 			bool done = false;
+			int iTries = 0;
 			while (!done)
 			{
 				try
@@ -809,6 +810,8 @@ namespace DungeonMans
 				} //try
 				catch
 				{
+					if (++iTries >= 10)
+						throw;
 					Thread.Sleep(100);
 				}//catch
 			} //while
@@ -887,6 +890,7 @@ namespace DungeonMans
         private void TryToCopyAndSave(string realsavename, string fileName)
         {
 			bool done = false;
+			int iTries = 0;
 
 			while (!done)
 			{
@@ -897,11 +901,14 @@ namespace DungeonMans
 				} //try
 				catch
 				{
+					if (++iTries >= 10)
+						throw;
 					Thread.Sleep(1000);
 				}//catch
 			} //while
 
 			done = false;
+			iTries = 0;
 			while (!done)
 			{
 				try
@@ -911,11 +918,14 @@ namespace DungeonMans
 				} //try
 				catch
 				{
+					if (++iTries >= 10)
+						throw;
 					Thread.Sleep(1000);
 				}//catch
 			} //while
 
 			done = false;
+			iTries = 0;
 
 			while (!done)
 			{
@@ -926,6 +936,8 @@ namespace DungeonMans
 				} //try
 				catch
 				{
+					if (++iTries >= 10)
+						throw;
 					Thread.Sleep(1000);
 				}//catch
 			} //while

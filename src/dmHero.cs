@@ -1888,6 +1888,14 @@ namespace DungeonMans
             {
                 targetSlot = ESlot.ES_Pants;
             }
+            else if (compareItem is dmHelm)
+            {
+                targetSlot = ESlot.ES_Head;
+            }
+            else if (compareItem is dmGlove)
+            {
+                targetSlot = ESlot.ES_Glove;
+            }
             else if (compareItem is dmArmor)
             {
                 targetSlot = ESlot.ES_Chest;

@@ -592,7 +592,7 @@ namespace DungeonMans
             vCurPos.X -= (900 - 25);
             vCurPos.Y += 44.0f;
             Color clScore = new Color(255, 255, 255, 255);
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < 20 && i < dmRecordBook.bookCollection.Count; i++)
             {
                 theGame.theRenderer.DrawString(dmRecordBook.bookCollection[i].strPlayerName, vCurPos, clScore);
                 vCurPos.X += 400;
@@ -754,7 +754,7 @@ namespace DungeonMans
             vCurPos.X -= 400.0f;
             vCurPos.Y += 44.0f;
             Color clMon = new Color(255, 255, 255, 255);
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < 20 && i < dmRecordBook.deadliestMonsters.Count; i++)
             {
                 theGame.theRenderer.DrawString(dmRecordBook.deadliestMonsters[i].strMonsterName, vCurPos, clMon);
                 vCurPos.X += 400.0f;

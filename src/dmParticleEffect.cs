@@ -1069,7 +1069,7 @@ namespace DungeonMans
             }
             if (moveStyle == ParticleMoveStyle.PMS_RotateAroundPoint)
             {
-                drawLoc = anchorActor.Location;
+                drawLoc = Location;
                 if (anchorActor != null)
                 {
                     this.drawLoc = anchorActor.GetWorldPosition() ;
@@ -1137,6 +1137,7 @@ namespace DungeonMans
                             this.OnParticleEnd(theGame);
                             break;
                     }
+                    return;
                 }
             }
 

@@ -48,7 +48,7 @@ namespace DungeonMans
         public static Dictionary<string, int> classesChosen;
 
 
-        public static Dictionary<string, int> deadliestMonstersDictionary;
+        public static Dictionary<string, int> deadliestMonstersDictionary = new Dictionary<string, int>();
         public static List<DeadliestMonstersStruct> deadliestMonsters;
 
         static dmRecordBook()
@@ -591,8 +591,8 @@ namespace DungeonMans
                 else
                 {
                     int iKills = 0;
-                    // The deadliest-monster tally is created lazily and is shared across every
-                    // file read in the session. A file whose game was won never creates it.
+                    // The deadliest-monster tally is shared across every file read in the session.
+                    // A file whose game was won adds nothing to it.
                     if (deadliestMonstersDictionary == null)
                     {
                         deadliestMonstersDictionary = new Dictionary<string, int>();
@@ -732,8 +732,8 @@ namespace DungeonMans
                 classesChosen.Add(dmr.strClass, iValue);
 
             }
-            // This reads deadliestMonstersDictionary, so at least one loaded game must have ended
-            // in a loss. Otherwise the dictionary is null.
+            // This reads deadliestMonstersDictionary, which stays empty when every loaded game was
+            // won.
             deadliestMonsters = new List<DeadliestMonstersStruct>();
             foreach (KeyValuePair<string, int> kvp in deadliestMonstersDictionary)
             {

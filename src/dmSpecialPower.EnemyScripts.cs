@@ -228,7 +228,7 @@ namespace DungeonMans
             }
             dmMonster caster = (dmMonster)victim;
             WorldTile casterTile = world.GetTile(caster.Location);
-            if (casterTile == null || casterTile.bHasHeroLOS == false)
+            if (casterTile == null)
             {
                 bScriptSucceeded = false;
                 return null;
@@ -249,7 +249,8 @@ namespace DungeonMans
             dmItem map = game.SpawnItemFromArchetype("stolen_map_item");
             WorldTile dropTile = dmUtilities.GetSuitableNearbyTileForLootToss(caster.Location);
             dmUtilities.TossLoot(caster.Location, dropTile.Location, map);
-            game.AddStringToLog("You found the map cartographer's stolen loot!");
+            if (casterTile.bHasHeroLOS)
+                game.AddStringToLog("You found the map cartographer's stolen loot!");
             bScriptSucceeded = true; // a bit misleading, but let the world know we did something.
             return true;
         }

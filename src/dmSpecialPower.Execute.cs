@@ -46,7 +46,7 @@ namespace DungeonMans
                     {
                         tile = theGame.theCurrentLevel.GetTile( theGame.creaturesThatWeCareAboutFromLastTurn[i].Location );
                         
-                        if ( tile != null && tile.bExplored ) 
+                        if ( tile != null && tile.bExplored && !targets.Contains( theGame.creaturesThatWeCareAboutFromLastTurn[i] ) && PowerCanTargetThisObject( attacker, theGame.creaturesThatWeCareAboutFromLastTurn[i] ) ) 
                         {
                             targets.Add( theGame.creaturesThatWeCareAboutFromLastTurn[i] );
                             chainQueue.Enqueue( (dmActor) theGame.creaturesThatWeCareAboutFromLastTurn[i] );

@@ -447,6 +447,11 @@ namespace DungeonMans
             dmGame theGame = dmUtilities.theGame;
 
             theGame.FillInventoryListWithItems(typeof(dmEquippable), false);
+            if (theGame.displayInventoryList.Count == 0)
+            {
+                bScriptSucceeded = false;
+                return null;
+            }
             int i = 0;
             int idx = dmUtilities.RandomInt() % theGame.displayInventoryList.Count;
             dmItem myItem = theGame.displayInventoryList[idx].myItem;

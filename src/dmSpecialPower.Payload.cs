@@ -33,6 +33,8 @@ namespace DungeonMans
                     {
                         for (int j = y - impact_burst; j <= y + impact_burst; j++)
                         {
+                            if (theGame.theCurrentLevel.GetTile(i, j) == null)
+                                continue;
                             foreach (dmObject obj in theGame.theCurrentLevel.GetTile(i, j).ContainedObjects())
                             {
                                 if (obj is dmCreature && !impactHit.Contains((dmCreature)obj) &&
@@ -54,6 +56,8 @@ namespace DungeonMans
                     {
                         for (int j = y - impact_blast; j <= y + impact_blast; j++)
                         {
+                            if (theGame.theCurrentLevel.GetTile(i, j) == null)
+                                continue;
                             foreach (dmObject obj in theGame.theCurrentLevel.GetTile(i, j).ContainedObjects())
                             {
                                 if (obj is dmCreature && !impactHit.Contains((dmCreature)obj) &&

@@ -459,7 +459,7 @@ namespace DungeonMans
                 for (int y = (int)(caster.Location.Y) - iSearchRadius; y <= (int)(caster.Location.Y) + iSearchRadius; y++)
                 {
                     WorldTile wt = world.GetTile(x, y);
-                    if (wt != null && !wt.bClipped && !wt.IsWall() && world.LineOfSightBetween(caster.Location, wt.Location))
+                    if (wt != null && !wt.bClipped && !wt.IsWall() && wt.GetBlockingActorFromContainedObjects() == null && world.LineOfSightBetween(caster.Location, wt.Location))
                     {
                         if (blockedDestinations == null || !blockedDestinations.Contains(wt))
                         {

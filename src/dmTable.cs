@@ -251,7 +251,7 @@ namespace DungeonMans
 
 			if (bNotRandom && !dmUtilities.bNoTableDiving)
 			{
-				string str = GetEntry(iBoost, null);
+				string str = GetEntry(iBoost, seedStrings);
 
 				string[] splitNext = str.Split(' ');
 				if (splitNext.Length > 1 && splitNext[0].ToLowerInvariant() == "table")

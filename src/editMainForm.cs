@@ -605,15 +605,6 @@ namespace DungeonMans
 		    m.fEditorDefeatArmorMod = AssignBoxStatToMonster(selectedMonster.fEditorDefeatArmorMod, txtBoxDefeatArmor);
 		    m.fEditorDefeatParryMod = AssignBoxStatToMonster(selectedMonster.fEditorDefeatParryMod, txtBoxDefeatParry);
 		
-		    m.iHitBonus += (int)(m.iHitBonus * m.fEditorHitMod);
-		    m.iArmorValue += (int)(m.iArmorValue *m.fEditorArmorMod);
-		    m.iBlockValue += (int)(m.iBlockValue *m.fEditorBlockMod);
-		    m.iDodgeValue += (int)(m.iDodgeValue *m.fEditorDodgeMod);
-		    m.iParryValue += (int)(m.iParryValue *m.fEditorParryMod);
-		    m.baseDefeatArmor += (int)(m.baseDefeatArmor*m.fEditorDefeatArmorMod);
-		    m.baseDefeatBlock += (int)(m.baseDefeatBlock*m.fEditorDefeatBlockMod);
-		    m.baseDefeatParry += (int)(m.baseDefeatParry*m.fEditorDefeatParryMod);
-		
 		    m.strMonsterTreasureTable = txtSpecialTreasureTable.Text;
 		    m.fMonsterTreasureTablePercent = dmUtilities.GetFloatValue(txtSpecialTreasureChance.Text);
 		    m.bNoDropNoXP = chkNoXPNoDrop.Checked;
@@ -650,7 +641,7 @@ namespace DungeonMans
                 strMonsterEditorData += attackBoxes[i].damageString.Text + "|";
                 strMonsterEditorData += attackBoxes[i].damageMultiplier.Text + "|";
 
-                if (attackBoxes[i].typeBox.Text.ToLowerInvariant() != "none")
+                if (attackBoxes[i].typeBox.Text != defaultString && attackBoxes[i].typeBox.Text.ToLowerInvariant() != "none")
                 {
                     dmDamageModifier dmgType = new dmDamageModifier((DamageTypes)Enum.Parse(typeof(DamageTypes), attackBoxes[i].typeBox.Text.ToUpperInvariant()));
                     dmgType.strAddedDamage = attackBoxes[i].damageString.Text;
@@ -673,7 +664,7 @@ namespace DungeonMans
                 strMonsterEditorData += defenseBoxes[i].damageString.Text + "|";
                 strMonsterEditorData += defenseBoxes[i].damageMultiplier.Text + "|";
 
-                if (defenseBoxes[i].typeBox.Text.ToUpperInvariant() != defaultString)
+                if (defenseBoxes[i].typeBox.Text != defaultString && defenseBoxes[i].typeBox.Text.ToLowerInvariant() != "none")
                 {
                     dmDamageModifier dmgType = new dmDamageModifier((DamageTypes)Enum.Parse(typeof(DamageTypes), defenseBoxes[i].typeBox.Text.ToUpperInvariant()));
                     dmgType.strAddedDamage = defenseBoxes[i].damageString.Text;
@@ -699,7 +690,7 @@ namespace DungeonMans
                 m.rangedAttacks.Clear();
             }
 
-            if (rangedBoxes.typeBox.Text.ToUpperInvariant() != defaultString)
+            if (rangedBoxes.typeBox.Text != defaultString && rangedBoxes.typeBox.Text.ToLowerInvariant() != "none")
             {
                 dmDamageModifier dmgType = new dmDamageModifier((DamageTypes)Enum.Parse(typeof(DamageTypes), rangedBoxes.typeBox.Text.ToUpperInvariant()));
                 dmgType.strAddedDamage = rangedBoxes.damageString.Text;
@@ -716,6 +707,15 @@ namespace DungeonMans
 		
 		    m.strEditorDataString = strMonsterEditorData;
 		    UpdateActiveMonster();
+		    // UpdateActiveMonster sets the base stats for its labels; the modifiers go on after it
+		    m.iHitBonus += (int)(m.iHitBonus * m.fEditorHitMod);
+		    m.iArmorValue += (int)(m.iArmorValue *m.fEditorArmorMod);
+		    m.iBlockValue += (int)(m.iBlockValue *m.fEditorBlockMod);
+		    m.iDodgeValue += (int)(m.iDodgeValue *m.fEditorDodgeMod);
+		    m.iParryValue += (int)(m.iParryValue *m.fEditorParryMod);
+		    m.baseDefeatArmor += (int)(m.baseDefeatArmor*m.fEditorDefeatArmorMod);
+		    m.baseDefeatBlock += (int)(m.baseDefeatBlock*m.fEditorDefeatBlockMod);
+		    m.baseDefeatParry += (int)(m.baseDefeatParry*m.fEditorDefeatParryMod);
 	    }
 		
 		

@@ -201,6 +201,7 @@ namespace DungeonMans
         SetActiveFont( fontNyala48 );
         DrawString( strHeroNameTitle, new Vector2( 32, 32 ), Color.White );
         DrawSpriteToScreenCoordinates( theHero.sprite, 32, 62, theHero.sprite.Width*2, theHero.sprite.Height*2, true );
+        SetActiveFont( fontNyala18 );
         Vector2 StatsStart = new Vector2( 32 + theHero.sprite.Width*2 + 32, 32 );
         string strLastUsed = "";
         int iHeightMult = 18;

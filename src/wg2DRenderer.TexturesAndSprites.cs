@@ -493,6 +493,8 @@ namespace DungeonMans
                     if (reworkedMap.Contains(fileName[0]))
                         continue;
                     var result = LoadSingleTexture(file, count, true);
+                    if (result == "notexture")
+                        continue;
                     count++;
                     extractedMap += result + ",";
                 }
@@ -574,12 +576,12 @@ namespace DungeonMans
                             dictValue = dictValue.ToLowerInvariant();
                             newSprite.TextureName = dictValue;
                             newSprite.iTextureID = GetIDFromTexturePath(dictValue);
-                            if (newSprite.iTextureID == -1)
+                            if (newSprite.iTextureID == -1 || m_ListOfTextures[newSprite.iTextureID].Name != dictValue)
                             {
                                 newSprite.TextureName = "textures/" + dictValue;
                                 newSprite.iTextureID = GetIDFromTexturePath("textures/" + dictValue);
                             }
-                            if (newSprite.iTextureID == -1)
+                            if (newSprite.iTextureID == -1 || m_ListOfTextures[newSprite.iTextureID].Name != newSprite.TextureName)
                                 throw new Exception("Can't find a texture file named '" + dictValue + "'.");
                             break;
                         case "xloc":

@@ -131,10 +131,14 @@ namespace Game.Tests
                 steps.Add(g => InAreaOf(kind)(g));
                 if (sd == "boss_lair_dungeon_data")
                 {
-                    // the lair is lit around the hero, saved under its own name, and a cobra killed there dies as the game's deaths go
+                    // the lair is lit around the hero, saved under its own name, and a cobra killed there dies as the game's deaths go;
+                    // its way up stands inside the walled entry box (walls at x 9 and 22, y 19 and 25)
                     steps.Add(Do(g =>
                     {
                         Assert.Equal(gate.saveName, g.theCurrentLevel.saveName);
+                        LocValue up = ((dmDungeonLevel)g.theCurrentLevel).stairsUp[0].Location;
+                        Assert.InRange(up.X, 10, 21);
+                        Assert.InRange(up.Y, 20, 24);
                         foreach (int d in Enumerable.Range(0, 9)) Assert.True(g.theCurrentLevel.GetTile(g.dungeonMans.Location.X + d % 3 - 1, g.dungeonMans.Location.Y + d / 3 - 1).bIsLit, "lit " + d);
                         var all = g.allActors.OfType<dmMonster>().Where(m => m.ArchetypeName == "royal_cobra").ToList();
                         cobras = all.Count;

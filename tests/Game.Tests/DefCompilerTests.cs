@@ -53,6 +53,11 @@ namespace Game.Tests
             Assert.True(loaded.RemoveEntry("table tt_hats"));
             Assert.True(loaded.RemoveEntry("weapon_bow"));
             Assert.True(loaded.IsEmpty());
+            // a table read in order hands the caller's seed strings to the entry it picks
+            new dvDefParser().ParseDefString("entityDef greeting_by_rank { not_random true \"[s1] waves\" 1 \"[s1] bows\" 2 }", ref defs);
+            var greeting = new dmTable();
+            greeting.BuildFromEntityDef(defs["greeting_by_rank"]);
+            Assert.Equal("Bob bows", greeting.RollOnTable(2, new[] { "Bob" }));
         }
     }
 }

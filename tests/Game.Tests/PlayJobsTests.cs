@@ -293,6 +293,23 @@ namespace Game.Tests
                 items = g.dungeonMans.GetInventoryList().Count;
                 monsters = g.allActors.OfType<dmMonster>().Count();
             }));
+            // a save that can't be written gives up with the error instead of retrying for ever: the game file, then the
+            // floor's actors (a folder stands in the file's place)
+            steps.Add(Do(g =>
+            {
+                foreach (string f in new[] { files[0], files[3] })
+                {
+                    System.IO.File.Delete(f);
+                    System.IO.Directory.CreateDirectory(f);
+                    Exception failed = null;
+                    var save = new System.Threading.Thread(() => { try { g.SaveAllGameData(); } catch (Exception ex) { failed = ex; } }) { IsBackground = true };
+                    save.Start();
+                    Assert.True(save.Join(30000), f);
+                    Assert.IsType<UnauthorizedAccessException>(failed);
+                    System.IO.Directory.Delete(f);
+                }
+                g.SaveAllGameData();
+            }));
             Play("class_fighter", steps.ToArray());
             Play("class_fighter", false, Do(g =>
             {
@@ -407,6 +424,26 @@ namespace Game.Tests
                 string[] card = new string[24];
                 better.FillItemInfoStrings(ref card, plain);
                 Assert.Equal("12 ^5(+2)^7", card[1]);
+                // a cap is set against the worn cap and gloves against the worn gloves
+                dmHero hero = g.dungeonMans;
+                dmItem swapped = null;
+                foreach (string kind in new[] { "helm_cap", "gloves_leather" })
+                {
+                    dmEquippable worn = (dmEquippable)g.SpawnItemFromArchetype(kind);
+                    hero.Equip(worn, false, ref swapped);
+                    Assert.Same(worn, hero.GetComparisonVsItem((dmEquippable)g.SpawnItemFromArchetype(kind)));
+                }
+                // a set of one armour type is shoulders, chest, pants and boots alike: light boots break a heavy set
+                dmEquippable[] kept = (dmEquippable[])hero.equippedItems.Clone();
+                ulong heavy = (ulong)ItemInformation.II_HeavyArmor;
+                hero.equippedItems[(int)ESlot.ES_Shoulders] = new dmShoulders { itemInfoFlags = heavy };
+                hero.equippedItems[(int)ESlot.ES_Chest] = new dmArmor { itemInfoFlags = heavy };
+                hero.equippedItems[(int)ESlot.ES_Pants] = new dmPants { itemInfoFlags = heavy };
+                hero.equippedItems[(int)ESlot.ES_Boots] = new dmBoots { itemInfoFlags = (ulong)ItemInformation.II_LightArmor };
+                bool usable = false;
+                Assert.False(hero.IsWearingSetOfThisArmorType(ItemInformation.II_HeavyArmor, ref usable, out int pieces));
+                Assert.Equal(3, pieces);
+                hero.equippedItems = kept;
             }));
             // An unknown magic blade in the pack: X on it in the panel reads a scroll of identify over it.
             steps.AddRange(Console("giveitem scroll_identify"));

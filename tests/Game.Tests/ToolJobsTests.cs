@@ -150,7 +150,17 @@ namespace Game.Tests
                     Assert.Equal("dungeon_loop_01", dmAudio.GetCurrentTrackName());
                     return true;
                 },
-                Frames(10), g => dmAudio.PlayUIFX("ui_click_01") && dmAudio.GetCurrentTrackName() == "town_01");
+                Frames(10), g => dmAudio.PlayUIFX("ui_click_01") && dmAudio.GetCurrentTrackName() == "town_01",
+                // a queued track waits for the playing one to end, then follows it
+                g => { dmAudio.QueueTrack(TrackListing.ACADEMY); return true; }, Frames(10),
+                g =>
+                {
+                    Assert.Equal("town_01", dmAudio.GetCurrentTrackName());
+                    var playing = (dmCue)typeof(dmAudio).GetField("currentMusic", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    playing.track.Stop(Microsoft.Xna.Framework.Audio.AudioStopOptions.AsAuthored);
+                    return true;
+                },
+                g => dmAudio.GetCurrentTrackName() == "academy");
         }
 
         [Fact]
@@ -434,6 +444,13 @@ namespace Game.Tests
                         Assert.NotNull(((PictureBox)forge.Controls.Find("pboxMonsterSprite", true)[0]).Image);
                         dummy.strAttackSfx = "dummy_swing";
                         dummy.strDieSfx = "dummy_fall";
+                        // picking another monster commits the edit: the dodge modifier goes on the dummy's dodge, and the type
+                        // boxes left at NONE give it no resistance and no ranged attack
+                        forge.Controls.Find("txtBoxDodge", true)[0].Text = "0.5";
+                        list.SelectedIndex = Array.IndexOf(names, "scrobold");
+                        Assert.Equal(45, dummy.iDodgeValue);
+                        Assert.Empty(dummy.weaknessesAndResists);
+                        Assert.Empty(dummy.rangedAttacks);
 
                         string cwd = Environment.CurrentDirectory;
                         Environment.CurrentDirectory = copy;
@@ -455,6 +472,7 @@ namespace Game.Tests
                         // read back through the game's loader, as the next start does: a saved monster (nodrop False) still gives XP
                         Assert.Contains("nodrop False", File.ReadAllText(Path.Combine(copy, "Content", "ActorData", "MonsterData", "monsterdata.txt")));
                         Assert.Equal("dummy_fall", defs["training_dummy"].GetKey("die_sfx"));
+                        Assert.Equal("45", defs["training_dummy"].GetKey("dodge"));
                         var shipped = g.entityDefs;
                         g.entityDefs = defs;
                         g.actorArchetypes.RemoveAll(a => a is dmMonster);
@@ -483,6 +501,7 @@ namespace Game.Tests
         public void DmfDefsLoadAndTheTextureMapIsWrittenReadAndRebuilt()
         {
             string dmf = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "ParticleEffectData", "jdev_test.dmf");
+            string notes = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "Textures", "notes.txt");
             new dvDefCompiler { currentStringToEncode = "entityDef dmf_puff { class dmParticleEffect sprite vfx_puff lifespan 0.2 endcondition lifespan }" }.WriteEncodedString(dmf);
             try
             {
@@ -498,10 +517,24 @@ namespace Game.Tests
                         g.defCompiler.WriteEncodedString(texmap);
                         g.ParseConsoleCommand("reloadtextures");
                         Assert.Equal(textures, mapped(g));
+                        // a new file in the folder that is no picture is left out of the map, and lookups go past it
+                        File.WriteAllText(notes, "not a picture");
+                        g.ParseConsoleCommand("reloadtextures");
+                        File.Delete(notes);
+                        Assert.Equal(textures, mapped(g));
+                        Assert.Same(g.theRenderer.GetTextureByName("textures/missing_texture").Texture, g.theRenderer.GetTextureByName("textures/notes").Texture);
                         File.Delete(texmap);
                         g.ParseConsoleCommand("reloadtextures");
                         Assert.Equal(textures, mapped(g));
                         Assert.NotSame(g.theRenderer.GetTextureByName("textures/missing_texture").Texture, g.theRenderer.GetTextureByName("textures/hero").Texture);
+                        // a sprite may name its texture without the folder
+                        var shipped = g.entityDefs;
+                        g.entityDefs = new Dictionary<string, dvDefInfo>();
+                        new dvDefParser().ParseDefString("entityDef bare_hero_sprite { texturename hero }", ref g.entityDefs);
+                        int slot = 1000;
+                        g.theRenderer.BuildSpriteFromLoadedEntityDefs(ref slot);
+                        g.entityDefs = shipped;
+                        Assert.Equal("textures/hero", g.theRenderer.GetSpriteByName("bare_hero_sprite").TextureName);
                         return true;
                     },
                     Frames(5));
@@ -509,6 +542,8 @@ namespace Game.Tests
             finally
             {
                 File.Delete(dmf);
+                File.Delete(notes);
+                File.Delete(dmUtilities.GetBaseDirectory() + "texmap.dat");
             }
         }
 

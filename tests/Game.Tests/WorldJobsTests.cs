@@ -541,14 +541,15 @@ namespace Game.Tests
             PlayFromAcademy(150,
                 // coins and a dropped item are picked up by stepping on them
                 StandBesideNew("coins_gold", used), Do(g => East<dmCoins>(g).iQuantity = 25), Until(HeroReady), Key(Keys.Right), Until(g => g.dungeonMans.iMoney == 25),
+                Do(g => ((dmContainer)g.actorArchetypes.Single(a => a.ArchetypeName == "chest_fancy")).bBlockWhenOpen = true),
                 StandBesideNew("chest_fancy", used), Do(g =>
                 {
                     potions = g.dungeonMans.GetItemQuantity("potion_healing");
                     g.DropItemAtLocation("potion_healing", new LocValue(g.dungeonMans.Location.X, g.dungeonMans.Location.Y + 1));
                 }),
                 Until(HeroReady), Key(Keys.Down), Until(g => g.dungeonMans.GetItemQuantity("potion_healing") == potions + 1), Key(Keys.Up), Until(HeroReady),
-                // a chest opens once
-                Do(g => chest = East<dmContainer>(g)), Key(Keys.Right), Until(g => chest.bExhausted),
+                // a chest opens once; this one's kind is defined to block when open (block_when_open), so it stays in the way
+                Do(g => chest = East<dmContainer>(g)), Key(Keys.Right), Until(g => chest.bExhausted), Do(g => Assert.True(chest.bBlockTileEntry)),
                 // a chest broken with no one to pick its loot up tosses the loot out beside it
                 StandBesideNew("chest_fancy", used), Do(g =>
                 {
