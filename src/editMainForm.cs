@@ -237,7 +237,16 @@ namespace DungeonMans
 
             cboxKnowledge.Text = selectedMonster.monsterKnowledgeType.ToString();
 
-           
+            // the base stats set above are for the labels; the monster keeps them with its modifiers
+            dmMonster m = selectedMonster;
+		    m.iHitBonus += (int)(m.iHitBonus * m.fEditorHitMod);
+		    m.iArmorValue += (int)(m.iArmorValue *m.fEditorArmorMod);
+		    m.iBlockValue += (int)(m.iBlockValue *m.fEditorBlockMod);
+		    m.iDodgeValue += (int)(m.iDodgeValue *m.fEditorDodgeMod);
+		    m.iParryValue += (int)(m.iParryValue *m.fEditorParryMod);
+		    m.baseDefeatArmor += (int)(m.baseDefeatArmor*m.fEditorDefeatArmorMod);
+		    m.baseDefeatBlock += (int)(m.baseDefeatBlock*m.fEditorDefeatBlockMod);
+		    m.baseDefeatParry += (int)(m.baseDefeatParry*m.fEditorDefeatParryMod);
         }
 
         private void CreateDefaultMonsterEditorString(dmMonster m)
@@ -707,15 +716,6 @@ namespace DungeonMans
 		
 		    m.strEditorDataString = strMonsterEditorData;
 		    UpdateActiveMonster();
-		    // UpdateActiveMonster sets the base stats for its labels; the modifiers go on after it
-		    m.iHitBonus += (int)(m.iHitBonus * m.fEditorHitMod);
-		    m.iArmorValue += (int)(m.iArmorValue *m.fEditorArmorMod);
-		    m.iBlockValue += (int)(m.iBlockValue *m.fEditorBlockMod);
-		    m.iDodgeValue += (int)(m.iDodgeValue *m.fEditorDodgeMod);
-		    m.iParryValue += (int)(m.iParryValue *m.fEditorParryMod);
-		    m.baseDefeatArmor += (int)(m.baseDefeatArmor*m.fEditorDefeatArmorMod);
-		    m.baseDefeatBlock += (int)(m.baseDefeatBlock*m.fEditorDefeatBlockMod);
-		    m.baseDefeatParry += (int)(m.baseDefeatParry*m.fEditorDefeatParryMod);
 	    }
 		
 		

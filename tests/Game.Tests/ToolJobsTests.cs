@@ -445,12 +445,14 @@ namespace Game.Tests
                         dummy.strAttackSfx = "dummy_swing";
                         dummy.strDieSfx = "dummy_fall";
                         // picking another monster commits the edit: the dodge modifier goes on the dummy's dodge, and the type
-                        // boxes left at NONE give it no resistance and no ranged attack
+                        // boxes left at NONE give it no resistance and no ranged attack; picked again, it keeps its dodge
                         forge.Controls.Find("txtBoxDodge", true)[0].Text = "0.5";
                         list.SelectedIndex = Array.IndexOf(names, "scrobold");
                         Assert.Equal(45, dummy.iDodgeValue);
                         Assert.Empty(dummy.weaknessesAndResists);
                         Assert.Empty(dummy.rangedAttacks);
+                        list.SelectedIndex = Array.IndexOf(names, "training_dummy");
+                        Assert.Equal(45, dummy.iDodgeValue);
 
                         string cwd = Environment.CurrentDirectory;
                         Environment.CurrentDirectory = copy;
