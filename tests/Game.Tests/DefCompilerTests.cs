@@ -7,6 +7,16 @@ namespace Game.Tests
 {
     public class DefCompilerTests
     {
+        // Parses one def and builds its object from it, as the game's loaders do.
+        private static T Built<T>(string def) where T : dmObject, new()
+        {
+            var defs = new System.Collections.Generic.Dictionary<string, dvDefInfo>();
+            new dvDefParser().ParseDefString(def, ref defs);
+            T built = new T();
+            built.BuildFromEntityDef(System.Linq.Enumerable.Single(defs.Values));
+            return built;
+        }
+
         [Fact]
         public void CompileFolderPacksTextDefsIntoDmfThatDecodesBack()
         {
@@ -29,10 +39,7 @@ namespace Game.Tests
         [Fact]
         public void APerkDefinitionReadsItsUniversalDamageTakenModifierAsANumber()
         {
-            var defs = new System.Collections.Generic.Dictionary<string, dvDefInfo>();
-            new dvDefParser().ParseDefString("entityDef perk_thick_skin { class dmPerk name \"Thick Skin\" damagetakenmod -0.25 damagemod 0.5 damagetaken_1 fire,0,-0.5 }", ref defs);
-            dmPerk perk = new dmPerk();
-            perk.BuildFromEntityDef(defs["perk_thick_skin"]);
+            dmPerk perk = Built<dmPerk>("entityDef perk_thick_skin { class dmPerk name \"Thick Skin\" damagetakenmod -0.25 damagemod 0.5 damagetaken_1 fire,0,-0.5 }");
             Assert.Equal(-0.25f, perk.fUniversalDamageTakenModifier);
             Assert.Equal(-0.5f, Assert.Single(perk.DamageTakenModifiers).fDamageMultiplier);
             // the perk a hero is given is a copy of it, both universal modifiers with it
@@ -44,19 +51,14 @@ namespace Game.Tests
         [Fact]
         public void ATableWhoseEntryNamesAnotherTableIsSavedAndReadBack()
         {
-            var defs = new System.Collections.Generic.Dictionary<string, dvDefInfo>();
-            new dvDefParser().ParseDefString("entityDef unique_academy_treasure_rank1 { \"table tt_hats\" 1 weapon_bow 2 }", ref defs);
-            var table = new dmTable();
-            table.BuildFromEntityDef(defs["unique_academy_treasure_rank1"]);
+            var table = Built<dmTable>("entityDef unique_academy_treasure_rank1 { \"table tt_hats\" 1 weapon_bow 2 }");
             var loaded = new dmTable();
             loaded.ReadFromSaveGame(GameDriver.SavedAndReread(table), null);
             Assert.True(loaded.RemoveEntry("table tt_hats"));
             Assert.True(loaded.RemoveEntry("weapon_bow"));
             Assert.True(loaded.IsEmpty());
             // a table read in order hands the caller's seed strings to the entry it picks
-            new dvDefParser().ParseDefString("entityDef greeting_by_rank { not_random true \"[s1] waves\" 1 \"[s1] bows\" 2 }", ref defs);
-            var greeting = new dmTable();
-            greeting.BuildFromEntityDef(defs["greeting_by_rank"]);
+            var greeting = Built<dmTable>("entityDef greeting_by_rank { not_random true \"[s1] waves\" 1 \"[s1] bows\" 2 }");
             Assert.Equal("Bob bows", greeting.RollOnTable(2, new[] { "Bob" }));
         }
     }

@@ -112,6 +112,7 @@ namespace Game.Tests
         public void AudioStartsOnTheShippedBanksAndKeysAndOptionsChangeVolumes()
         {
             Keys[] elevenEnds = Enumerable.Repeat(Keys.End, 11).ToArray(), elevenDeletes = Enumerable.Repeat(Keys.Delete, 11).ToArray();
+            Func<dmCue> playing = () => (dmCue)typeof(dmAudio).GetField("currentMusic", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Play(90,
                 Ready,
                 g =>
@@ -125,8 +126,7 @@ namespace Game.Tests
                 {
                     Assert.Equal(10, dmAudio.musicVolume);
                     Assert.Equal(10, dmAudio.sfxVolume);
-                    var playing = (dmCue)typeof(dmAudio).GetField("currentMusic", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                    Assert.Equal(10f, playing.track.GetVariable("Volume"));
+                    Assert.Equal(10f, playing().track.GetVariable("Volume"));
                     return true;
                 },
                 PressEach(Keys.Escape), g => g.bOptionsMode,
@@ -156,8 +156,7 @@ namespace Game.Tests
                 g =>
                 {
                     Assert.Equal("town_01", dmAudio.GetCurrentTrackName());
-                    var playing = (dmCue)typeof(dmAudio).GetField("currentMusic", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                    playing.track.Stop(Microsoft.Xna.Framework.Audio.AudioStopOptions.AsAuthored);
+                    playing().track.Stop(Microsoft.Xna.Framework.Audio.AudioStopOptions.AsAuthored);
                     return true;
                 },
                 g => dmAudio.GetCurrentTrackName() == "academy");
