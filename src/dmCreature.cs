@@ -4189,9 +4189,11 @@ namespace DungeonMans
             {
                 for (int j = (myY - iBurstRadius); j <= (myY + iBurstRadius); ++j)
                 {
+                    if (theGame.theCurrentLevel.GetTile(i, j) == null)
+                        continue;
                     foreach (dmObject obj in theGame.theCurrentLevel.GetTile(i, j).ContainedObjects())
                     {
-                        if (obj is dmCreature)
+                        if (obj is dmCreature && obj != this)
                         {
                             knockbackList.Add((dmCreature)obj);
                         }

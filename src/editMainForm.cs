@@ -378,6 +378,7 @@ namespace DungeonMans
 
 		    monsterImage = new System.IO.MemoryStream();
 		    tImage.SaveAsPng(monsterImage, s.Width*1, s.Height*1);
+		    monsterImage.Position = 0;
 
 		    pboxMonsterSprite.Image = System.Drawing.Image.FromStream(monsterImage);
 		
